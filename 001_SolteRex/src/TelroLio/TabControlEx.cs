@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace TelroLio
+{
+	/// <summary>
+	/// Carries no arguments; handlers must read the current tab themselves.
+	/// </summary>
+	public delegate void TabSelectionChangedHandler();
+}

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Web;
+using System.Net.Http;
+using System.Web.Http;
+using Microsoft.Owin.Security;
+using SolteRex;
+using WebPAv2.Help;
+
+namespace WebPAv2.Controllers
+{
+    [Newtonsoft.Json.JsonObject]
+    public class ResultAction
+    {
+        public bool IsDone { get; set; }
+        public string Error { get; set; }
+        public object Data { get; set; }
+    }
+
+    [System.Web.Http.RoutePrefix("api/pa")]
+    public class PAController : ApiController
+    {
+        private IAuthenticationManager AuthenticationManager => Request.GetOwinContext().Authentication;
+
+        [Route("Login")]
+        public IHttpActionResult Login( string name, string password)
+        {
+            try
+            {
+                var manager = HelperCommunication.GetProtoMscLib();
+                if (manager.IsOpened)
+                {
+                    var idClient = -1;
+                    if (HelperCommunication.GetUsers.ContainsKey(name + "_api"))
+                    {
+                        idClient = HelperCommunication.GetUsers[name + "_api"].IdClient;
+                    }
+                    else
+                    {
+                        idClient = manager.CreateClient();
+                        if (idClient != -1)
+                        {
+                            HelperCommunication.GetUsers.TryAdd(name + "_api", new User()
+                            {
+                                Name = name,
+                                Password = password,
+                                IdClient = idClient,
+                                LastActivity = DateTime.Now
+                            });
+                            HelperCommunication.GetUsersAlt.TryAdd(idClient, name + "_api");
+                        }
+                    }
+                    if (manager.MscConnect(idClient, name, password))
+                    {
+                        try
+                        {
+                            var guid = Guid.NewGuid().ToString();
+                            HelperCommunication.GetUsersApi.TryAdd(guid, new UserApi()
+                            {
+                                Name = name + "_api",
+                                Password = password,
+                                IdClient = idClient,
+                                Guid = guid,
+                                LastActivity = DateTime.Now
+                            });
+                            HelperCommunication.GetManager().LoadData(name + "_api");
+                            HelperCommunication.GetLogger().Debug("Авторизация ( web api): " + name + "_api.");
+                            return Ok(new ResultAction() { IsDone = true, Data = guid});
+                        }
+                        catch (Exception e)
+                        {
+                            return Ok(new ResultAction() { IsDone = false, Error = e.Message});
+                        }
+                    }
+                }
+                HelperCommunication.GetLogger().Warn("Ошибка авторизации ( web api): " + name + ". Ошибка: " + manager.LastError.Message);
+                return Ok(new ResultAction()
+                {
+                    Error = "Подключение и авторизация не выполнены. Сообщение: " + manager.LastError.Message,
+                    IsDone = false
+                });
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.Login(" + name + ")");
+                return Ok(new ResultAction()
+                {
+                    Error = "Подключение и авторизация не выполнены. Сообщение: " + e.Message,
+                    IsDone = false
+                });
+            }
+        }
+
+        [Route("Groups")]
+        public IHttpActionResult GetGroups(string guid)
+        {
+            try
+            {
+                if (HelperCommunication.GetUsersApi.ContainsKey(guid))
+                {
+                    HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
+                    var user = HelperCommunication.GetManager().ListGroups(HelperCommunication.GetUsersApi[guid].Name);
+                    if (user != null)
+                    {
+                        return Ok(new ResultAction() { IsDone = true, Data = user});
+                    }
+                    else
+                    {
+                        return Ok(new ResultAction() { IsDone = false, Error = "Данного пользователя нет на сервере. Возможно надо авторизоваться."});
+                    }
+                }
+                return Ok(new ResultAction() { IsDone = false, Error = "Необходима авторизация."});
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.GetGroups(" + guid + ")");
+                return Ok(new ResultAction() {IsDone = false, Error = e.Message});
+            }
+        }
+
+        [Route("Objects")]
+        public IHttpActionResult GetObjects(string guid)
+        {
+            try
+            {
+                if (HelperCommunication.GetUsersApi.ContainsKey(guid))
+                {
+                    HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
+                    var user = HelperCommunication.GetManager().ListObjects(HelperCommunication.GetUsersApi[guid].Name);
+                    if (user != null)
+                    {
+                        return Ok(new ResultAction() {IsDone = true, Data = user});
+                    }
+                    else
+                    {
+                        return Ok(new ResultAction() { IsDone = false, Error = "Данного пользователя нет на сервере. Возможно надо авторизоваться."});
+                    }
+                }
+                return Ok(new ResultAction() { IsDone = false, Error = "Необходима авторизация."});
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.GetObjects(" + guid + ")");
+                return Ok(new ResultAction() { IsDone = false, Error = e.Message});
+            }
+        }
+
+        [Route("ToArm")]
+        public IHttpActionResult ToArm(string guid, int idObject, bool arm)
+        {
+            try
+            {
+                if (HelperCommunication.GetUsersApi.ContainsKey(guid))
+                {
+                    HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
+                    var user = HelperCommunication.GetManager().ToArm(HelperCommunication.GetUsersApi[guid].Name,idObject, arm);
+                    if (user)
+                    {
+                        return Ok(new ResultAction() { IsDone = true});
+                    }
+                    return Ok(new ResultAction() { IsDone = false, Error = HelperCommunication.GetProtoMscLib().LastError.Message});
+                }
+                return Ok(new ResultAction() { IsDone = false, Error = "Необходима авторизация."});
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.ToArm(" + guid + ", " + idObject + ", "+arm+")");
+                return Ok(new ResultAction() { IsDone = false, Error = e.Message});
+            }
+
+        }
+
+        [Route("Event")]
+        public IHttpActionResult GetEvent(string guid, string request)
+        {
+            try
+            {
+                if (HelperCommunication.GetUsersApi.ContainsKey(guid))
+                {
+                    HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
+                    var user = HelperCommunication.GetManager().GetEvent(HelperCommunication.GetUsersApi[guid].Name, request);
+                    if (user != null)
+                    {
+                        return Ok(new ResultAction() { IsDone = true, Data = user });
+                    }
+                    else
+                    {
+                        return Ok(new ResultAction()
+                            {IsDone = false, Error = "Данного пользователя нет на сервере. Возможно надо авторизоваться."});
+                    }
+                }
+                return Ok(new ResultAction() {IsDone = false, Error = "Необходима авторизация."});
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.GetEvent(" + guid + ", "+request+")");
+                return Ok(new ResultAction() {IsDone = false, Error = e.Message});
+            }
+        }
+
+        [Route("ReadEvent")]
+        public IHttpActionResult GetReadEvent(string guid)
+        {
+            try
+            {
+                if (HelperCommunication.GetUsersApi.ContainsKey(guid))
+                {
+                    return Ok(new ResultAction() { IsDone = true});
+                }
+                return Ok(new ResultAction() { IsDone = false, Error = "Необходима авторизация." });
+
+            }
+            catch (Exception e)
+            {
+                HelperCommunication.GetLogger().Error(e, "PAController.GetReadEvent(" + guid + ")");
+                return Ok(new ResultAction() { IsDone = false, Error = e.Message });
+            }
+        }
+    }
+}
