@@ -163,8 +163,6 @@ class Station
 
     Answer QueryEvents(User user, string where)
     {
-        if (where.Contains(';'))
-            return Answer.Error(ErrRequest, "Условие запроса событий - один оператор, без ';'");
         var ids = new List<long>();
         try
         {
