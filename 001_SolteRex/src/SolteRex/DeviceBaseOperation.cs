@@ -53,6 +53,7 @@ namespace SolteRex
 		RefreshVersion,
 		RefreshZe,
 		RefreshEth,
-		RefreshWiFi
+		RefreshWiFi,
+		NULL
 	}
 }

@@ -13,6 +13,7 @@ namespace SolteRex
 		LiviSearch = 0x01,
 		LiviDelete = 0x02,
 		LiviBind = 0x03,
+		SensorAdd,
 
 	}
 }

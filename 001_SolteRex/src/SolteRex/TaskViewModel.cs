@@ -45,7 +45,7 @@ namespace SolteRex
         {
             get
             {
-                if (_taskType == TaskType.FirmwareLoad)
+                if (_taskType == TaskType.FirmwareUpd)
                 {
                     return (_taskIndex + 1) + ". " + Application.Current.FindResource("writeFirmware");
                 }
@@ -338,7 +338,7 @@ namespace SolteRex
 
             // The path row exists only for firmware jobs; for other types its fields stay null and
             // are never added.
-            if (_taskType == TaskType.FirmwareLoad)
+            if (_taskType == TaskType.FirmwareUpd)
             {
                 Grid gridFirmwareUpd_Path = new Grid();
                 gridFirmwareUpd_Path.ColumnDefinitions.Add(new ColumnDefinition());
@@ -399,7 +399,7 @@ namespace SolteRex
             _taskPropViewModelColl.Add(_listItem_textBoxTaskTimestamp);
             OnPropertyChanged("Common_Timestamp");
 
-            if (_taskType == TaskType.FirmwareLoad)
+            if (_taskType == TaskType.FirmwareUpd)
             {
                 _taskPropViewModelColl.Add(_listItem_gridFirmwareUpd_Path);
                 OnPropertyChanged("Common_TaskParam1");

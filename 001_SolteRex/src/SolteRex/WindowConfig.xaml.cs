@@ -1037,17 +1037,17 @@ namespace SolteRex
                 isAdd = false;
                 if (GListType == 1)
                 {
-                    if (enumtPriModem == EnumTPriModem.USB ||
-                        enumtPriModem == EnumTPriModem.GSM_MODEM ||
-                        enumtPriModem == EnumTPriModem.MODEM ||
-                        enumtPriModem == EnumTPriModem.GSM_MODEM4)
+                    if (enumtPriModem == EnumTPriModem.TPriAUTO ||
+                        enumtPriModem == EnumTPriModem.TPri2G ||
+                        enumtPriModem == EnumTPriModem.TPri3G ||
+                        enumtPriModem == EnumTPriModem.TPri4G)
                         isAdd = true;
                 }
                 else if(GListType == 2)
                 {
-                    if (enumtPriModem == EnumTPriModem.USB ||
-                        enumtPriModem == EnumTPriModem.GSM_MODEM ||
-                        enumtPriModem == EnumTPriModem.GSM_MODEM24_OLD)
+                    if (enumtPriModem == EnumTPriModem.TPriAUTO ||
+                        enumtPriModem == EnumTPriModem.TPri2G ||
+                        enumtPriModem == EnumTPriModem.TPri24G)
                         isAdd = true;
                 }
                 else
@@ -1055,7 +1055,7 @@ namespace SolteRex
                     isAdd = true;
                 }
 
-                if (enumtPriModem != EnumTPriModem._MIN && isAdd == true)
+                if (enumtPriModem != EnumTPriModem.TPriUNKNOWN && isAdd == true)
                 {
                     _comboBoxGPriority.Items.Add(enumtPriModem.ToText());
                 }

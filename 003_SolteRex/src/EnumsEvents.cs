@@ -1,0 +1,108 @@
+namespace SolteRex
+{
+	/// <summary>
+	/// Коды событий журнала прибора, на которые может реагировать выход. JournalIDEventCode,
+	/// EventCode2 и EventCode пишутся в одни и те же списки событий выхода (ushort),
+	/// поэтому нумерация у них общая и не пересекается; 0 оставлен пустому месту списка.
+	/// </summary>
+	public enum JournalIDEventCode
+	{
+		SetGuardStateByLocalButton = 1,
+		SetGuardStateOnByKey,
+		SetGuardStateOffByKey,
+		ShtOn,
+		ShtOff,
+		ShortAlarm,
+		KzAlarm,
+		AlarmZone,
+		AlarmAN2NormalizeTechnologic,
+		Fire1,
+		Fire2,
+		GuardAlarm,
+		AlarmCL,
+		Attention,
+		FireAlarm,
+		Start1,
+		Release1,
+		Fault1,
+		Start2,
+		Release2,
+		Fault2,
+		Discharge1,
+		Discharge2,
+		R0,
+		Pro1,
+		FireOn,
+		StartD,
+		StopD,
+		KZ,
+		Bisy,
+		OBR,
+		Isp0,
+		Fault,
+		Isp1,
+		FaultAN2,
+		FaultAN1,
+		FaultCL,
+		FaultPC,
+		FaultTermo,
+		Overload,
+		FaultPowerSupply,
+		LineEIA3,
+		LineEIA1,
+		DoorStatus,
+		FaultBat,
+		FaultAN3,
+		FaultAN4,
+		DoorStatus2,
+		FaultBat2,
+		FaultSensor1,
+		FaultSensor2,
+		UPR3TechnologyAlarm,
+		UPR3TechnologyAlarmNormalize,
+		CableFaultUPDA,
+		CableFaultUM24PU,
+		P1FaultUM24PU,
+		P2FaultUM24PU,
+		TechnologyUM24PU,
+		TechnologyInvertedUM24PU,
+		RemoteControlConnect,
+		RemoteControlDisconnect,
+		DejDeactivation,
+		DejActivation
+	}
+
+	public enum EventCode2
+	{
+		IndicationPCN_Fire = 64,
+		SilencePCN_Fire,
+		Restore_Tamper,
+		ResetPCN,
+		ResetRemote,
+		Malfunction_FireLine,
+		Malfunction_TamperLine,
+		Malfunction_Key,
+		Malfunction_Tamper,
+		Malfunction_AKB,
+		EndMal_AKB,
+		EndMal_Key,
+		Alarm_Tamper,
+		Alarm_Key,
+		Alarm_TamperLine,
+		Alarm_Fire,
+		Alarm_Zone,
+		Alarm_Anti_Robbery,
+		Alarm_Anti_Robbery24,
+		Alarm_Anti_Robbery24_2,
+		SilenceTamper,
+		SelenceAlarmRobbery,
+		SelenceAlarm_Anti_Robbery24,
+		SelenceAlarm_Anti_Robbery24_2,
+		SelenceAlarm_Anti_Robbery2
+	}
+
+	public enum EventCode
+	{
+		Zone_SiensOff = 89
+	}
+}
