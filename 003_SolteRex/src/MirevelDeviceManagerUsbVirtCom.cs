@@ -242,7 +242,7 @@ namespace SolteRex
             {
                 // When the timeout runs out, the thread is aborted and the state is forced back to
                 // "not running".
-                _thread.Abort(); 
+                // Thread.Abort is not supported on .NET 5+: with _run = 0 the thread ends after its current scan.
                 _event.Reset();
                 _run = -1;
                 trace_ERROR("Истек период ожидания завершения потока " + _thread.Name);

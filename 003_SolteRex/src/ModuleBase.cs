@@ -8,7 +8,12 @@ namespace SolteRex
     public enum ModuleTyp
     {
         DeviceConnectManagerUsbVirtCom,
-        ProtoDrasaren
+        ProtoDrasaren,
+        DeviceConnect,
+        LinkSerial,
+        LinkModem,
+        LinkTcp,
+        LinkHid
     }
 
     /// <summary>

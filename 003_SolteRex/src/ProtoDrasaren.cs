@@ -278,7 +278,7 @@ public class MirevelComApiClient
     {
         _cookie = new CookieContainer();
 
-        WebRequestHandler handler = new WebRequestHandler();
+        HttpClientHandler handler = new HttpClientHandler();
         handler.CookieContainer = _cookie;
         handler.UseCookies = true;
         // Without a certificate the handler keeps its default options and the request is sent
@@ -398,10 +398,7 @@ public class MirevelComApiClient
         // The file name is relative, so it lands in the process's current working directory and is
         // overwritten each time.
         String cookieFile = "stelscom.cookies.dat";
-        FileStream fs = new FileStream(cookieFile, FileMode.Create);
-        BinaryFormatter bf = new BinaryFormatter();
-        bf.Serialize(fs, _cookie);
-        fs.Close();
+        File.WriteAllText(cookieFile, JsonConvert.SerializeObject(_cookie.GetAllCookies()));
 
         return true;
     }

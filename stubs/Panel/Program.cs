@@ -1,0 +1,41 @@
+// Stand-in for an alarm panel (device): listens on 127.0.0.1 for the framed protocol of LinkBase
+// (003_SolteRex/src/LinkBase.cs, as the TCP link carries it) and for the Drasaren (ASCSMOS) HTTP/JSON API
+// that ProtoDrasaren speaks, and answers both from one Panel (type, serial, link password, block bytes).
+// Start: dotnet run --project stubs/Panel -- <type code> <serial> [--port 48030] [--http-port 48031]
+//        [--pass 1234] [--rs485 1:<type code>,2:<type code>]
+using System.Net;
+using System.Net.Sockets;
+
+namespace PanelStandIn;
+
+static class Program
+{
+    static void Main(string[] args)
+    {
+        int port = 48030, httpPort = 48031;
+        string pass = "";
+        var rs485 = new Dictionary<byte, int>();
+        for (int i = 2; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            else if (args[i] == "--http-port") httpPort = int.Parse(args[i + 1]);
+            else if (args[i] == "--pass") pass = args[i + 1];
+            else if (args[i] == "--rs485")
+                foreach (var item in args[i + 1].Split(','))
+                    rs485[byte.Parse(item.Split(':')[0])] = int.Parse(item.Split(':')[1]);
+        }
+        var panel = new Panel(int.Parse(args[0]), uint.Parse(args[1]), pass, rs485);
+
+        var api = new DrasarenApi(panel, httpPort);
+        new Thread(api.Run) { IsBackground = true }.Start();
+
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Start();
+        Console.WriteLine("Panel stand-in listening on 127.0.0.1:" + port + ", Drasaren API on http://127.0.0.1:" + httpPort);
+        while (true)
+        {
+            var connection = new Connection(listener.AcceptTcpClient(), panel);
+            new Thread(connection.Run) { IsBackground = true }.Start();
+        }
+    }
+}
