@@ -9,3 +9,4 @@ namespace SolteRex.MirevelDevice { internal static class NamespaceMark { } }
 namespace SolteRex.MirevelDevice.Params { internal static class NamespaceMark { } }
 namespace SolteRex.Hid.Mirevel { internal static class NamespaceMark { } }
 namespace Controls { internal static class NamespaceMark { } }
+namespace TelroLio { internal static class NamespaceMark { } }

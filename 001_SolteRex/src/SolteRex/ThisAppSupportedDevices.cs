@@ -41,7 +41,7 @@ namespace SolteRex
             
             // Only the exact culture name "ru-RU" gets the full list. Any other name, including a
             // neutral "ru", gets the short list in the else branch.
-            if (TelroLio.App.Language.Name == "ru-RU")
+            if (System.Globalization.CultureInfo.CurrentUICulture.Name == "ru-RU")
             {
                 // This model is offered only if a settings file exists in Program.DirName, named
                 // by the model's description plus ".ini". The same rule applies to AXD_1M, AXD_3SS
