@@ -114,15 +114,17 @@ public class MirevelDeviceConnect : ModuleBase
 	}
 
 	/// <summary>
-	/// Значение настройки канала, если это текст одного из каналов DeviceConnectTyp; иначе канал по умолчанию (USB).
+	/// A channel text that names a channel (the text of a DeviceConnectTyp) comes back as it is;
+	/// any other text, e.g. from an older settings file, gives the USB channel.
 	/// </summary>
 	public static string CheckChannelNamesValid(string name)
 	{
 		foreach (DeviceConnectTyp typ in Enum.GetValues(typeof(DeviceConnectTyp)))
 		{
-			if (typ.ToText() == name) return name;
+			if (typ != DeviceConnectTyp.None && typ.ToText() == name)
+				return name;
 		}
-		return DeviceConnectTyp.COM.ToText();
+		return DeviceConnectTyp.USB.ToText();
 	}
 
 	/// <summary>
