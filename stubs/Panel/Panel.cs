@@ -46,6 +46,8 @@ class Panel
                 // the table has no row for this block type
             }
         }
+        // the link password is the one the password block holds
+        _blocks[(0, Low(DeviceBlockBaseTyp.Pass, false))] = new DeviceBlockPass { Pass = pass }.ToBuffer();
     }
 
     static byte Low(DeviceBlockBaseTyp t, bool isWrite) => (byte)(int)DeviceBlockBaseTable.GetCommandCode(t, isWrite);
