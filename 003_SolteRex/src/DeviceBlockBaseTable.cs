@@ -33,6 +33,23 @@ namespace SolteRex
             // Outputs, partitions, loops, relays, power (commands 0x50-0x7F)
 
             // Radio and RS-485 extensions, network (commands 0x80-0xAF)
+            { DeviceBlockBaseTyp.Dvn, new Row(1024, 0x80, 0x81, "Радиорасширитель") },
+            { DeviceBlockBaseTyp.Dvn2, new Row(1024, 0x82, 0x83, "Радиорасширитель 2") },
+            { DeviceBlockBaseTyp.Dvn3, new Row(1024, 0x84, 0x85, "Радиорасширитель 3") },
+            { DeviceBlockBaseTyp.Dvn4, new Row(1024, 0x86, 0x87, "Радиорасширитель 4") },
+            { DeviceBlockBaseTyp.DvnZe, new Row(1024, 0x88, 0x89, "Расширители зон Ze") },
+            { DeviceBlockBaseTyp.DvnEx, new Row(DeviceBlockDvnEx.TOTAL_SIZE, 0x8A, 0x8B, "Радиорасширитель, доп. параметры") },
+            { DeviceBlockBaseTyp.Eth, new Row(64, 0x8C, 0x8D, "Канал Ethernet") },
+            { DeviceBlockBaseTyp.Eth2, new Row(64, 0x8E, 0x8F, "Канал Ethernet 2") },
+            { DeviceBlockBaseTyp.Wifi, new Row(128, 0x90, 0x91, "Wi-Fi") },
+            { DeviceBlockBaseTyp.Tranzit, new Row(32, 0x92, 0x93, "Транзитный сервер") },
+            { DeviceBlockBaseTyp.Telecom, new Row(64, 0x94, 0x95, "Голосовой модуль") },
+            { DeviceBlockBaseTyp.Egts, new Row(256, 0x96, 0x97, "Протокол ЕГТС") },
+            { DeviceBlockBaseTyp.SibTrack, new Row(256, 0x98, 0x99, "Трекер") },
+            { DeviceBlockBaseTyp.SibTrack2, new Row(256, 0x9A, 0x9B, "Трекер 2") },
+            { DeviceBlockBaseTyp.Telem, new Row(256, 0x9C, 0x9D, "Телеметрия") },
+            { DeviceBlockBaseTyp.TelemEx, new Row(512, 0x9E, 0x9F, "Телеметрия, расширенная") },
+            { DeviceBlockBaseTyp.TelemEasy, new Row(512, 0xA0, 0xA1, "Телеметрия Easy") },
 
         };
 

@@ -1066,7 +1066,7 @@ namespace SolteRex
 		/// Получение списка индексов радиосенсоров
 		/// </summary>
 		/// <returns></returns>
-		public List<int> GetRadioSensorsList()
+		public List<int> GetRadioSensorsList(bool isIncludeHidden = false)
         {
 			List<int> list = new List<int>();
 
@@ -1085,7 +1085,7 @@ namespace SolteRex
 			{
 				for (int i = 0; i < count; i++)
 					if (Livi.Sensors[i].LTyp != 0)
-						if (!Livi.Sensors[i].LiviIsKeyFob || Livi.Sensors[i].LNumCh == 0)
+						if (isIncludeHidden || !Livi.Sensors[i].LiviIsKeyFob || Livi.Sensors[i].LNumCh == 0)
 							list.Add(i);
 
 			}
