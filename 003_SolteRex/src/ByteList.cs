@@ -101,6 +101,7 @@ namespace SolteRex
 
         public byte[] GetBuffer(int size)
         {
+            if (size == 0) size = _list.Count - _pos;   // 0 - все оставшиеся байты (хвост блока: подблок DVN, RubezhEx)
             var b = _list.GetRange(_pos, size).ToArray();
             _pos += size;
             return b;
