@@ -67,6 +67,9 @@ namespace SolteRex
     [XmlInclude(typeof(DeviceBlockDallas))]
     [XmlInclude(typeof(DeviceBlockTelem))]
     [XmlInclude(typeof(DeviceBlockTelemEx))]
+    [XmlInclude(typeof(DeviceBlockDvnEx))]
+    [XmlInclude(typeof(DeviceBlockShlsRemote))]
+    [XmlInclude(typeof(DeviceBlockTelemEasy))]
     public abstract class DeviceBlockBase : ModuleNotifyBase, IMarshalBuffer
     {
         // Size, read command, write command and description all come from DeviceBlockBaseTable
@@ -85,6 +88,7 @@ namespace SolteRex
         private byte _verLit;
         private byte _verHwRev;
         private byte _verSwRev;
+        private byte _verProcRev;
         private bool _isSupportedByFirmware;
         private byte[] _dataBuffer;
         private bool _isDirty;
@@ -176,6 +180,12 @@ namespace SolteRex
             set { _verSwRev = value; }
         }
 
+        public byte VerProcRev
+        {
+            get { return _verProcRev; }
+            set { _verProcRev = value; }
+        }
+
         public bool IsSupportedByFirmware
         {
             get { return _isSupportedByFirmware; }
@@ -228,7 +238,7 @@ namespace SolteRex
         // An all-zero hi.lo.lit triple is treated as "version not reported" and leaves the stored
         // version untouched, including both revisions; the hook still runs so subclasses can
         // re-evaluate support.
-        public void SetVerDevice(byte hi, byte lo, byte lit, byte hwRev, byte swRev)
+        public void SetVerDevice(byte hi, byte lo, byte lit, byte hwRev, byte swRev, byte procRev)
         {
             if (hi != 0 || lo != 0 || lit != 0)
             {
@@ -237,6 +247,7 @@ namespace SolteRex
                 VerLit = lit;
                 VerHwRev = hwRev;
                 VerSwRev = swRev;
+                VerProcRev = procRev;
             }
             OnSetVerDevice();
         }

@@ -29,6 +29,24 @@ namespace SolteRex
         private static readonly Dictionary<DeviceBlockBaseTyp, Row> _rows = new Dictionary<DeviceBlockBaseTyp, Row>
         {
             // Identity, keys, users, strings, channels (commands 0x20-0x4F)
+            { DeviceBlockBaseTyp.Version, new Row(16, 0x20, 0x21, "Версия ПО") },
+            { DeviceBlockBaseTyp.Sn, new Row(16, 0x22, 0x23, "Серийный номер") },
+            { DeviceBlockBaseTyp.Pass, new Row(32, 0x24, 0x25, "Пароль связи") },
+            { DeviceBlockBaseTyp.PassMars, new Row(32, 0x26, 0x27, "Пароль связи Марс") },
+            { DeviceBlockBaseTyp.Strings, new Row(592, 0x28, 0x29, "Строки") },
+            { DeviceBlockBaseTyp.Users, new Row(272, 0x2A, 0x2B, "Пользователи") },
+            { DeviceBlockBaseTyp.Keys2, new Row(552, 0x2E, 0x2F, "Ключи 33-100") },
+            { DeviceBlockBaseTyp.KeysMars, new Row(264, 0x30, 0x31, "Ключи Марс") },
+            { DeviceBlockBaseTyp.TranscodKeys, new Row(64, 0x32, 0x33, "Перекодировка ключей") },
+            { DeviceBlockBaseTyp.Rs485, new Row(168, 0x36, 0x37, "Устройства RS-485") },
+            { DeviceBlockBaseTyp.Log, new Row(80, 0x38, 0x39, "Сервисный журнал") },
+            { DeviceBlockBaseTyp.Softwdt, new Row(16, 0x3A, 0x3B, "Сторожевой таймер") },
+            { DeviceBlockBaseTyp.Calibr, new Row(32, 0x3C, 0x3D, "Калибровка") },
+            { DeviceBlockBaseTyp.Sms, new Row(48, 0x40, 0x41, "Канал SMS") },
+            { DeviceBlockBaseTyp.Voice, new Row(80, 0x42, 0x43, "Голосовой канал") },
+            { DeviceBlockBaseTyp.Mi, new Row(288, 0x44, 0x45, "Канал TCP/IP 1") },
+            { DeviceBlockBaseTyp.Mi2, new Row(288, 0x46, 0x47, "Канал TCP/IP 2") },
+            { DeviceBlockBaseTyp.MiMars, new Row(64, 0x48, 0x49, "Канал Марс") },
 
             // Outputs, partitions, loops, relays, power (commands 0x50-0x7F)
 

@@ -488,6 +488,25 @@ namespace SolteRex
 			set { SetBlock(value); }
 		}
 		//-----------------------------------------------------------------
+		[XmlIgnore]
+		public DeviceBlockDvnEx BlockDvnEx
+		{
+			get { return (DeviceBlockDvnEx)GetBlock(DeviceBlockBaseTyp.DvnEx); }
+			set { SetBlock(value); }
+		}
+		[XmlIgnore]
+		public DeviceBlockShlsRemote BlockShlsRemote
+		{
+			get { return (DeviceBlockShlsRemote)GetBlock(DeviceBlockBaseTyp.ShlsRemote); }
+			set { SetBlock(value); }
+		}
+		[XmlIgnore]
+		public DeviceBlockTelemEasy BlockTelemEasy
+		{
+			get { return (DeviceBlockTelemEasy)GetBlock(DeviceBlockBaseTyp.TelemEasy); }
+			set { SetBlock(value); }
+		}
+		//-----------------------------------------------------------------
 
 		public MirevelDeviceTyp Typ
 		{
@@ -813,6 +832,15 @@ namespace SolteRex
 					break;
 				case DeviceBlockBaseTyp.TelemEx:
 					blockCreate = new DeviceBlockTelemEx();
+					break;
+				case DeviceBlockBaseTyp.DvnEx:
+					blockCreate = new DeviceBlockDvnEx();
+					break;
+				case DeviceBlockBaseTyp.ShlsRemote:
+					blockCreate = new DeviceBlockShlsRemote();
+					break;
+				case DeviceBlockBaseTyp.TelemEasy:
+					blockCreate = new DeviceBlockTelemEasy();
 					break;
 
 
