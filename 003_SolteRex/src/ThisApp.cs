@@ -88,7 +88,7 @@ namespace SolteRex
         {
             // The folder is a fixed subfolder of the application directory. Every template lives
             // there as a separate XML file.
-            string extDirPath = SLibX.DirName + "\\" + XML_DIR_NAME;
+            string extDirPath = Path.Combine(SLibX.DirName, XML_DIR_NAME);
             return (extDirPath);
         }
 
@@ -97,7 +97,7 @@ namespace SolteRex
             string extDirPath = GetOutput2FileDir();
             // The file name is the tactic name itself. Two templates with the same name share one
             // file, and saving one overwrites the other.
-            string fullFilePath = extDirPath + "\\" + configName + ".xml";
+            string fullFilePath = Path.Combine(extDirPath, configName + ".xml");
             return (fullFilePath);
         }
 
