@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using System.Linq;
+using SolteRex;
+using Xunit;
+
+namespace SolteRex.Tests
+{
+    /// <summary>
+    /// A device configuration as MirevelDeviceModel builds it (new MirevelDeviceConfig(typ), from
+    /// MirevelDeviceModelConst.GetBaseBlocks): its blocks as device bytes and as an XML file.
+    /// </summary>
+    public class DeviceConfigTests
+    {
+        // The blocks that go on the wire at the length OnRead gives rather than the table size.
+        private static readonly DeviceBlockBaseTyp[] FreeLength =
+        {
+            DeviceBlockBaseTyp.Rs485, DeviceBlockBaseTyp.ShlsMars, DeviceBlockBaseTyp.OutputsMars,
+            DeviceBlockBaseTyp.RcdMars, DeviceBlockBaseTyp.Outputs2, DeviceBlockBaseTyp.Outputs2Remote,
+        };
+
+        private static MirevelDeviceTyp[] AllConfiguredTypes()
+        {
+            var alone = MirevelDeviceModelConst.GetAloneDevices();
+            var childs = alone.SelectMany(t => MirevelDeviceModelConst.GetChildsRs485(t) ?? new System.Collections.Generic.List<MirevelDeviceTyp>());
+            return alone.Concat(childs).Distinct().ToArray();
+        }
+
+        private static DeviceBlockBase Block(MirevelDeviceConfig config, DeviceBlockBaseTyp typ)
+        {
+            return config.Blocks.First(b => b.Typ == typ);
+        }
+
+        [Fact]
+        public void EveryBlockOfEveryDeviceGoesToBytesAndBack()
+        {
+            foreach (MirevelDeviceTyp typ in AllConfiguredTypes())
+            {
+                var config = new MirevelDeviceConfig(typ);
+                var copy = new MirevelDeviceConfig(typ);
+                Assert.Equal(MirevelDeviceModelConst.GetBaseBlocks(typ).Count, config.Blocks.Count);
+
+                foreach (DeviceBlockBase block in config.Blocks)
+                {
+                    byte[] bytes = block.ToBuffer();
+                    if (!FreeLength.Contains(block.Typ))
+                        Assert.True(bytes.Length == block.Size, typ + " " + block.Typ + ": " + bytes.Length + " bytes, table " + block.Size);
+
+                    DeviceBlockBase other = Block(copy, block.Typ);
+                    other.FromBuffer(bytes);
+                    Assert.True(bytes.SequenceEqual(other.ToBuffer()), typ + " " + block.Typ + " differs after FromBuffer");
+                }
+            }
+        }
+
+        [Fact]
+        public void FactoryDefaultsReachTheBytes()
+        {
+            var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
+
+            // Voice: call time 300 s at offset 2; Mi: protocol V110 at offset 2, test period 600 s.
+            Assert.Equal(300, BitConverter.ToUInt16(config.BlockVoice.ToBuffer(), 2));
+            Assert.Equal((byte)MirevelProto.V110, config.BlockMi.ToBuffer()[2]);
+            Assert.Equal(600, BitConverter.ToUInt16(config.BlockMi.ToBuffer(), 4));
+            // The version block carries the device type it was made for.
+            Assert.Equal((ushort)MirevelDeviceTyp.STEMAX_MX840, BitConverter.ToUInt16(config.BlockVersion.ToBuffer(), 8));
+            Assert.All(config.BlockKeys2.ToBuffer().Skip(8), b => Assert.Equal(0, b));
+        }
+
+        [Fact]
+        public void ChangedFieldsSurviveTheDevice()
+        {
+            var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
+            config.BlockUsers.Users[2].Phone = "+79001234567";
+            config.BlockUsers.Users[2].MaskFlags = 5;
+            config.BlockStrings.Users[2] = "Иванов";
+            config.BlockMi.Points[1].Ip.Text = "127.0.0.1";
+            config.BlockMi.Points[1].Port = 5000;
+            config.BlockMi.Points[1].Delta = 3;
+            config.BlockMi2.Isp[0].Apn = "internet";
+            config.BlockSn.DeviceSerial = 1234;
+            config.BlockLog.Mods[(byte)MirevelBlock.Modem] = MirevelDeviceLogLevel.Debug;
+            config.BlockRs485.Devices[1].Code = MirevelDeviceTyp.MirevelKeypad;
+
+            var read = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
+            foreach (DeviceBlockBase block in config.Blocks)
+                Block(read, block.Typ).FromBuffer(block.ToBuffer());
+
+            Assert.Equal("+79001234567", read.BlockUsers.Users[2].Phone);
+            Assert.Equal(5, read.BlockUsers.Users[2].MaskFlags);
+            Assert.Equal("Иванов", read.BlockStrings.Users[2]);
+            Assert.Equal("127.0.0.1", read.BlockMi.Points[1].Ip.Text);
+            Assert.Equal(5000, read.BlockMi.Points[1].Port);
+            Assert.Equal(3, read.BlockMi.Points[1].Delta);
+            Assert.Equal("internet", read.BlockMi2.Isp[0].Apn);
+            Assert.Equal(1234u, read.BlockSn.DeviceSerial);
+            Assert.Equal(MirevelDeviceLogLevel.Debug, read.BlockLog.Mods[(byte)MirevelBlock.Modem]);
+            Assert.Equal(MirevelDeviceTyp.MirevelKeypad, read.BlockRs485.Devices[1].Code);
+            // A configuration this program wrote carries its mark.
+            Assert.True(read.BlockStrings.ConfiguratorTypeIsOk());
+        }
+
+        [Fact]
+        public void WronglySizedBufferIsIgnored()
+        {
+            var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
+            config.BlockUsers.Users[0].Phone = "112";
+            byte[] foreign = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840).BlockUsers.ToBuffer();
+
+            config.BlockUsers.FromBuffer(foreign.Take(foreign.Length - 1).ToArray());
+            config.BlockUsers.FromBuffer(null);
+            Assert.Equal("112", config.BlockUsers.Users[0].Phone);
+
+            // A short answer to the version read is taken; what it lacks reads as zero.
+            config.BlockVersion.FromBuffer(new byte[] { 1, 9, 3, 0, 0, 0, 1 });
+            Assert.Equal("1.9.3.0", config.BlockVersion.ToString());
+            Assert.Equal(1, config.BlockVersion.ProcRev);
+            Assert.Equal(MirevelDeviceTyp.Undefined, config.BlockVersion.DeviceTyp);
+            // A short RS-485 table fills the entries it holds and clears the rest.
+            config.BlockRs485.Devices[5].Adr = 7;
+            config.BlockRs485.FromBuffer(new byte[8 + 5] { 0, 0, 0, 0, 0, 0, 0, 0, 3, 1, 1, 0, 0 });
+            Assert.Equal(3, config.BlockRs485.Devices[0].Adr);
+            Assert.Equal(0, config.BlockRs485.Devices[5].Adr);
+        }
+
+        [Fact]
+        public void ConfigurationSavesToXmlAndLoadsWithEveryBlock()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "solterex-config-" + Guid.NewGuid() + ".xml");
+            try
+            {
+                var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
+                config.BlockUsers.Users[3].Pass = "4321";
+                config.BlockVoice.Points[1].Phones[0] = "+78120000000";
+                config.BlockVersion.Serial = 777;
+                Assert.True(Xmler.SaveSerialize(file, config));
+
+                var loaded = (MirevelDeviceConfig)Xmler.LoadSerialize(file, typeof(MirevelDeviceConfig));
+                Assert.Equal(config.Blocks.Select(b => b.Typ), loaded.Blocks.Select(b => b.Typ));
+                foreach (DeviceBlockBase block in config.Blocks)
+                    Assert.True(block.ToBuffer().SequenceEqual(Block(loaded, block.Typ).ToBuffer()), block.Typ + " differs after XML");
+                Assert.Equal("4321", loaded.BlockUsers.Users[3].Pass);
+                Assert.Equal(777u, loaded.BlockVersion.Serial);
+
+                // A block the file lacks is added back with factory values.
+                loaded.Blocks.Remove(loaded.BlockSms);
+                loaded.CheckBlocksAfterDeserialize();
+                Assert.NotNull(loaded.BlockSms);
+                Assert.Equal(config.BlockSms.ToBuffer(), loaded.BlockSms.ToBuffer());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
