@@ -325,6 +325,7 @@ namespace SolteRex
                 _typ != DeviceBlockBaseTyp.SibCalib_0_0 &&
                 _typ != DeviceBlockBaseTyp.Outputs2 && 
                 _typ != DeviceBlockBaseTyp.Outputs2Remote &&
+                _typ != DeviceBlockBaseTyp.ShlsRemote &&
                 _dataBuffer.Length < Size)
             {
                 // For example, Size 200 and a 190-byte buffer give d = 10, growing the buffer by
@@ -363,6 +364,9 @@ namespace SolteRex
                 usedSize = Size;
 
             if (_typ == DeviceBlockBaseTyp.Outputs2Remote )
+                usedSize = Size;
+
+            if (_typ == DeviceBlockBaseTyp.ShlsRemote)
                 usedSize = Size;
 
             if (_typ == DeviceBlockBaseTyp.Version )

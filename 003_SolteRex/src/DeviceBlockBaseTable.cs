@@ -50,6 +50,10 @@ namespace SolteRex
             { DeviceBlockBaseTyp.Mi, new Row(288, 0x44, 0x45, "Канал TCP/IP 1") },
             { DeviceBlockBaseTyp.Mi2, new Row(288, 0x46, 0x47, "Канал TCP/IP 2") },
             { DeviceBlockBaseTyp.MiMars, new Row(64, 0x48, 0x49, "Канал Марс") },
+            { DeviceBlockBaseTyp.Dns, new Row(816, 0x4A, 0x4B, "DNS-имена серверов") },
+            { DeviceBlockBaseTyp.Dns2, new Row(816, 0x4C, 0x4D, "DNS-имена серверов 2") },
+            // The 8-bit table travels as 256 bytes, the 16-bit one as 1024.
+            { DeviceBlockBaseTyp.ShlsRemote, new Row(1024, 0x4E, 0x4F, "Индексы дистанционных шлейфов") },
 
             // Outputs, partitions, loops, relays, power (commands 0x50-0x7F)
 

@@ -5,26 +5,6 @@ using System.Linq;
 namespace SolteRex
 {
     /// <summary>
-    /// Журнал устройства: имя, как его называет прибор, и банк, из которого он читается.
-    /// </summary>
-    public class MirevelDeviceModelConstJournal
-    {
-        public string Name { get; set; }
-        public byte Bank { get; set; }
-
-        public MirevelDeviceModelConstJournal()
-        {
-            Name = "";
-        }
-
-        public MirevelDeviceModelConstJournal(string name, byte bank)
-        {
-            Name = name;
-            Bank = bank;
-        }
-    }
-
-    /// <summary>
     /// Постоянные свойства типов устройств: блоки конфигурации, число шлейфов, выходов, ключей,
     /// каналы связи, журналы, слоты и подчиненные устройства RS-485. Types are grouped into
     /// families; a type in no family is a plain device holding only its version block.
