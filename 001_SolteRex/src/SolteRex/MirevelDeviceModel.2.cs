@@ -416,7 +416,7 @@ namespace SolteRex
 
             if (idx < 8)
             {
-                cbOutput outn;
+                DeviceBlockPartiteOutput outn;
                 outn = Config.BlockPartite.Outputs[idx];
 
 
@@ -432,7 +432,7 @@ namespace SolteRex
             {
                 if (Config.BlockPartite3 != null && Config.BlockPartite3.IsSupportedByFirmware)
                 {
-                    cbOutput outn;
+                    DeviceBlockPartiteOutput outn;
                     outn = Config.BlockPartite3.Outputs[idx - 8];
 
                     if (outn.MaskRazdel != mask)
