@@ -32,7 +32,7 @@ namespace SolteRex
 
             // Outputs, partitions, loops, relays, power (commands 0x50-0x7F)
             { DeviceBlockBaseTyp.Rcd, new Row(29, 0x50, 0x51, "Параметры ДУ") },
-            { DeviceBlockBaseTyp.Shls, new Row(85, 0x52, 0x53, "Шлейфы") },
+            { DeviceBlockBaseTyp.Shls, new Row(45, 0x52, 0x53, "Шлейфы") },
             { DeviceBlockBaseTyp.Sti, new Row(17, 0x54, 0x55, "СПИ") },
             { DeviceBlockBaseTyp.Schedules, new Row(64, 0x56, 0x57, "Расписания") },
             { DeviceBlockBaseTyp.Power, new Row(8, 0x58, 0x59, "Питание") },
@@ -46,7 +46,7 @@ namespace SolteRex
             { DeviceBlockBaseTyp.Kts, new Row(16, 0x68, 0x69, "КТС") },
             // The Mars outputs, RCD and loops and both Outputs2 blocks travel at their own
             // length; their sizes are the largest they take.
-            { DeviceBlockBaseTyp.ShlsMars, new Row(85, 0x6A, 0x6B, "Шлейфы Марс") },
+            { DeviceBlockBaseTyp.ShlsMars, new Row(45, 0x6A, 0x6B, "Шлейфы Марс") },
             { DeviceBlockBaseTyp.RelaysPanel, new Row(3, 0x6C, 0x6D, "Реле прибора") },
             { DeviceBlockBaseTyp.TamperMars, new Row(2, 0x6E, 0x6F, "Тампер Марс") },
             { DeviceBlockBaseTyp.OutputsMars, new Row(449, 0x70, 0x71, "Выходы Марс") },

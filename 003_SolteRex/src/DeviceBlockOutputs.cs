@@ -13,9 +13,10 @@ namespace SolteRex
     public class DeviceBlockOutputs : DeviceBlockBase
     {
         /// <summary>
-        /// The block has a fixed size, so it holds as many outputs as the device with the most
-        /// outputs of its own needs (MirevelDeviceModelConst.GetOutputsCount; the partition block
-        /// keeps 8 own outputs too); a device with fewer leaves the rest at factory values.
+        /// The block has a fixed size, so it holds as many outputs of its own as a device can
+        /// have: 8, the own outputs the partition block keeps masks for (MirevelDeviceModelConst
+        /// .GetOutputsCount gives at most 4 today). A device with fewer leaves the rest at
+        /// factory values.
         /// </summary>
         public const int OUTPUTS_COUNT = 8;
 

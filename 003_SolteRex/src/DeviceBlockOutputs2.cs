@@ -16,8 +16,8 @@ namespace SolteRex
     {
         private const int RESERVED_SIZE = 31;
         /// <summary>
-        /// As many outputs as the device with the most outputs of its own needs; a device sends
-        /// and takes only its own count.
+        /// As many outputs of its own as a device can have (8, as DeviceBlockOutputs); a device
+        /// sends and takes only its own count (MirevelDeviceModelConst.GetOutputsCount).
         /// </summary>
         public const int OUTPUTS_COUNT = 8;
 

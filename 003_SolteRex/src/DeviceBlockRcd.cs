@@ -124,7 +124,7 @@ namespace SolteRex
         protected override void OnFactory()
         {
             Ident = IdentTyp.ID;
-            Slot = (MirevelSlot)0xFF;
+            Slot = MirevelSlot.None;
             TryCount = 3;
             TimeOn = 0;
             FirstShl = 0;

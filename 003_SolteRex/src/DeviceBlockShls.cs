@@ -8,16 +8,17 @@ namespace SolteRex
     /// Шлейфы прибора.
     /// Layout: version byte, start index of the device's loops in the system numbering, entry
     /// delay (16 bits, little-endian), fire pending flag, then SHLS_COUNT loop records of
-    /// DeviceBlockShl.TOTAL_SIZE bytes: 5 + 16 * 5 = 85 bytes.
+    /// DeviceBlockShl.TOTAL_SIZE bytes: 5 + 8 * 5 = 45 bytes.
     /// </summary>
     public class DeviceBlockShls : DeviceBlockBase
     {
         /// <summary>
         /// The block has a fixed size, so it holds as many loops as the device with the most
-        /// loops of its own needs (MirevelDeviceModelConst.GetShlsCount); a device with fewer
-        /// loops leaves the rest at factory values.
+        /// loops of its own needs: 8 (MirevelDeviceModelConst.GetShlsCount; the remote loop
+        /// table also maps 8 own loops to themselves by default). A device with fewer loops
+        /// leaves the rest at factory values.
         /// </summary>
-        public const int SHLS_COUNT = 16;
+        public const int SHLS_COUNT = 8;
 
         private byte _index;
         private UInt16 _timeEntry;
@@ -128,7 +129,7 @@ namespace SolteRex
     /// <summary>
     /// Шлейфы приборов "Марс": the DeviceBlockShls layout, but sent at the device's own length,
     /// 5 + 5 bytes per loop of MirevelDeviceModelConst.GetShlsCount(TypDevice) (at most
-    /// SHLS_COUNT loops, 85 bytes).
+    /// SHLS_COUNT loops, 45 bytes).
     /// </summary>
     public class DeviceBlockShlsMars : DeviceBlockShls
     {
