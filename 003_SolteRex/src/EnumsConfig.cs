@@ -617,6 +617,6 @@ namespace SolteRex
 	/// </summary>
 	public enum WOrtUpr
 	{
-		ORT
+		ORT = 1	// номер канала настроек кнопок брелока; канал 0 - сам брелок
 	}
 }
