@@ -8,7 +8,7 @@ namespace SolteRex
     /// </summary>
     public static class SLibX
     {
-        public static string DirName => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        public static string DirName { get; set; } = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
     }
 
     /// <summary>

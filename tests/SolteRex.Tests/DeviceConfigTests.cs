@@ -12,6 +12,14 @@ namespace SolteRex.Tests
     /// </summary>
     public class DeviceConfigTests
     {
+        // Output blocks build their tactic lists from the templates in the program folder, so the
+        // folder points at a fresh temporary one before any configuration is made.
+        static DeviceConfigTests()
+        {
+            SLibX.DirName = Path.Combine(Path.GetTempPath(), "solterex-tests-" + Guid.NewGuid());
+            Directory.CreateDirectory(SLibX.DirName);
+        }
+
         // The blocks that go on the wire at the length OnRead gives rather than the table size.
         private static readonly DeviceBlockBaseTyp[] FreeLength =
         {
@@ -152,6 +160,48 @@ namespace SolteRex.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void OutputTemplatesSaveLoadAndAreFoundByContent()
+        {
+            var templates = ThisAppOutUserTactics.BlockOutput2Coll;
+            string dir = Path.Combine(SLibX.DirName, "out");
+            // The built-in templates lead the list and are written to the program folder.
+            Assert.Equal(new[] { "Не настроена", "Технологическая", OutputTactic.Siren.ToText(), "Неисправность",
+                "Пожар ПЦН", "Неисправность ПЦН", "Тревога" }, templates.Take(7).Select(t => t.TacticName));
+            Assert.True(File.Exists(Path.Combine(dir, "Тревога.xml")));
+
+            var night = new DeviceBlockOutput2();
+            night.Factory();
+            night.ApplyTactic(OutputTactic.UserReaction);
+            night.EvActivation[0] = (ushort)EventCode2.Alarm_Fire;
+            night.EvDeactivationAlways[0] = (ushort)EventCode2.ResetPCN;
+            night.TacticName = "Ночной режим";
+            ThisAppOutUserTactics.Output2ConfigSave(night);
+            Assert.True(File.Exists(Path.Combine(dir, "Ночной режим.xml")));
+
+            // A name not built in is taken from its file.
+            ThisAppOutUserTactics.LoadOutUserTacticCreateIfNotExist("Ночной режим");
+            DeviceBlockOutput2 loaded = templates.Last();
+            Assert.NotSame(night, loaded);
+            Assert.Equal(night.EvActivation, loaded.EvActivation);
+
+            // Found by content, whichever slots the events sit in.
+            var output = new DeviceBlockOutput2();
+            output.Factory();
+            output.ApplyTactic(OutputTactic.UserReaction);
+            output.EvActivation[3] = (ushort)EventCode2.Alarm_Fire;
+            output.EvDeactivationAlways[5] = (ushort)EventCode2.ResetPCN;
+            Assert.Equal("Ночной режим", ThisAppOutUserTactics.GetTemplateNameBySettings(MirevelDeviceTyp.STEMAX_MX840, output));
+            output.ApplyTactic(OutputTactic.Siren);
+            Assert.Equal(OutputTactic.UserReaction.ToText(), ThisAppOutUserTactics.GetTemplateNameBySettings(MirevelDeviceTyp.STEMAX_MX840, output));
+            output.Tactic = OutputTactic.UserReaction;
+            Assert.Equal(OutputTactic.Siren.ToText(), ThisAppOutUserTactics.GetTemplateNameBySettings(MirevelDeviceTyp.STEMAX_MX840, output));
+
+            ThisAppOutUserTactics.Output2ConfigDelete(loaded);
+            Assert.DoesNotContain(loaded, templates);
+            Assert.False(File.Exists(Path.Combine(dir, "Ночной режим.xml")));
         }
     }
 }
