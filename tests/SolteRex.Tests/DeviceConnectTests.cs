@@ -12,7 +12,7 @@ namespace SolteRex.Tests;
 /// </summary>
 public sealed class PanelFixture : IDisposable
 {
-    public const MirevelDeviceTyp Typ = MirevelDeviceTyp.Mirag_A4_04;
+    public const MirevelDeviceTyp Typ = MirevelDeviceTyp.STEMAX_MX840;
     public const MirevelDeviceTyp KeypadTyp = MirevelDeviceTyp.RemoteControlZone;
     public const uint Serial = 4004;
     public const string Pass = "1234";
