@@ -132,7 +132,7 @@ namespace SolteRex
             bl.AddByte32(WorkTime, Endianess.Little);
             bl.AddByte32(WorkTimeOn1, Endianess.Little);
             bl.AddByte32(WorkTimeOff1, Endianess.Little);
-            bl.AddString(Name ?? "", NAME_SIZE);
+            bl.AddString(Name, NAME_SIZE);
 
             return bl.Buffer;
         }

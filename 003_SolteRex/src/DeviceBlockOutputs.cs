@@ -101,6 +101,10 @@ namespace SolteRex
         //-----------------------------------------------------------------------------------
         protected override bool OnWrite(byte[] buffer)
         {
+            // An empty answer is not this layout; nothing is taken.
+            if (buffer.Length < 1)
+                return false;
+
             ByteList bl = new ByteList(buffer);
 
             Version = bl.GetByte8();

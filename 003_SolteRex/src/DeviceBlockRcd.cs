@@ -152,7 +152,7 @@ namespace SolteRex
             bl.AddByte8(FlagRS485);
             bl.AddByte8(IdentInvert);
             bl.AddByte8(RazTm);
-            bl.AddString(ServiceCode ?? "", SERVICE_CODE_SIZE);
+            bl.AddString(ServiceCode, SERVICE_CODE_SIZE);
             bl.AddBufferLimited(TokenSecret.Buffer, 8);
 
             return bl.Buffer;
@@ -288,7 +288,7 @@ namespace SolteRex
             bl.AddByte8(FlagRS485);
             bl.AddByte8(IdentInvert);
             if (IsServiceCodeSupported)
-                bl.AddString(ServiceCode ?? "", DeviceBlockRcd.SERVICE_CODE_SIZE);
+                bl.AddString(ServiceCode, DeviceBlockRcd.SERVICE_CODE_SIZE);
 
             return bl.Buffer;
         }

@@ -108,6 +108,10 @@ namespace SolteRex
         //-----------------------------------------------------------------------------------
         protected override bool OnWrite(byte[] buffer)
         {
+            // Shorter than the header is not this layout; nothing is taken.
+            if (buffer.Length < 5)
+                return false;
+
             ByteList bl = new ByteList(buffer);
 
             Version = bl.GetByte8();

@@ -42,8 +42,7 @@ namespace SolteRex
         {
             ByteList bl = new ByteList();
 
-            // XML deserialization can leave a null; it is sent as an empty PIN.
-            bl.AddString(Pin ?? "", PIN_SIZE);
+            bl.AddString(Pin, PIN_SIZE);
 
             return bl.Buffer;
         }
