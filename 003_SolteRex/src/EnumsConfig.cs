@@ -576,11 +576,43 @@ namespace SolteRex
 	public enum MirevelDiagBlockTyp
 	{
 		DiagEth,
-		DiagWiFi
+		DiagWiFi,
+		Rielta,
+		Rielta2,
+		Rielta3,
+		Rielta4,
+		Rielta5_Ze,
+		Tamper,
+		Touch,
+		Modem1,
+		Modem2,
+		Balance,
+		Rcd,
+		Shls,
+		Outputs,
+		Power,
+		Temp,
+		ExDs18,
+		TelemEx
 	}
 
+	/// <summary>
+	/// Состояние шлейфа или радиодатчика, как его передает прибор в диагностике (байт).
+	/// </summary>
 	public enum DiagShlState
 	{
+		[EnumText("Нет данных")]
+		Unknown,
+		[EnumText("Норма")]
+		Norm,
+		[EnumText("Тревога")]
+		Alarm,
+		[EnumText("Обрыв")]
+		Break,
+		[EnumText("Короткое замыкание")]
+		Short,
+		[EnumText("Неисправность")]
+		Fault
 	}
 
 	public enum WialonVisibility

@@ -8,7 +8,7 @@ namespace SolteRex
 /// Подключение к прибору через один из каналов (COM-порт, USB HID, GPRS модем, TCP, ASCSMOS):
 /// вход по паролю связи, проверка типа и серийного номера по блоку версии, чтение и запись блоков конфигурации.
 /// </summary>
-public class MirevelDeviceConnect : ModuleBase
+public partial class MirevelDeviceConnect : ModuleBase
 {
 	/// <summary>
 	/// Версия подключенного прибора: тип, серийный номер и строка для журнала.
