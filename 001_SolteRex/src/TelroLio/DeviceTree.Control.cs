@@ -497,9 +497,9 @@ namespace TelroLio
                         else if (Program.Config.ConnectTypStr == Attributes.ToText(DeviceConnectTyp.TypeDrasaren))
                         {
                             List<string> lstSern = new List<string>();
-                            foreach (TreeViewItemEx item in PART_treeView.Items)
+                            foreach (TreeViewItemEx treeItem in PART_treeView.Items)
                             {
-                                DeviceTreeItem tiPropt = item.Tag as DeviceTreeItem;
+                                DeviceTreeItem tiPropt = treeItem.Tag as DeviceTreeItem;
                                 lstSern.Add(tiPropt.Model.Serial.ToString());
                             }
 
@@ -546,9 +546,9 @@ namespace TelroLio
                                 break;
                             }
 
-                            foreach (TreeViewItemEx item in PART_treeView.Items)
+                            foreach (TreeViewItemEx treeItem in PART_treeView.Items)
                             {
-                                DeviceTreeItem tiPropt = item.Tag as DeviceTreeItem;
+                                DeviceTreeItem tiPropt = treeItem.Tag as DeviceTreeItem;
 
                                 // A serial found in the online list wins over the exist list. A
                                 // serial in neither list is marked offline. Every hub node's icon

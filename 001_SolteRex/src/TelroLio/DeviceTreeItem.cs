@@ -9,7 +9,7 @@ namespace TelroLio
     /// </summary>
     public class DeviceTreeItem
     {
-        protected const string IMAGE_PATH = "pack://application:,,/Controls/DeviceTree/Images/";
+        protected const string IMAGE_PATH = "pack://application:,,,/Controls/DeviceTree/Images/";
         private DeviceTreeItemTyp _typ;
         private MirevelDeviceModel _model;
         private TreeViewItemEx _node;

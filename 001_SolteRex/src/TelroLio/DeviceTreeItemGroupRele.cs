@@ -10,7 +10,7 @@ namespace TelroLio
 	/// </summary>
 	public class DeviceTreeItemGroupRele: DeviceTreeItem
 	{
-		const string IMAGE_GROUP = "pack://application:,,/Controls/DeviceTree/Images/device.group.ico";
+		const string IMAGE_GROUP = "pack://application:,,,/Controls/DeviceTree/Images/device.group.ico";
 
 		public DeviceTreeItemGroupRele(MirevelDeviceModel model)
 			: base(DeviceTreeItemTyp.GroupRele, model)

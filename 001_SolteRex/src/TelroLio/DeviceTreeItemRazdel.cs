@@ -12,7 +12,7 @@ namespace TelroLio
     /// </summary>
     public class DeviceTreeItemRazdel : DeviceTreeItem
     {
-        private const String IMAGE_RAZDEL = "pack://application:,,/Controls/DeviceTree/Images/device.razdel.ico";
+        private const String IMAGE_RAZDEL = "pack://application:,,,/Controls/DeviceTree/Images/device.razdel.ico";
         private int _razdelOfTree;
 
         public int RazdelOfTree

@@ -12,8 +12,8 @@ namespace TelroLio
     /// </summary>
     public class DeviceTreeItemRcd : DeviceTreeItem
     {
-        private const String IMAGE_RCD = "pack://application:,,/Controls/DeviceTree/Images/device.rcd.ico";
-        private const String IMAGE_RCD_MASTER = "pack://application:,,/Controls/DeviceTree/Images/device.rcd.master.ico";
+        private const String IMAGE_RCD = "pack://application:,,,/Controls/DeviceTree/Images/device.rcd.ico";
+        private const String IMAGE_RCD_MASTER = "pack://application:,,,/Controls/DeviceTree/Images/device.rcd.master.ico";
         private int _adr;
         private bool _master;
 

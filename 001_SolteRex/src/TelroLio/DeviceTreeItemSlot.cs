@@ -10,7 +10,7 @@ namespace TelroLio
 	/// </summary>
 	public class DeviceTreeItemSlot : DeviceTreeItem
 	{
-		const string IMAGE_SLOT = "pack://application:,,/Controls/DeviceTree/Images/device.slot.ico";
+		const string IMAGE_SLOT = "pack://application:,,,/Controls/DeviceTree/Images/device.slot.ico";
 
 		public DeviceTreeItemSlot(MirevelDeviceModel model)
 			: base(DeviceTreeItemTyp.Slot, model)
