@@ -96,7 +96,7 @@ public class MirevelDeviceConnect : ModuleBase
 	{
 	}
 
-	MirevelDeviceConnect(DeviceConnectTyp connectTyp, LinkBase channel, string linkPass, MirevelDeviceTyp typ, uint serial)
+	internal MirevelDeviceConnect(DeviceConnectTyp connectTyp, LinkBase channel, string linkPass, MirevelDeviceTyp typ, uint serial)
 		: base(ModuleTyp.DeviceConnect, "DeviceConnect")
 	{
 		ConnectTyp = connectTyp;
@@ -111,6 +111,7 @@ public class MirevelDeviceConnect : ModuleBase
 		_typ = typ;
 		_serial = serial;
 		if (_channel is ProtoDrasaren drasaren) drasaren.DestinationSerial = serial;
+		if (_channel is LinkPcn pcn) pcn.DestinationSerial = serial;
 	}
 
 	/// <summary>
@@ -129,7 +130,7 @@ public class MirevelDeviceConnect : ModuleBase
 
 	/// <summary>
 	/// Открыть канал, прочитать версию (прибор другого типа или с другим серийным номером отвергается;
-	/// тип Undefined и номер 0 - любой) и войти по паролю связи (кроме ASCSMOS - там доступ даёт сервис).
+	/// тип Undefined и номер 0 - любой) и войти по паролю связи (кроме ASCSMOS и ПЦН - там доступ даёт сервис или сервер).
 	/// </summary>
 	public bool Connect(MirevelDeviceTyp typ, uint serial, WaitHandle interrupt)
 	{
@@ -168,7 +169,7 @@ public class MirevelDeviceConnect : ModuleBase
 			return false;
 		}
 
-		if (ConnectTyp != DeviceConnectTyp.DRASAREN
+		if (ConnectTyp != DeviceConnectTyp.DRASAREN && ConnectTyp != DeviceConnectTyp.PCN
 			&& _channel.SendPacketGetAnswer(MsrvSubpacket.Command, 0, CMD_LINK_PASS, Conv.DeviceEncoding.GetBytes(LinkPass ?? "")) == null)
 		{
 			LastError = new ModuleError(ModuleErrorCode.Exception,

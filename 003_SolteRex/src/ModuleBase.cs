@@ -8,11 +8,13 @@ namespace SolteRex
     public enum ModuleTyp
     {
         DeviceConnectManagerUsbVirtCom,
+        DeviceConnectManagerPcn,
         ProtoDrasaren,
         DeviceConnect,
         LinkSerial,
         LinkModem,
         LinkTcp,
+        LinkPcn,
         LinkHid
     }
 

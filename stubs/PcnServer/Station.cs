@@ -1,5 +1,5 @@
 // Stand-in for the monitoring-station (PCN) server: its data (data.json: users, groups, objects with
-// sensors and contacts, events), its client sessions and the IoCtrl codes, answered in the XML the web
+// sensors and contacts, events, devices), its client sessions and the IoCtrl codes, answered in the XML the web
 // account parses (<list><item><var name="...">value</var>...</item></list>, UTF-8, ending in \0;
 // CRLF in texts as &#13;&#10;, dates as 7-byte hex: sec, min, hour, day, month, year LE16).
 // Events also live in an in-memory SQLite table, so the WHERE tail of code 17 runs as given.
@@ -32,7 +32,7 @@ class PcnEvent
     public DateTime? CreateTime;
     public string Info = "", Data = "";
 }
-class DataSet { public User[] Users = []; public Group[] Groups = []; public PcnObject[] Objects = []; public List<PcnEvent> Events = []; }
+class DataSet { public User[] Users = []; public Group[] Groups = []; public PcnObject[] Objects = []; public List<PcnEvent> Events = []; public Device[] Devices = []; }
 
 /// <summary>A client of the server: the user logged in on it and its queue of events to read.</summary>
 class Session(int client, Connection connection)
@@ -41,6 +41,7 @@ class Session(int client, Connection connection)
     public readonly Connection Connection = connection;
     public User User;
     public readonly Queue<string> Events = new();
+    public readonly Dictionary<uint, System.Net.Sockets.TcpClient> Relays = new(); // by device serial
 }
 
 record Answer(int Code, byte[] Data)
@@ -51,7 +52,7 @@ record Answer(int Code, byte[] Data)
 
 class Station
 {
-    public const int ErrLogin = 1, ErrClient = 2, ErrRights = 3, ErrNotFound = 4, ErrRequest = 5;
+    public const int ErrLogin = 1, ErrClient = 2, ErrRights = 3, ErrNotFound = 4, ErrRequest = 5, ErrOffline = 6;
     const int ServiceObjectChanged = 2, CmdDisarm = 12, CmdArm = 13;
 
     readonly DataSet _data;
@@ -90,6 +91,7 @@ class Station
     public void Drop(Session session)
     {
         lock (this) _sessions.Remove(session);
+        Relay.Close(session);
     }
 
     public Answer Connect(Session session, string name, string password)
@@ -111,6 +113,7 @@ class Station
         {
             session.User = null;
             session.Events.Clear();
+            Relay.Close(session);
             return Answer.Ok([]);
         }
     }
@@ -123,6 +126,11 @@ class Station
 
     public Answer IoCtrl(Session session, int code, byte[] data, byte[] extra)
     {
+        // devices: outside the lock, a panel's answer keeps only this session waiting
+        if (code == Relay.CodeList)
+            return Relay.List(_data.Devices);
+        if (code == Relay.CodeCommand)
+            return Relay.Command(session, _data.Devices, data, extra);
         lock (this)
         {
             var user = session.User;

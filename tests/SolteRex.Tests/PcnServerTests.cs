@@ -14,7 +14,10 @@ public sealed class PcnServerFixture : IDisposable
     public readonly int Port;
     readonly Process _server;
 
-    public PcnServerFixture()
+    public PcnServerFixture() : this("") { }
+
+    /// <summary>args: more arguments of the server, e.g. --data FILE</summary>
+    internal PcnServerFixture(string args)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -26,7 +29,7 @@ public sealed class PcnServerFixture : IDisposable
             root = root.Parent;
         var dll = Path.Combine(root.FullName, "stubs", "PcnServer", "bin", testDir.Parent.Name, "net10.0", "PcnServer.dll");
         var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        _server = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" --port {Port}") { RedirectStandardOutput = true });
+        _server = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" --port {Port} {args}") { RedirectStandardOutput = true });
         _server.StandardOutput.ReadLine(); // "listening on ..."
     }
 

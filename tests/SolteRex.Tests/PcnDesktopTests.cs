@@ -1,0 +1,89 @@
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace SolteRex.Tests;
+
+/// <summary>
+/// The panel stand-in and the monitoring-station stand-in whose device list names it: data.json with device
+/// 4004 pointed at the panel's port; device 4010 stays on a port no panel listens on.
+/// </summary>
+public sealed class PcnDesktopFixture : IDisposable
+{
+    public const uint OfflineSerial = 4010;
+    public readonly PanelFixture Panel = new();
+    public readonly PcnServerFixture Server;
+    readonly string _data;
+
+    public PcnDesktopFixture()
+    {
+        var root = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(root.FullName, "SolteRex.sln")))
+            root = root.Parent;
+        var data = JsonNode.Parse(File.ReadAllText(Path.Combine(root.FullName, "stubs", "PcnServer", "data.json")));
+        data["devices"][0]["port"] = Panel.Port;
+        _data = Path.Combine(Path.GetTempPath(), $"pcn-data-{Panel.Port}.json");
+        File.WriteAllText(_data, data.ToJsonString());
+        Server = new PcnServerFixture($"--data \"{_data}\"");
+    }
+
+    public void Dispose()
+    {
+        Server.Dispose();
+        Panel.Dispose();
+        File.Delete(_data);
+    }
+}
+
+/// <summary>The desktop's PCN connection: MirevelDeviceManagerPcn logs in, lists the server's devices and commands them through it.</summary>
+public class PcnDesktopTests : IClassFixture<PcnDesktopFixture>, IDisposable
+{
+    readonly PcnDesktopFixture _stands;
+    readonly MirevelDeviceManagerPcn _manager = new();
+
+    public PcnDesktopTests(PcnDesktopFixture stands) => _stands = stands;
+
+    public void Dispose() => _manager.Disconnect();
+
+    PcnConnect Server => new() { Name = "ПЦН", Addr = "127.0.0.1", Port = _stands.Server.Port.ToString(), User = "operator" };
+
+    [Fact]
+    public void RefreshListsTheServersDevicesWithTheirState()
+    {
+        var states = new ConcurrentDictionary<uint, MirevelOnline>();
+        _manager.Callback += (sender, online, data, serial) => states[serial] = online;
+        Assert.True(_manager.Connect(Server, "1111"), _manager.LastError.Message);
+
+        // as the device tree's "refresh PCN state" does it
+        _manager.PcnDevices.Clear();
+        states.Clear();
+        _manager.IsRefreshPcnState = true;
+        _manager.QueryNow();
+        Assert.True(SpinWait.SpinUntil(() => !_manager.IsRefreshPcnState, 10000));
+
+        Assert.Equal(new[] { (PanelFixture.Typ, PanelFixture.Serial), (MirevelDeviceTyp.STEMAX_MX810, PcnDesktopFixture.OfflineSerial) },
+            _manager.PcnDevices.Select(d => (d.DevTyp, d.Serial)));
+        Assert.Equal(MirevelOnline.Online, states[PanelFixture.Serial]);
+        Assert.Equal(MirevelOnline.Exist, states[PcnDesktopFixture.OfflineSerial]);
+    }
+
+    [Fact]
+    public void ReadsADeviceBlockThroughTheServer()
+    {
+        Assert.True(_manager.Connect(Server, "1111"), _manager.LastError.Message);
+        var device = _manager.DeviceConnect;
+        device.PcnApplySameTypSerial(PanelFixture.Typ, PanelFixture.Serial);
+        Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
+        DeviceBlockBase block = new DeviceBlockPass();
+        Assert.True(device.ReadConfig(0, ref block), device.LastError.Message);
+        Assert.Equal(PanelFixture.Pass, ((DeviceBlockPass)block).Pass);
+    }
+
+    [Fact]
+    public void WrongPasswordIsRefusedWithTheServersMessage()
+    {
+        Assert.False(_manager.Connect(Server, "0000"));
+        Assert.False(_manager.IsConnected);
+        Assert.Equal("Неверное имя пользователя или пароль", _manager.LastError.Message);
+    }
+}
