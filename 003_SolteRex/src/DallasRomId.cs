@@ -26,6 +26,7 @@ namespace SolteRex
 		public UInt64 Value64
 		{
 			get { return ToValue(_buffer, 0); }
+			set { _buffer = ToBuffer(value); }
 		}
 
 		public DallasRomId()

@@ -830,7 +830,7 @@ namespace SolteRex
         /// output at indexRemote, and index is then ignored. A Ze reads the remote block of its
         /// parent. Returns null when no matching block exists.
         /// </summary>
-        public CommonBlockOutput OutCommonBlockGet(int index, int indexRemote)
+        public CommonBlockOutput OutCommonBlockGet(int index, int indexRemote = -1)
         {
             CommonBlockOutput ret = null;
 

@@ -1159,7 +1159,7 @@ namespace SolteRex
         public string GetDeviceFileName()
         {
             // One file per serial, so two models with equal serials overwrite each other's file.
-            return SLibX.DirName + "\\devices\\" + this.Serial.ToString() + ".xml";
+            return Path.Combine(SLibX.DirName, "devices", this.Serial.ToString() + ".xml");
         }
 
         /// <summary>
@@ -1169,7 +1169,7 @@ namespace SolteRex
         {
             // Создает папку в директории devices для сохранения конфигураций
             // устройств, если папка уже существует - ничего не делает.
-            string dir = SLibX.DirName + "\\devices";
+            string dir = Path.Combine(SLibX.DirName, "devices");
             // CreateDirectory would also succeed on an existing folder, so the check only avoids a
             // needless call.
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
