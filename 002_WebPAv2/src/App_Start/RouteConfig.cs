@@ -1,0 +1,15 @@
+using System.Web.Mvc;
+using System.Web.Routing;
+
+namespace WebPAv2
+{
+    public static class RouteConfig
+    {
+        public static void RegisterRoutes(RouteCollection routes)
+        {
+            routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            routes.MapRoute("Default", "{controller}/{action}/{id}",
+                new { controller = "Home", action = "Objects", id = UrlParameter.Optional });
+        }
+    }
+}
