@@ -26,8 +26,8 @@ wait_port() {
     return 1
 }
 
-dotnet build ../stubs/PcnServer/PcnServer.csproj -nologo -v q >"$RUN/pcn-build.log"
-nohup dotnet ../stubs/PcnServer/bin/Debug/net10.0/PcnServer.dll --port "$PCN_PORT" </dev/null >"$RUN/pcn.log" 2>&1 &
+dotnet build ../stubs/PcnServer/PcnServer.csproj -nologo -v q -o "$RUN/pcn" >"$RUN/pcn-build.log"
+nohup dotnet "$RUN/pcn/PcnServer.dll" --port "$PCN_PORT" </dev/null >"$RUN/pcn.log" 2>&1 &
 echo $! >"$RUN/pcn.pid"
 wait_port "$PCN_PORT" 30
 

@@ -7,6 +7,11 @@ $(function () {
     var root = $('body').data('root');
     function url(action) { return root + 'Home/' + action; }
 
+    // 403: the user was disconnected (idle); Logout brings the login page with the reason
+    $(document).ajaxError(function (event, xhr) {
+        if (xhr.status === 403) location.href = root + 'Account/Logout';
+    });
+
     var $tree = $('#tree');
     var page = $tree.data('page');
     var mask = '';
@@ -76,8 +81,9 @@ $(function () {
             })
             .on('click', '.to-arm', function () {
                 var id = card().data('id');
-                $.get(url('ToArm'), { id: id, arm: $(this).data('arm') }, function (text) {
-                    showModal(id, card().data('tab'), card().data('row'), text);
+                $.get(url('ToArm'), { id: id, arm: $(this).data('arm') }, function (html) {
+                    // the answer is marked up; the card takes it back as plain text (request validation)
+                    showModal(id, card().data('tab'), card().data('row'), $('<div>').html(html).text());
                 });
             });
 
