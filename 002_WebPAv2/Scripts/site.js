@@ -51,8 +51,13 @@ $(function () {
     }
 
     // --- Objects ---
+    // refreshes may cross a command's answer: only the last asked card is shown, with the last result
+    var cardRequest = 0, cardRezult = '';
     function showModal(id, tab, row, rezult) {
+        var n = ++cardRequest;
+        cardRezult = rezult;
         $.get(url('ShowModal'), { id: id, tab: tab, selectedRow: row, rezultText: rezult, mask: mask }, function (html) {
+            if (n !== cardRequest) return;
             $('#modal-object-content').html(html);
             $('#modal-object').modal('show');
             loadClient();
@@ -90,7 +95,7 @@ $(function () {
         function refresh() {
             update();
             if ($('#modal-object').hasClass('in'))
-                showModal(card().data('id'), card().data('tab'), card().data('row'), '');
+                showModal(card().data('id'), card().data('tab'), card().data('row'), cardRezult);
         }
 
         var hub = $.connection.objectHub;
