@@ -114,6 +114,7 @@ public class WebTests
         foreach (var (arm, state, ev) in new[] { (false, "Снят с охраны", "Режим: СНЯТ С ОХРАНЫ; operator"), (true, "На охране", "Режим: НА ОХРАНЕ; operator") })
         {
             Assert.EndsWith("Команда отправлена на сервер.", await Get(client, "Home/ToArm?id=102&arm=" + arm));
+            await Task.Delay(300); // the page reads events on its timer, after the server's object-change push is taken in
             await Get(client, "Home/ReadEvent");
             var card = await Get(client, "Home/ShowModal?id=102");
             Assert.Contains("<b id=\"object-state\">" + state + "</b>", card);
@@ -190,7 +191,7 @@ public class WebTests
         Assert.Equal("Город", (await Api(client, HttpMethod.Get, "api/pa/Groups?guid=" + guid)).GetProperty("Data").GetProperty("1").GetProperty("Name").GetString());
         var objects = (await Api(client, HttpMethod.Get, "api/pa/Objects?guid=" + guid)).GetProperty("Data");
         Assert.Equal(new[] { "101", "102" }, objects.EnumerateObject().Select(p => p.Name).Order());
-        Assert.True((await Api(client, HttpMethod.Post, $"api/pa/ToArm?guid={guid}&idObject=101&arm=true")).GetProperty("IsDone").GetBoolean());
+        Assert.True((await Api(client, HttpMethod.Post, $"api/pa/ToArm?guid={guid}&idObject=102&arm=true")).GetProperty("IsDone").GetBoolean());
         Assert.True((await Api(client, HttpMethod.Get, "api/pa/ReadEvent?guid=" + guid)).GetProperty("IsDone").GetBoolean());
         Assert.Equal("Необходима авторизация.", (await Api(client, HttpMethod.Get, "api/pa/Groups?guid=unknown")).GetProperty("Error").GetString());
     }
