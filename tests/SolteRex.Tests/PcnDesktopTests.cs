@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -41,6 +42,14 @@ public class PcnDesktopTests : IClassFixture<PcnDesktopFixture>, IDisposable
     readonly PcnDesktopFixture _stands;
     readonly MirevelDeviceManagerPcn _manager = new();
 
+    // A model reads the output tactic templates once per process, from the program folder of that moment;
+    // DeviceConfigTests expects them in its own folder, so they are read there first (as DeviceModelTests does).
+    static PcnDesktopTests()
+    {
+        RuntimeHelpers.RunClassConstructor(typeof(DeviceConfigTests).TypeHandle);
+        _ = ThisAppOutUserTactics.BlockOutput2Coll;
+    }
+
     public PcnDesktopTests(PcnDesktopFixture stands) => _stands = stands;
 
     public void Dispose() => _manager.Disconnect();
@@ -70,13 +79,18 @@ public class PcnDesktopTests : IClassFixture<PcnDesktopFixture>, IDisposable
     [Fact]
     public void ReadsADeviceBlockThroughTheServer()
     {
+        // the program's handler of the manager's callback gives the device of that serial the shared connection
+        var model = new MirevelDeviceModel(PanelFixture.Typ, PanelFixture.Serial) { ConnectTyp = DeviceConnectTyp.PCN };
+        _manager.Callback += (sender, online, data, serial) => { if (serial == model.Serial) model.AttachedConnectPcn = (MirevelDeviceConnect)data; };
         Assert.True(_manager.Connect(Server, "1111"), _manager.LastError.Message);
-        var device = _manager.DeviceConnect;
-        device.PcnApplySameTypSerial(PanelFixture.Typ, PanelFixture.Serial);
-        Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
+
+        var device = model.GetDeviceConnect(null);
+        Assert.Same(_manager.DeviceConnect, device);
+        Assert.True(device.Connect(model.Typ, model.Serial, null), device.LastError.Message);
         DeviceBlockBase block = new DeviceBlockPass();
         Assert.True(device.ReadConfig(0, ref block), device.LastError.Message);
         Assert.Equal(PanelFixture.Pass, ((DeviceBlockPass)block).Pass);
+        Monitor.Exit(device.Lock);
     }
 
     [Fact]
