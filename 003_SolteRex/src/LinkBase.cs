@@ -77,6 +77,18 @@ public abstract class LinkBase : ModuleBase
 		return 0;
 	}
 
+	/// <summary>
+	/// Байты мимо кадра (XMODEM): передать как есть / принять до count байт за timeoutMs (0 - ничего).
+	/// </summary>
+	public bool SendRaw(byte[] buffer)
+	{
+		return OnSend(buffer);
+	}
+	public int ReceiveRaw(byte[] buffer, int offset, int count, int timeoutMs)
+	{
+		return OnReceive(buffer, offset, count, timeoutMs);
+	}
+
 	protected string ProtoErrToStr(ProtoError e)
 	{
 		if (e == ProtoError.WrongParam) return "ошибка протокола: ответ не на ту команду";

@@ -11,7 +11,7 @@ class Session
     public bool IsAuthorized;
 }
 
-class Panel
+partial class Panel
 {
     // link commands (LinkBase / MirevelDeviceConnect), not configuration blocks
     const byte CMD_LINK_PASS = 0x01;
@@ -118,8 +118,8 @@ class Panel
             }
             return RESULT_OK;
         }
-        // journal, diagnostics, service and control commands are answered here by the issue that adds them
-        return RESULT_CMD_UNKNOWN;
+        // journal, diagnostics, service and control commands (PanelService.cs)
+        return RunService(adr, cmd, data, ref payload);
     }
 
     static byte[] Slice(byte[] stored, byte[] request)

@@ -1,8 +1,9 @@
 // Stand-in for an alarm panel (device): listens on 127.0.0.1 for the framed protocol of LinkBase
 // (003_SolteRex/src/LinkBase.cs, as the TCP link carries it) and for the Drasaren (ASCSMOS) HTTP/JSON API
-// that ProtoDrasaren speaks, and answers both from one Panel (type, serial, link password, block bytes).
+// that ProtoDrasaren speaks, and answers both from one Panel (type, serial, link password, block bytes);
+// on Linux also its bootloader's RS-232 port (a pseudo-terminal, Bootloader.cs) for the XMODEM program write.
 // Start: dotnet run --project stubs/Panel -- <type code> <serial> [--port 48030] [--http-port 48031]
-//        [--pass 1234] [--rs485 1:<type code>,2:<type code>]
+//        [--pass 1234] [--rs485 1:<type code>,2:<type code>] [--sbin <file the written program goes to>]
 using System.Net;
 using System.Net.Sockets;
 
@@ -13,13 +14,14 @@ static class Program
     static void Main(string[] args)
     {
         int port = 48030, httpPort = 48031;
-        string pass = "";
+        string pass = "", sbin = Path.Combine(Path.GetTempPath(), "panel-standin.sbin");
         var rs485 = new Dictionary<byte, int>();
         for (int i = 2; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             else if (args[i] == "--http-port") httpPort = int.Parse(args[i + 1]);
             else if (args[i] == "--pass") pass = args[i + 1];
+            else if (args[i] == "--sbin") sbin = args[i + 1];
             else if (args[i] == "--rs485")
                 foreach (var item in args[i + 1].Split(','))
                     rs485[byte.Parse(item.Split(':')[0])] = int.Parse(item.Split(':')[1]);
@@ -29,9 +31,17 @@ static class Program
         var api = new DrasarenApi(panel, httpPort);
         new Thread(api.Run) { IsBackground = true }.Start();
 
+        string serial = "";
+        if (OperatingSystem.IsLinux())
+        {
+            var bootloader = new Bootloader(a => a == 0 || rs485.ContainsKey(a), sbin);
+            new Thread(bootloader.Run) { IsBackground = true }.Start();
+            serial = ", bootloader (XMODEM) on " + bootloader.PortName;
+        }
+
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        Console.WriteLine("Panel stand-in listening on 127.0.0.1:" + port + ", Drasaren API on http://127.0.0.1:" + httpPort);
+        Console.WriteLine("Panel stand-in listening on 127.0.0.1:" + port + ", Drasaren API on http://127.0.0.1:" + httpPort + serial);
         while (true)
         {
             var connection = new Connection(listener.AcceptTcpClient(), panel);

@@ -8,7 +8,8 @@ namespace SolteRex.Tests;
 
 /// <summary>
 /// Starts the panel stand-in (stubs/Panel, built before the tests): a hub with a link password and a keypad
-/// on RS-485 address 1, on free ports for the framed link and the Drasaren API.
+/// on RS-485 address 1, on free ports for the framed link and the Drasaren API; its bootloader's serial port
+/// (a pseudo-terminal) writes the program it receives to SbinFile.
 /// </summary>
 public sealed class PanelFixture : IDisposable
 {
@@ -17,6 +18,8 @@ public sealed class PanelFixture : IDisposable
     public const uint Serial = 4004;
     public const string Pass = "1234";
     public readonly int Port = FreePort(), HttpPort = FreePort();
+    public readonly string SbinFile = Path.GetTempFileName();
+    public readonly string BootloaderPort;
     readonly Process _panel;
 
     public PanelFixture()
@@ -27,9 +30,10 @@ public sealed class PanelFixture : IDisposable
             root = root.Parent;
         var dll = Path.Combine(root.FullName, "stubs", "Panel", "bin", testDir.Parent.Name, "net10.0", "Panel.dll");
         var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        _panel = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" {(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --rs485 1:{(int)KeypadTyp}")
+        _panel = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" {(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --rs485 1:{(int)KeypadTyp} --sbin \"{SbinFile}\"")
             { RedirectStandardOutput = true });
-        _panel.StandardOutput.ReadLine(); // "listening on ..."
+        string line = _panel.StandardOutput.ReadLine(); // "listening on ..., bootloader (XMODEM) on /dev/pts/N"
+        BootloaderPort = line.Substring(line.LastIndexOf(' ') + 1);
     }
 
     static int FreePort()
@@ -45,6 +49,7 @@ public sealed class PanelFixture : IDisposable
     {
         _panel.Kill();
         _panel.Dispose();
+        File.Delete(SbinFile);
     }
 }
 
