@@ -5,10 +5,10 @@ using Xunit;
 namespace SolteRex.Tests;
 
 /// <summary>
-/// The panel's journal (WindowReadJournal), the single commands of window.writereadbase (restart, time, guard,
-/// outputs), the radio sensor search (window.searchrielta) and the program write (WindowWriteSbin), against the
-/// panel stand-in. The device model is not in the build yet, so the tests make the connections its
-/// GetDeviceConnect (TCP) and GetDeviceConnectXmodem (RS-232: the stand-in's pseudo-terminal) make.
+/// The panel's journal (WindowReadJournal), the monitor's refresh cycle (MirevelBkgndIo), the single commands of
+/// window.writereadbase (restart, time, guard, outputs), the radio sensor search (window.searchrielta) and the
+/// program write (WindowWriteSbin), against the panel stand-in, through the connections the device model gives:
+/// GetDeviceConnect over TCP, GetDeviceConnectXmodem over RS-232 (the stand-in's pseudo-terminal).
 /// </summary>
 public class PanelServiceTests : IClassFixture<PanelFixture>
 {
@@ -16,11 +16,26 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
 
     public PanelServiceTests(PanelFixture panel) => _panel = panel;
 
+    MirevelDeviceModel Model()
+    {
+        var model = new MirevelDeviceModel(PanelFixture.Typ, PanelFixture.Serial)
+            { ConnectTyp = DeviceConnectTyp.TCP, TcpAddress = "127.0.0.1", TcpPort = _panel.Port.ToString() };
+        model.LinkPassSet(PanelFixture.Pass);
+        return model;
+    }
+
     MirevelDeviceConnect Connected()
     {
-        var device = new MirevelDeviceConnect("127.0.0.1", _panel.Port.ToString(), PanelFixture.Pass, PanelFixture.Typ, PanelFixture.Serial);
+        var device = Model().GetDeviceConnect(null);
         Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
         return device;
+    }
+
+    MirevelDeviceConnect Xmodem()
+    {
+        var model = new MirevelDeviceModel(PanelFixture.Typ, PanelFixture.Serial)
+            { ConnectTyp = DeviceConnectTyp.RS232, Rs232Port = _panel.BootloaderPort, Rs232Baudrate = "115200" };
+        return model.GetDeviceConnectXmodem(null);
     }
 
     static string Text(string key) => Application.Current.FindResource(key).ToString();
@@ -65,6 +80,28 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
 
         Assert.Empty(JournalJob(j => j.JournalClear()).List);
         Assert.Empty(JournalJob(j => j.JournalLoad()).List);
+    }
+
+    [Fact]
+    public void OneMonitorCycleFillsTheDiagnostics()
+    {
+        var model = Model();
+        var refreshed = new List<DeviceBaseOperation>();
+        var io = new MirevelBkgndIo(BkgndIoMode.MonitorTab) { ModelBkIo = model };
+        io.CallbackUpdateStatistics += refreshed.Add;
+        io.RefreshCycleStart();
+        Assert.True(SpinWait.SpinUntil(() => io.UpdateInfo != "", 10000));
+        io.RefreshCycleStop();
+
+        Assert.EndsWith(" - " + Text("ok"), io.UpdateInfo);
+        Assert.Contains(DeviceBaseOperation.RefreshShl, refreshed);
+        MirevelDeviceDiag diag = model.Diag;
+        Assert.Equal(DiagShlState.Break, diag.BlockShls.States[2]);
+        Assert.Equal(9100, diag.BlockShls.Resistances[3]);
+        Assert.Equal(13800, diag.BlockPower.VoltageMain);
+        Assert.Equal("TestNet", diag.BlockModem1.Operator);
+        Assert.Equal(235, diag.BlockTemp.Temp);
+        Assert.Equal(215, diag.BlockExDs18.Temps[0]);
     }
 
     [Fact]
@@ -162,7 +199,7 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
         var sbin = new byte[1000]; // the last of 8 blocks is padded
         new Random(7).NextBytes(sbin);
         var reports = new Reports();
-        var device = new MirevelDeviceConnect(_panel.BootloaderPort, 115200);
+        var device = Xmodem();
         Assert.True(device.XmodemWrite(0, sbin, reports), device.LastError.Message);
         Assert.Equal(sbin, File.ReadAllBytes(_panel.SbinFile));
         Assert.Equal(100, reports.Last().Progress);
@@ -171,7 +208,7 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
     [Fact]
     public void ProgramForADeviceNotOnTheBusIsCancelled()
     {
-        var device = new MirevelDeviceConnect(_panel.BootloaderPort, 115200);
+        var device = Xmodem();
         Assert.False(device.XmodemWrite(9, new byte[300], null));
         Assert.Equal(_panel.BootloaderPort + ": передача прервана прибором", device.LastError.Message);
     }
