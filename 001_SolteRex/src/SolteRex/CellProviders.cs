@@ -15,6 +15,18 @@ namespace SolteRex {
             Ussd = ussdBalance;
             CreationDateTime = creationDateTime;
         }
+        // The operators window (window.providers) and CellProviderTypes build providers this way.
+        public CellProvider(int id, string name, string iconFile, string ussd, string login, string pass, string apn, string ussdSelfNumber) {
+            Id = id;
+            Name = name;
+            NameLocalized = name;
+            IconFile = iconFile;
+            Ussd = ussd;
+            Login = login;
+            Pass = pass;
+            Apn = apn;
+            UssdSelfNumber = ussdSelfNumber;
+        }
         public override string ToString() {
             // Seven comma-separated fields in the same order Init reads them back. A comma inside
             // any name or code shifts the fields and makes Init reject the line.
@@ -62,6 +74,14 @@ namespace SolteRex {
         public string Ussd { get; set; }
 
         public DateTime CreationDateTime { get; set; } = DateTime.Now;
+
+        // Shown and edited in the operators window; the Providers.txt line keeps only the names and USSD codes.
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string IconFile { get; set; }
+        public string Login { get; set; }
+        public string Pass { get; set; }
+        public string Apn { get; set; }
     }
 
     public class ThisAppCellProviders {
@@ -128,6 +148,38 @@ namespace SolteRex {
             }
 
             return true;
+        }
+        public static int GetNextId()
+        {
+            int id = 0;
+            foreach (var prov in ProvidersColl)
+                id = Math.Max(id, prov.Id);
+            return id + 1;
+        }
+        /// <summary>
+        /// Stores one provider with the others. The operators window saves a new provider before it
+        /// adds it to ProvidersColl, so a provider not in the list gets its line appended.
+        /// </summary>
+        public static bool ProviderConfigSave(CellProvider provider)
+        {
+            if (!SaveToFile(true))
+                return false;
+            if (ProvidersColl.Contains(provider))
+                return true;
+            try
+            {
+                File.AppendAllLines($@"{LibFs.DirAppData}{Path.DirectorySeparatorChar}{FileNameProvidersTxt}", new[] { provider.ToString() });
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+            return true;
+        }
+        public static bool ProviderConfigDelete(CellProvider provider)
+        {
+            ProvidersColl.Remove(provider);
+            return SaveToFile(true);
         }
         /// <summary>
         /// Source for the SIM default-code lookups on the settings screen, matched by

@@ -1,0 +1,2 @@
+// Файлы окон зовут расширения SLib (ToIntEx, SplitEx, ...), не подключая его.
+global using SLib;
