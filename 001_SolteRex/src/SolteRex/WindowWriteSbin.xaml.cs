@@ -73,7 +73,7 @@ namespace SolteRex
             var thread = new Thread(() =>
             {
                 bool ok = connect.XmodemWrite(_addr, sbin, progress);
-                Dispatcher.Invoke(() => OnWriteFinished(ok, connect.LastError));
+                Dispatcher.Invoke(() => OnWriteFinished(ok, ok ? "" : connect.LastError.Message));
             });
             thread.IsBackground = true;
             thread.Start();
