@@ -37,7 +37,7 @@ namespace SolteRex
                 // The settings are read and written on a second channel looked up by the sensor's
                 // LSrl serial with WOrtUpr.ORT. If the protocol is not ERM_LIVI_PROTO or the index
                 // is out of range, this stays null and every getter returns its default.
-                this._keyFobSecondary = this._model.GetChannelBySerialAbsolute(this._model.GetRadioSensorAbsolute(this._shlIndex).LSrl, WOrtUpr.ORT);
+                this._keyFobSecondary = this._model.GetChannelBySerialAbsolute(this._model.GetRadioSensorAbsolute(this._shlIndex).LSrl, (int)WOrtUpr.ORT);
             }
         }
 
