@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading;
@@ -65,7 +66,9 @@ namespace SolteRex
         {
             var thread = new Thread(() =>
             {
-                _run(this);
+                // Ошибка процесса остаётся сообщением в окне, а не закрывает программу.
+                try { _run(this); }
+                catch (Exception ex) { AddError(ex.Message, null); }
                 Dispatcher.Invoke(() =>
                 {
                     _isFinished = true;
