@@ -76,6 +76,12 @@ namespace SLib
             index = s.Length;
             return s.Substring(b + start.Length);
         }
+
+        /// <summary>Есть ли текст: не null и не одни пробелы.</summary>
+        public static bool IsValid(this string s)
+        {
+            return !string.IsNullOrWhiteSpace(s);
+        }
     }
 
     public static class ExtensionInteger

@@ -10,8 +10,8 @@ using SolteRex;
 namespace TelroLio
 {
     /// <summary>
-    /// Программа: язык интерфейса, настройки (Program.Config) на время работы.
-    /// При запуске читает их из файла в папке программы, при выходе записывает.
+    /// Программа: язык интерфейса, настройки (Program.Config) и список приборов на время работы.
+    /// При запуске читает их из файлов в папке программы, при выходе записывает.
     /// </summary>
     public partial class App : Application
     {
@@ -41,6 +41,9 @@ namespace TelroLio
         }
 
         public static event EventHandler LanguageChanged;
+
+        /// <summary>Список приборов программы (папка devices/), его показывает главное окно.</summary>
+        public static MirevelDeviceManager DeviceManager { get; private set; }
 
         /// <summary>
         /// Язык интерфейса. Новый язык становится языком интерфейса потоков программы
@@ -94,8 +97,8 @@ namespace TelroLio
         }
 
         /// <summary>
-        /// До главного окна (StartupUri): настройки, команда справки (её берёт главное меню
-        /// при создании), язык.
+        /// До главного окна (StartupUri): настройки, язык, показ сообщений ядра, команда справки
+        /// (её берёт главное меню при создании).
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -105,13 +108,18 @@ namespace TelroLio
                 config = Xmler.LoadSerialize(ConfigFileName, typeof(AppConfig)) as AppConfig;
             Program.Config = config ?? new AppConfig();
 
+            // Сообщения ядра (и при чтении приборов) - диалогом программы.
+            WindowMessageBox.Handler = WindowMessageBoxWpf.Show;
             Program.HelpCommand = ApplicationCommands.Help;
 
             Language = LoadLanguage();
+            // Приборы берут канал связи из настроек.
+            DeviceManager = new MirevelDeviceManager();
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {
+            DeviceManager.Save();
             Xmler.SaveSerialize(ConfigFileName, Program.Config);
             if (File.Exists(LangFileName))
                 File.WriteAllText(LangFileName, Language.Name);

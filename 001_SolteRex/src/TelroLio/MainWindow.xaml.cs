@@ -198,6 +198,7 @@ namespace TelroLio
             _manager.UpdateConnectTyp();
             _manager.UpdatePcnConnected();
             ApplyHelpAreaDisable();
+            ShowCommentArea(false);
 
             // "Смотреть все" - новости для типа выбранного прибора.
             if (wc.NewsShowNow && _manager.Current != null)
