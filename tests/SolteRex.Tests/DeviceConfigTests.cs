@@ -12,14 +12,6 @@ namespace SolteRex.Tests
     /// </summary>
     public class DeviceConfigTests
     {
-        // Output blocks build their tactic lists from the templates in the program folder, so the
-        // folder points at a fresh temporary one before any configuration is made.
-        static DeviceConfigTests()
-        {
-            SLibX.DirName = Path.Combine(Path.GetTempPath(), "solterex-tests-" + Guid.NewGuid());
-            Directory.CreateDirectory(SLibX.DirName);
-        }
-
         // The blocks that go on the wire at the length OnRead gives rather than the table size.
         private static readonly DeviceBlockBaseTyp[] FreeLength =
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using SLib;
 using SolteRex;
@@ -24,14 +23,6 @@ namespace SolteRex.Tests
         const string Key = "01A2B3C4D5E6F708";
 
         readonly string _programDir;
-
-        // The output tactic templates are read once per process, from the program folder of that
-        // moment; DeviceConfigTests expects them in its own folder, so they are read there first.
-        static DeviceModelTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(DeviceConfigTests).TypeHandle);
-            _ = ThisAppOutUserTactics.BlockOutput2Coll;
-        }
 
         public DeviceModelTests()
         {

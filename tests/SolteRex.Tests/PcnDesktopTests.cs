@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -41,14 +40,6 @@ public class PcnDesktopTests : IClassFixture<PcnDesktopFixture>, IDisposable
 {
     readonly PcnDesktopFixture _stands;
     readonly MirevelDeviceManagerPcn _manager = new();
-
-    // A model reads the output tactic templates once per process, from the program folder of that moment;
-    // DeviceConfigTests expects them in its own folder, so they are read there first (as DeviceModelTests does).
-    static PcnDesktopTests()
-    {
-        RuntimeHelpers.RunClassConstructor(typeof(DeviceConfigTests).TypeHandle);
-        _ = ThisAppOutUserTactics.BlockOutput2Coll;
-    }
 
     public PcnDesktopTests(PcnDesktopFixture stands) => _stands = stands;
 
