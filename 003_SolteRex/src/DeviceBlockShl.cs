@@ -127,6 +127,16 @@ namespace SolteRex
         {
         }
         //-----------------------------------------------------------------------------------
+        /// <summary>
+        /// The detailed type as the type and marks give it: none of them names a detailed type of
+        /// its own, so the override goes back to the plain one; a radio console, terminal or tag
+        /// sets its override after this.
+        /// </summary>
+        public void DecideShlTypDetailed()
+        {
+            TypDetailedOverride = MirevelShlTypDetailed.GuardInput;
+        }
+        //-----------------------------------------------------------------------------------
         public void Factory()
         {
             // A new loop is an ordinary guard loop without flags or marks.
