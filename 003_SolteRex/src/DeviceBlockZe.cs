@@ -44,7 +44,7 @@ namespace SolteRex
         public int IndexInt
         {
             get { return _indexInt; }
-            set { _indexInt = value; }
+            set { _indexInt = value; StampIndexes(); }
         }
         //-----------------------------------------------------------------------------------
         public byte Out2RIdxL
@@ -68,7 +68,18 @@ namespace SolteRex
         public DeviceBlockShl[] Shls
         {
             get { return _shls; }
-            set { _shls = value; }
+            set { _shls = value; StampIndexes(); }
+        }
+        //-----------------------------------------------------------------------------------
+        // The loops' system numbers follow the start index, as in DeviceBlockShls.
+        private void StampIndexes()
+        {
+            if (_shls == null)
+                return;
+
+            for (int i = 0; i < _shls.Length; i++)
+                if (_shls[i] != null)
+                    _shls[i].Index = _indexInt + i + 1;
         }
         //-----------------------------------------------------------------------------------
         [XmlIgnore]
