@@ -7,7 +7,6 @@ namespace SolteRex
 	{
 		Rs485,
 		Outputs,
-		Shls2,
 		MStat,
 		Runtime,
 		Serial,
@@ -20,9 +19,6 @@ namespace SolteRex
 		Rs485Ext,
 		Shls,
 		Dvn2,
-		Zes,
-		SibAContactPd,
-		SibAContactL,
 		ShlsMars,
 		OutputsMars,
 		RcdMars,
@@ -80,7 +76,12 @@ namespace SolteRex
 		Keys,
 		Rcd,
 		Sms,
-		Voice
+		Voice,
+		// The write/read window names the second to fourth radio blocks and the Ze block so.
+		Shls2 = Dvn2,
+		SibAContactPd = Dvn3,
+		SibAContactL = Dvn4,
+		Zes = DvnZe
 	}
 
 	/// <summary>
