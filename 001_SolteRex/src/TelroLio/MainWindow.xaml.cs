@@ -339,9 +339,16 @@ namespace TelroLio
             if (model != null) PART_deviceTree.UpdateDeviceInTree(model);
         }
 
+        /// <summary>
+        /// Надписи меню, узлов дерева и вкладок берутся из словаря при построении: строятся заново.
+        /// </summary>
         private void OnLanguageChanged(object sender, EventArgs e)
         {
             PART_mainMenu.MainMenuRefreshLang();
+            foreach (MirevelDeviceModel model in _manager.Models)
+            {
+                PART_deviceTree.UpdateDeviceInTree(model);
+            }
             SetView();
         }
 
