@@ -84,45 +84,47 @@ namespace SolteRex
 	}
 
 	/// <summary>
-	/// Вид канала извещения (набор параметров на вкладке извещения).
+	/// Вид канала извещения (набор параметров на вкладке извещения). The files of the
+	/// notification tab name the same channel differently (the tab, the row builder, the rows
+	/// shown, the duplicate checks): those names are the same values.
 	/// </summary>
 	public enum StiType
 	{
 		None,
-		STI2NDS,
-		TcpIp_MinakGRpc,
-		Mars,
 		TcpIp,
-		Ethernet,
-		Ethernet_MinakGRpc,
-		Data,
-		Ethernet_Wifi,
-		Ethernet_GRpc,
-		Sms,
-		Voice,
-		Telecom,
-		Tranzit,
-		Tms3sc,
-		Tms3,
-		STI_CVT_NET_STG_2,
-		STI_CVT_NET_STG,
-		LinkProperties2,
-		MarsLinkProperties,
-		LinkProperties_Data,
-		LinkProperties_Sms,
-		LinkProperties_Voice,
-		LinkProperties_Ethernet,
-		LinkProperties_Ethernet2,
-		LinkProperties,
-		LinkProperties_Ethernet3,
-		LinkProperties_Ethernet4,
-		LinkProperties_Telecom,
-		LinkProperties_TranzitServer,
 		TcpIpMi2,
 		TcpIpMars,
+		Data,
+		Sms,
+		Voice,
+		Ethernet,
+		Ethernet_Wifi,
 		EthernetUsa,
-		Gsm,
-		GsmEth2
+		GsmEth2,
+		Telecom,
+		Tranzit,
+		STI2NDS = None,
+		LinkProperties = TcpIp,
+		Tms3 = TcpIp,
+		LinkProperties2 = TcpIpMi2,
+		TcpIp_MinakGRpc = TcpIpMi2,
+		Tms3sc = TcpIpMi2,
+		MarsLinkProperties = TcpIpMars,
+		Mars = TcpIpMars,
+		LinkProperties_Data = Data,
+		LinkProperties_Sms = Sms,
+		LinkProperties_Voice = Voice,
+		LinkProperties_Ethernet = Ethernet,
+		LinkProperties_Ethernet2 = Ethernet_Wifi,
+		Gsm = Ethernet_Wifi,
+		STI_CVT_NET_STG = Ethernet_Wifi,
+		LinkProperties_Ethernet4 = EthernetUsa,
+		Ethernet_MinakGRpc = EthernetUsa,
+		LinkProperties_Ethernet3 = GsmEth2,
+		Ethernet_GRpc = GsmEth2,
+		STI_CVT_NET_STG_2 = GsmEth2,
+		LinkProperties_Telecom = Telecom,
+		LinkProperties_TranzitServer = Tranzit
 	}
 
 	/// <summary>

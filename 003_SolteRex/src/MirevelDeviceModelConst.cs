@@ -334,6 +334,7 @@ namespace SolteRex
             if (blocks.Contains(DeviceBlockBaseTyp.MiMars)) list.Add(StiType.TcpIpMars);
             if (blocks.Contains(DeviceBlockBaseTyp.Eth)) list.Add(StiType.Ethernet);
             if (blocks.Contains(DeviceBlockBaseTyp.Wifi)) list.Add(StiType.Ethernet_Wifi);
+            if (blocks.Contains(DeviceBlockBaseTyp.Eth2)) list.Add(StiType.GsmEth2);
             if (blocks.Contains(DeviceBlockBaseTyp.Data)) list.Add(StiType.Data);
             if (blocks.Contains(DeviceBlockBaseTyp.Sms)) list.Add(StiType.Sms);
             if (blocks.Contains(DeviceBlockBaseTyp.Voice)) list.Add(StiType.Voice);

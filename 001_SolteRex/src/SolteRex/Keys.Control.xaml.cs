@@ -218,7 +218,7 @@ namespace SolteRex
             {
                 try
                 {
-                    Program.Config.FolderPaths[(uint)ConfigFolderPathKind.Keys] = Path.GetDirectoryName(fileDialog.FileName);
+                    Program.Config.FolderPaths[(int)ConfigFolderPathKind.Keys] = Path.GetDirectoryName(fileDialog.FileName);
                     StreamReader sr = new StreamReader(fileDialog.FileName, System.Text.Encoding.Default);
                     string str;
                     // At most KeyGetCountEx lines are read, and extra lines in the file are
@@ -303,7 +303,7 @@ namespace SolteRex
             {
                 try
                 {
-                    Program.Config.FolderPaths[(uint)ConfigFolderPathKind.Default] = Path.GetDirectoryName(fileDialog.FileName);
+                    Program.Config.FolderPaths[(int)ConfigFolderPathKind.Default] = Path.GetDirectoryName(fileDialog.FileName);
                     StreamWriter sw = new StreamWriter(fileDialog.FileName, false, System.Text.Encoding.Default);
                     // One line is written per key, always including empty ones, so line N in the
                     // file maps back to key N on Load.

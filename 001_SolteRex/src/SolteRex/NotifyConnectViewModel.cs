@@ -898,7 +898,7 @@ namespace SolteRex
                     break;
             }//switch (_stiType)
         }
-        int _wialonVisibility = -1;
+        WialonVisibility _wialonVisibility = WialonVisibility.Unknown;
         
     }
 }
