@@ -47,9 +47,9 @@ namespace SolteRex
             { DeviceBlockBaseTyp.Data, new Row(144, 0x3E, 0x3F, "Канал передачи данных") },
             { DeviceBlockBaseTyp.Sms, new Row(48, 0x40, 0x41, "Канал SMS") },
             { DeviceBlockBaseTyp.Voice, new Row(80, 0x42, 0x43, "Голосовой канал") },
-            { DeviceBlockBaseTyp.Mi, new Row(288, 0x44, 0x45, "Канал TCP/IP 1") },
-            { DeviceBlockBaseTyp.Mi2, new Row(288, 0x46, 0x47, "Канал TCP/IP 2") },
-            { DeviceBlockBaseTyp.MiMars, new Row(64, 0x48, 0x49, "Канал Марс") },
+            { DeviceBlockBaseTyp.Mi, new Row(352, 0x44, 0x45, "Канал TCP/IP 1") },
+            { DeviceBlockBaseTyp.Mi2, new Row(352, 0x46, 0x47, "Канал TCP/IP 2") },
+            { DeviceBlockBaseTyp.MiMars, new Row(336, 0x48, 0x49, "Канал Марс") },
             { DeviceBlockBaseTyp.Dns, new Row(816, 0x4A, 0x4B, "DNS-имена серверов") },
             { DeviceBlockBaseTyp.Dns2, new Row(816, 0x4C, 0x4D, "DNS-имена серверов 2") },
             // The 8-bit table travels as 256 bytes, the 16-bit one as 1024.
@@ -58,7 +58,7 @@ namespace SolteRex
             // Outputs, partitions, loops, relays, power (commands 0x50-0x7F)
             { DeviceBlockBaseTyp.Rcd, new Row(29, 0x50, 0x51, "Параметры ДУ") },
             { DeviceBlockBaseTyp.Shls, new Row(45, 0x52, 0x53, "Шлейфы") },
-            { DeviceBlockBaseTyp.Sti, new Row(17, 0x54, 0x55, "СПИ") },
+            { DeviceBlockBaseTyp.Sti, new Row(217, 0x54, 0x55, "СПИ") },
             { DeviceBlockBaseTyp.Schedules, new Row(64, 0x56, 0x57, "Расписания") },
             { DeviceBlockBaseTyp.Power, new Row(8, 0x58, 0x59, "Питание") },
             { DeviceBlockBaseTyp.Outputs, new Row(449, 0x5A, 0x5B, "Выходы") },

@@ -144,12 +144,14 @@ namespace SolteRex
     /// <summary>
     /// Канал TCP/IP (GPRS) 1.
     /// Layout: version byte, flag (1 - channel on), protocol byte, control suppression byte, test
-    /// period in seconds (16 bits), 10 reserved bytes, two 8-byte servers, two 128-byte SIM access
-    /// points: 288 bytes.
+    /// period in seconds (16 bits), return to the main network (the choice's number), event
+    /// registration notice (1 - on), 8 reserved bytes, two 8-byte servers, two 128-byte SIM access
+    /// points, the protocol's 32-byte login and password: 352 bytes.
     /// </summary>
     public class DeviceBlockMi : DeviceBlockBase
     {
-        const int RESERVED_SIZE = 10;
+        const int RESERVED_SIZE = 8;
+        public const int PROT_STR_SIZE = 32;
         const int POINT_COUNT = 2;
         const int ISP_COUNT = 2;
         // A test message every ten minutes.
@@ -183,6 +185,20 @@ namespace SolteRex
             set { _time = value; }
         }
 
+        private byte _returnTime;
+        public byte ReturnTime
+        {
+            get { return _returnTime; }
+            set { _returnTime = value; }
+        }
+
+        private byte _eventReg;
+        public byte EventReg
+        {
+            get { return _eventReg; }
+            set { _eventReg = value; }
+        }
+
         private byte[] _reserved;
         public byte[] Reserved
         {
@@ -202,6 +218,20 @@ namespace SolteRex
         {
             get { return _isp; }
             set { _isp = value; }
+        }
+
+        private string _protLogin;
+        public string ProtLogin
+        {
+            get { return _protLogin; }
+            set { _protLogin = value; }
+        }
+
+        private string _protPass;
+        public string ProtPass
+        {
+            get { return _protPass; }
+            set { _protPass = value; }
         }
 
         public DeviceBlockMi()
@@ -227,11 +257,15 @@ namespace SolteRex
             Proto = MirevelProto.V110;
             CtlSuppres = 0;
             Time = TIME_DEFAULT;
+            ReturnTime = 0;
+            EventReg = 0;
             Reserved = new byte[RESERVED_SIZE];
             for (int i = 0; i < POINT_COUNT; i++)
                 Points[i].Factory();
             for (int i = 0; i < ISP_COUNT; i++)
                 Isp[i].Factory();
+            ProtLogin = "";
+            ProtPass = "";
         }
 
         protected override byte[] OnRead()
@@ -243,11 +277,15 @@ namespace SolteRex
             bl.AddByte8((byte)Proto);
             bl.AddByte8(CtlSuppres);
             bl.AddByte16(Time);
+            bl.AddByte8(ReturnTime);
+            bl.AddByte8(EventReg);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
             for (int i = 0; i < POINT_COUNT; i++)
                 bl.AddBuffer(Points[i].Buffer);
             for (int i = 0; i < ISP_COUNT; i++)
                 bl.AddBuffer(Isp[i].Buffer);
+            bl.AddString(ProtLogin ?? "", PROT_STR_SIZE);
+            bl.AddString(ProtPass ?? "", PROT_STR_SIZE);
 
             return bl.Buffer;
         }
@@ -261,11 +299,15 @@ namespace SolteRex
             Proto = (MirevelProto)bl.GetByte8();
             CtlSuppres = bl.GetByte8();
             Time = bl.GetByte16();
+            ReturnTime = bl.GetByte8();
+            EventReg = bl.GetByte8();
             Reserved = bl.GetBuffer(RESERVED_SIZE);
             for (int i = 0; i < POINT_COUNT; i++)
                 Points[i].Buffer = bl.GetBuffer(DeviceBlockMiPoint.TOTAL_SIZE);
             for (int i = 0; i < ISP_COUNT; i++)
                 Isp[i].Buffer = bl.GetBuffer(DeviceBlockMiIsp.TOTAL_SIZE);
+            ProtLogin = bl.GetString(PROT_STR_SIZE, null);
+            ProtPass = bl.GetString(PROT_STR_SIZE, null);
 
             return true;
         }

@@ -73,12 +73,4 @@ namespace SolteRex
     {
         public DeviceBlockKeysTransCod() : base(DeviceBlockBaseTyp.TranscodKeys) { }
     }
-
-    /// <summary>
-    /// Канал связи модулей "Марс": 64 bytes.
-    /// </summary>
-    public class DeviceBlockMiMars : DeviceBlockReserved
-    {
-        public DeviceBlockMiMars() : base(DeviceBlockBaseTyp.MiMars) { }
-    }
 }
