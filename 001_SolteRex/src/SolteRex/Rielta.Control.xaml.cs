@@ -165,8 +165,54 @@ namespace SolteRex
                 dvn.Rielta.Sensors[idx].Buffer = window.SensorRieltaFound.Buffer;
                 dvn.IsDirty = true;
             }
+            if (window.OpCode == RadioSensorOpCode.LiviBind && window.SensorLiviList != null)
+                AddBoundLiviSensors(model, window);
             SetModel(model);
             OnCallbackTacticChanged();
+        }
+
+        /// <summary>
+        /// The search window binds each picked sensor in the device and keeps the device's record
+        /// of it; the records go into the slots the window chose for them. A channel of a
+        /// multichannel sensor goes in with its bound main channel, and a key fob's button channel
+        /// into the slot the window held back for it.
+        /// </summary>
+        private static void AddBoundLiviSensors(MirevelDeviceModel model, WindowSearchRielta window)
+        {
+            int hidden = 0;
+            foreach (LiviSearchInfo info in window.SensorLiviList)
+            {
+                LiviSearchInfo main = null;
+                foreach (LiviSearchInfo o in window.SensorLiviList)
+                {
+                    if (o.LSrl == info.LSrl && o.LNumCh == 0)
+                        main = o;
+                }
+                // A main channel the window bound is no longer enabled for adding.
+                if (!info.SelectedToAdd || info.IndexAfterAdd < 0 || main == null || !main.SelectedToAdd || main.EnabledToAdd)
+                    continue;
+                model.GetRadioSensorAbsolute(info.IndexAfterAdd).Buffer = info.DblSensor.Buffer;
+                MarkRadioBlockDirty(model, info.IndexAfterAdd);
+                if (info.DblSensor.LiviIsKeyFob && info.LNumCh == 0 && hidden < window.LiviBusyListInvisible.Count)
+                {
+                    int slot = window.LiviBusyListInvisible[hidden++];
+                    DeviceBlockLiviSensor buttons = model.GetRadioSensorAbsolute(slot);
+                    buttons.Buffer = info.DblSensor.Buffer;
+                    buttons.LNumCh = (byte)WOrtUpr.ORT;
+                    MarkRadioBlockDirty(model, slot);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Radio sensor slots come in pages of 64: the first in the loop block, the next ones in
+        /// its extension blocks.
+        /// </summary>
+        private static void MarkRadioBlockDirty(MirevelDeviceModel model, int idx)
+        {
+            DeviceBlockBase[] pages = { model.Config.BlockDvn, model.Config.BlockDvn2, model.Config.BlockDvn3, model.Config.BlockDvn4 };
+            if (idx / 64 < pages.Length && pages[idx / 64] != null)
+                pages[idx / 64].IsDirty = true;
         }
 
         /// <summary>

@@ -41,7 +41,9 @@ namespace SolteRex
             _taskViewModels = new Dictionary<TaskType, TaskViewModel>();
             _taskViewModelColl = new ObservableCollection<TaskViewModel>();
             InitializeComponent();
-            Loaded += (sender, e) => TasksRunner.TaskChanged += OnTaskChanged;
+            // A hidden tab is unloaded and hears nothing, so its results are read again when it
+            // is shown.
+            Loaded += (sender, e) => { TasksRunner.TaskChanged += OnTaskChanged; OnTaskChanged(Model); };
             Unloaded += (sender, e) => TasksRunner.TaskChanged -= OnTaskChanged;
         }
 
