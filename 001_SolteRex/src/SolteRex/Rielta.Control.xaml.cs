@@ -7,7 +7,7 @@ namespace SolteRex
 {
     /// <summary>
     /// Вкладка "Интерфейс ШЛС": протокол радиоканала (блок ДВН) и его радиодатчики; добавление
-    /// через окно поиска датчиков, настройка брелока в его окне. Смена протокола меняет выходы
+    /// через окно поиска датчиков, настройка брелока и маршрут через ретранслятор в их окнах. Смена протокола меняет выходы
     /// и реле (CallbackProtoChanged), добавление и удаление датчика - реле (CallbackTacticChanged).
     /// </summary>
     public partial class RieltaControl : UserControl
@@ -274,6 +274,34 @@ namespace SolteRex
             window.ShowDialog();
         }
 
+        /// <summary>
+        /// A Rielta sensor is routed through a repeater, one of the other sensors: the route is
+        /// added, or with "No" removed, by the device (by physical addresses).
+        /// </summary>
+        private void PART_buttonRoute_Click(object sender, RoutedEventArgs e)
+        {
+            MirevelDeviceModel model = Model;
+            int idx = (int)((Button)sender).Tag;
+            DeviceBlockDvnBase dvn = model.Config.BlockDvn;
+            WindowPromt promt = new WindowPromt("Ретранслятор датчика " + (idx + 1));
+            var routers = new List<int>();
+            foreach (int i in dvn.GetRadioSensorsList())
+            {
+                if (i == idx)
+                    continue;
+                routers.Add(i);
+                promt.PART_comboBox.Items.Add((i + 1) + " - " + dvn.GetRadioSensorsTypeStr(i));
+            }
+            if (routers.Count == 0 || promt.ShowDialog() != true || promt.PART_comboBox.SelectedIndex < 0)
+                return;
+            int router = routers[promt.PART_comboBox.SelectedIndex];
+            bool isAdd = WindowMessageBox.ShowQuestion("Добавить маршрут через ретранслятор? («Нет» - убрать маршрут)") == MessageBoxResult.Yes;
+            WindowRouteRielta window = new WindowRouteRielta(model, dvn.Rielta.Sensors[idx].AdrPhy, dvn.Rielta.Sensors[router].AdrPhy, isAdd);
+            window.ShowDialog();
+            if (window.AllComplete)
+                WindowMessageBox.ShowInformation(window.RouteResult.ToText());
+        }
+
         private void OnCallbackTacticChanged()
         {
             if (CallbackTacticChanged != null)
@@ -310,6 +338,11 @@ namespace SolteRex
                 DeviceBlockDvnBase dvn = _model.Config.BlockDvn;
                 return dvn.Proto == MirevelProto.Livi && dvn.Livi.Sensors[Index].LiviIsKeyFob ? Visibility.Visible : Visibility.Collapsed;
             }
+        }
+
+        public Visibility RouteVisibility
+        {
+            get { return _model.Config.BlockDvn.Proto == MirevelProto.Rielta ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public RieltaSensorViewModel(MirevelDeviceModel model, int index)
