@@ -46,6 +46,10 @@ namespace TelroLio
             PART_tabs.OnTabSelectionChanged += OnTabSelectionChanged;
             PART_tabs.OnUpdateTreeStructure += OnUpdateTreeStructure;
             App.LanguageChanged += OnLanguageChanged;
+            // Задания прибора отмечены или выполняются: итог заданий - в строке прибора в дереве.
+            PART_tabs.PART_stiTasksControl.CallbackTasksChanged = OnTasksChanged;
+            TasksRunner.TaskChanged += OnTasksChanged;
+            TasksRunner.Finished += (sender, e) => SetTasksMenuState();
 
             PART_textStatus.Text = Application.Current.FindResource("statusReady").ToString();
             ApplyHelpAreaDisable();
@@ -101,8 +105,13 @@ namespace TelroLio
                 case MainMenuOperation.SearchKey:
                     SearchKey();
                     break;
-                // TasksRun, TasksStop: в программе нет исполнителя заданий приборов (MirevelDeviceTask):
-                // вкладка заданий только отмечает их.
+                case MainMenuOperation.TasksRun:
+                    TasksRunner.Start(_manager.Models);
+                    SetTasksMenuState();
+                    break;
+                case MainMenuOperation.TasksStop:
+                    TasksRunner.Stop();
+                    break;
             }
         }
 
@@ -128,6 +137,17 @@ namespace TelroLio
         {
             PART_mainMenu.ConnectPcnItem.IsEnabled = !_managerPcn.IsConnected;
             PART_mainMenu.DisconnectPcnItem.IsEnabled = _managerPcn.IsConnected;
+        }
+
+        private void SetTasksMenuState()
+        {
+            PART_mainMenu.TasksRunItem.IsEnabled = !TasksRunner.IsRun;
+            PART_mainMenu.TasksStopItem.IsEnabled = TasksRunner.IsRun;
+        }
+
+        private void OnTasksChanged(object data)
+        {
+            PART_deviceTree.RefreshAfterHeaderStatus((MirevelDeviceModel)data);
         }
 
         /// <summary>
