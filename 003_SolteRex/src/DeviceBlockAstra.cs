@@ -8,7 +8,7 @@ namespace SolteRex
     /// Датчик системы "Астра": логический адрес, раздел (1-15), номер РПУ (1-4, 0 - датчика нет): 3
     /// байта.
     /// </summary>
-    public class DeviceBlockAstraSensor
+    public class DeviceBlockAstraSensor : IDeviceBlockSensor
     {
         public const int TOTAL_SIZE = 3;
 
@@ -74,55 +74,13 @@ namespace SolteRex
     /// Настройки радиодатчиков "Астра": 193 записи по 3 байта, 579 байт. Датчик с номером n (5-196)
     /// занимает запись n - 4; запись 0 не используется.
     /// </summary>
-    public class DeviceBlockAstra : ModuleNotifyBase
+    public class DeviceBlockAstra : DeviceBlockSensors<DeviceBlockAstraSensor>
     {
         private const int SENSORS_COUNT = 193;
-
-        private DeviceBlockAstraSensor[] _sensors;
-        //-----------------------------------------------------------------------------------
-        public DeviceBlockAstraSensor[] Sensors
-        {
-            get { return _sensors; }
-            set { _sensors = value; }
-        }
-        //-----------------------------------------------------------------------------------
-        [XmlIgnore]
-        public byte[] Buffer
-        {
-            get { return Read(); }
-            set { Write(value); }
-        }
         //-----------------------------------------------------------------------------------
         public DeviceBlockAstra()
-            : base()
+            : base(SENSORS_COUNT, DeviceBlockAstraSensor.TOTAL_SIZE)
         {
-            Sensors = new DeviceBlockAstraSensor[SENSORS_COUNT];
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i] = new DeviceBlockAstraSensor();
-        }
-        //-----------------------------------------------------------------------------------
-        public void Factory()
-        {
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Factory();
-        }
-        //-----------------------------------------------------------------------------------
-        private byte[] Read()
-        {
-            ByteList bl = new ByteList();
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                bl.AddBuffer(Sensors[i].Buffer);
-
-            return bl.Buffer;
-        }
-        //-----------------------------------------------------------------------------------
-        private void Write(byte[] buffer)
-        {
-            ByteList bl = new ByteList(buffer);
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Buffer = bl.GetBuffer(DeviceBlockAstraSensor.TOTAL_SIZE);
         }
     }
 }

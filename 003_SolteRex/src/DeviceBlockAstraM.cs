@@ -8,7 +8,7 @@ namespace SolteRex
     /// Радиодатчик Астра-М. Layout: тип датчика (2 байта, 0 - место свободно), шлейф датчика (5
     /// байт): 7 байт.
     /// </summary>
-    public class DeviceBlockAstraMSensor
+    public class DeviceBlockAstraMSensor : IDeviceBlockSensor
     {
         public const int TOTAL_SIZE = 2 + DeviceBlockShl.TOTAL_SIZE;
 
@@ -70,55 +70,13 @@ namespace SolteRex
     /// Настройки радиодатчиков Астра-М: 48 датчиков по 7 байт, 336 байт (больше 48 датчиков прибор
     /// не держит).
     /// </summary>
-    public class DeviceBlockAstraM : ModuleNotifyBase
+    public class DeviceBlockAstraM : DeviceBlockSensors<DeviceBlockAstraMSensor>
     {
         private const int SENSORS_COUNT = 48;
-
-        private DeviceBlockAstraMSensor[] _sensors;
-        //-----------------------------------------------------------------------------------
-        public DeviceBlockAstraMSensor[] Sensors
-        {
-            get { return _sensors; }
-            set { _sensors = value; }
-        }
-        //-----------------------------------------------------------------------------------
-        [XmlIgnore]
-        public byte[] Buffer
-        {
-            get { return Read(); }
-            set { Write(value); }
-        }
         //-----------------------------------------------------------------------------------
         public DeviceBlockAstraM()
-            : base()
+            : base(SENSORS_COUNT, DeviceBlockAstraMSensor.TOTAL_SIZE)
         {
-            Sensors = new DeviceBlockAstraMSensor[SENSORS_COUNT];
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i] = new DeviceBlockAstraMSensor();
-        }
-        //-----------------------------------------------------------------------------------
-        public void Factory()
-        {
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Factory();
-        }
-        //-----------------------------------------------------------------------------------
-        private byte[] Read()
-        {
-            ByteList bl = new ByteList();
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                bl.AddBuffer(Sensors[i].Buffer);
-
-            return bl.Buffer;
-        }
-        //-----------------------------------------------------------------------------------
-        private void Write(byte[] buffer)
-        {
-            ByteList bl = new ByteList(buffer);
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Buffer = bl.GetBuffer(DeviceBlockAstraMSensor.TOTAL_SIZE);
         }
     }
 }

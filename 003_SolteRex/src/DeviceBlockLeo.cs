@@ -8,7 +8,7 @@ namespace SolteRex
     /// Радиодатчик Леонардо. Layout: тип датчика (2 байта, 0 - место свободно), шлейф датчика (5
     /// байт): 7 байт.
     /// </summary>
-    public class DeviceBlockLeoSensor
+    public class DeviceBlockLeoSensor : IDeviceBlockSensor
     {
         public const int TOTAL_SIZE = 2 + DeviceBlockShl.TOTAL_SIZE;
 
@@ -69,55 +69,13 @@ namespace SolteRex
     /// <summary>
     /// Настройки радиодатчиков Леонардо: 99 датчиков по 7 байт, 693 байта.
     /// </summary>
-    public class DeviceBlockLeo : ModuleNotifyBase
+    public class DeviceBlockLeo : DeviceBlockSensors<DeviceBlockLeoSensor>
     {
         private const int SENSORS_COUNT = 99;
-
-        private DeviceBlockLeoSensor[] _sensors;
-        //-----------------------------------------------------------------------------------
-        public DeviceBlockLeoSensor[] Sensors
-        {
-            get { return _sensors; }
-            set { _sensors = value; }
-        }
-        //-----------------------------------------------------------------------------------
-        [XmlIgnore]
-        public byte[] Buffer
-        {
-            get { return Read(); }
-            set { Write(value); }
-        }
         //-----------------------------------------------------------------------------------
         public DeviceBlockLeo()
-            : base()
+            : base(SENSORS_COUNT, DeviceBlockLeoSensor.TOTAL_SIZE)
         {
-            Sensors = new DeviceBlockLeoSensor[SENSORS_COUNT];
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i] = new DeviceBlockLeoSensor();
-        }
-        //-----------------------------------------------------------------------------------
-        public void Factory()
-        {
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Factory();
-        }
-        //-----------------------------------------------------------------------------------
-        private byte[] Read()
-        {
-            ByteList bl = new ByteList();
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                bl.AddBuffer(Sensors[i].Buffer);
-
-            return bl.Buffer;
-        }
-        //-----------------------------------------------------------------------------------
-        private void Write(byte[] buffer)
-        {
-            ByteList bl = new ByteList(buffer);
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Buffer = bl.GetBuffer(DeviceBlockLeoSensor.TOTAL_SIZE);
         }
     }
 }

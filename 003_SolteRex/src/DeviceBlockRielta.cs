@@ -8,7 +8,7 @@ namespace SolteRex
     /// Радиодатчик Rielta. Layout: физический адрес, логический адрес, класс/версия (Clver, 0 -
     /// место свободно), Info, Desc, параметры, шлейф датчика (5 байт): 11 байт.
     /// </summary>
-    public class DeviceBlockRieltaSensor
+    public class DeviceBlockRieltaSensor : IDeviceBlockSensor
     {
         public const int TOTAL_SIZE = 6 + DeviceBlockShl.TOTAL_SIZE;
 
@@ -129,55 +129,13 @@ namespace SolteRex
     /// <summary>
     /// Настройки радиодатчиков Rielta: 32 датчика по 11 байт, 352 байта.
     /// </summary>
-    public class DeviceBlockRielta : ModuleNotifyBase
+    public class DeviceBlockRielta : DeviceBlockSensors<DeviceBlockRieltaSensor>
     {
         private const int SENSORS_COUNT = 32;
-
-        private DeviceBlockRieltaSensor[] _sensors;
-        //-----------------------------------------------------------------------------------
-        public DeviceBlockRieltaSensor[] Sensors
-        {
-            get { return _sensors; }
-            set { _sensors = value; }
-        }
-        //-----------------------------------------------------------------------------------
-        [XmlIgnore]
-        public byte[] Buffer
-        {
-            get { return Read(); }
-            set { Write(value); }
-        }
         //-----------------------------------------------------------------------------------
         public DeviceBlockRielta()
-            : base()
+            : base(SENSORS_COUNT, DeviceBlockRieltaSensor.TOTAL_SIZE)
         {
-            Sensors = new DeviceBlockRieltaSensor[SENSORS_COUNT];
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i] = new DeviceBlockRieltaSensor();
-        }
-        //-----------------------------------------------------------------------------------
-        public void Factory()
-        {
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Factory();
-        }
-        //-----------------------------------------------------------------------------------
-        private byte[] Read()
-        {
-            ByteList bl = new ByteList();
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                bl.AddBuffer(Sensors[i].Buffer);
-
-            return bl.Buffer;
-        }
-        //-----------------------------------------------------------------------------------
-        private void Write(byte[] buffer)
-        {
-            ByteList bl = new ByteList(buffer);
-
-            for (int i = 0; i < SENSORS_COUNT; i++)
-                Sensors[i].Buffer = bl.GetBuffer(DeviceBlockRieltaSensor.TOTAL_SIZE);
         }
     }
 }

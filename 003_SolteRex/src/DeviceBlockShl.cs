@@ -10,7 +10,7 @@ namespace SolteRex
     /// the bit order of the loop flags in imported configurations), fire policy byte, marks byte
     /// (bit 0 panic button, 1 water leak, 2 gas leak), detailed type byte: 5 bytes.
     /// </summary>
-    public class DeviceBlockShl
+    public class DeviceBlockShl : IDeviceBlockSensor
     {
         public const int TOTAL_SIZE = 5;
 
