@@ -8,19 +8,10 @@ namespace SolteRex
     /// Ключи устройств "Марс" (MirevelDeviceModelConst.GetKeysCount of a Mars type is at most 32).
     /// Layout: version byte, 7 reserved bytes, then 32 eight-byte keys: 264 bytes.
     /// </summary>
-    public class DeviceBlockKeysMars : DeviceBlockBase
+    public class DeviceBlockKeysMars : DeviceBlockKeysArray
     {
-        const int RESERVED_SIZE = 7;
         public const int KEY_COUNT = 32;
 
-        private byte[] _reserved;
-        public byte[] Reserved
-        {
-            get { return _reserved; }
-            set { _reserved = value; }
-        }
-
-        private DallasRomId[] _keys;
         public DallasRomId[] Keys
         {
             get { return _keys; }
@@ -28,43 +19,8 @@ namespace SolteRex
         }
 
         public DeviceBlockKeysMars()
-            : base(DeviceBlockBaseTyp.KeysMars)
+            : base(DeviceBlockBaseTyp.KeysMars, KEY_COUNT)
         {
-            Reserved = new byte[RESERVED_SIZE];
-            Keys = new DallasRomId[KEY_COUNT];
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i] = new DallasRomId();
-        }
-
-        protected override void OnFactory()
-        {
-            Reserved = new byte[RESERVED_SIZE];
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i].Buffer = new byte[8];
-        }
-
-        protected override byte[] OnRead()
-        {
-            var bl = new ByteList();
-
-            bl.AddByte8(Version);
-            bl.AddBufferLimited(Reserved, RESERVED_SIZE);
-            for (int i = 0; i < KEY_COUNT; i++)
-                bl.AddBufferLimited(Keys[i].Buffer, 8);
-
-            return bl.Buffer;
-        }
-
-        protected override bool OnWrite(byte[] buffer)
-        {
-            var bl = new ByteList(buffer);
-
-            Version = bl.GetByte8();
-            Reserved = bl.GetBuffer(RESERVED_SIZE);
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i].Buffer = bl.GetBuffer(8);
-
-            return true;
         }
     }
 }
