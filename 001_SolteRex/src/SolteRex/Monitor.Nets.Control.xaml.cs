@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace SolteRex
 {
     /// <summary>
     /// Монитор сетей связи: GSM модемы, баланс SIM-карты, Ethernet и Wi-Fi по диагностике прибора.
     /// </summary>
-    public partial class MonitorNetsControl : UserControl
+    public partial class MonitorNetsControl : MonitorListControl
     {
         /// <summary>
         /// The model the rows were built for. The rows are built again only for another model
@@ -26,21 +25,6 @@ namespace SolteRex
             get { return _netsColl; }
         }
 
-        /// <summary>
-        /// The monitor assigns the same model again on each refresh, so the work is done in the
-        /// setter rather than in a property-changed callback.
-        /// </summary>
-        public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(MirevelDeviceModel), typeof(MonitorNetsControl));
-        public MirevelDeviceModel Model
-        {
-            get { return (MirevelDeviceModel)GetValue(ModelProperty); }
-            set
-            {
-                SetValue(ModelProperty, value);
-                SetModel(value);
-            }
-        }
-
         public MonitorNetsControl()
         {
             _netsColl = new ObservableCollection<ConfgListItem>();
@@ -48,7 +32,7 @@ namespace SolteRex
             InitializeComponent();
         }
 
-        private void SetModel(MirevelDeviceModel model)
+        protected override void OnModelSet(MirevelDeviceModel model)
         {
             if (model == null)
                 return;
@@ -136,19 +120,6 @@ namespace SolteRex
         {
             foreach (KeyValuePair<TextBlock, Func<string>> value in _values)
                 value.Key.Text = value.Value();
-        }
-
-        private void listViewReRiseEvent_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
-        {
-            // The wheel goes to the monitor's scroll viewer, not to this list.
-            if ((sender is ListView) && !e.Handled)
-            {
-                e.Handled = true;
-                var eventArgNew = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
-                eventArgNew.RoutedEvent = MouseWheelEvent;
-                eventArgNew.Source = sender;
-                (((Control)sender).Parent as UIElement).RaiseEvent(eventArgNew);
-            }
         }
     }
 }

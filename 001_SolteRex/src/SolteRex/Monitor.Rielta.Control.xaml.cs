@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace SolteRex
 {
@@ -10,7 +9,7 @@ namespace SolteRex
     /// Монитор радиодатчиков: уровень сигнала и признаки каждого датчика по диагностике
     /// радиоканала прибора.
     /// </summary>
-    public partial class MonitorRieltaControl : UserControl
+    public partial class MonitorRieltaControl : MonitorListControl
     {
         private readonly ObservableCollection<MonitorRieltaViewModel> _monRieltaViewModelColl;
 
@@ -20,42 +19,21 @@ namespace SolteRex
         }
 
         /// <summary>
-        /// The monitor assigns the same model again on each refresh, so the list is rebuilt in
-        /// the setter rather than in a property-changed callback. Only the first Count records of
-        /// the diag block are valid; none until it has been read.
+        /// Only the first Count records of the diag block are valid; none until it has been read.
         /// </summary>
-        public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(MirevelDeviceModel), typeof(MonitorRieltaControl));
-        public MirevelDeviceModel Model
+        protected override void OnModelSet(MirevelDeviceModel model)
         {
-            get { return (MirevelDeviceModel)GetValue(ModelProperty); }
-            set
-            {
-                SetValue(ModelProperty, value);
-                _monRieltaViewModelColl.Clear();
-                if (value == null || value.Diag.BlockRielta == null || !value.Diag.BlockRielta.IsReadAtLeastOnce)
-                    return;
-                for (int i = 0; i < value.Diag.BlockRielta.Count; i++)
-                    _monRieltaViewModelColl.Add(new MonitorRieltaViewModel(value.Diag.BlockRielta.Devs[i]));
-            }
+            _monRieltaViewModelColl.Clear();
+            if (model == null || model.Diag.BlockRielta == null || !model.Diag.BlockRielta.IsReadAtLeastOnce)
+                return;
+            for (int i = 0; i < model.Diag.BlockRielta.Count; i++)
+                _monRieltaViewModelColl.Add(new MonitorRieltaViewModel(model.Diag.BlockRielta.Devs[i]));
         }
 
         public MonitorRieltaControl()
         {
             _monRieltaViewModelColl = new ObservableCollection<MonitorRieltaViewModel>();
             InitializeComponent();
-        }
-
-        private void listViewReRiseEvent_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
-        {
-            // The wheel goes to the monitor's scroll viewer, not to this list.
-            if ((sender is ListView) && !e.Handled)
-            {
-                e.Handled = true;
-                var eventArgNew = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
-                eventArgNew.RoutedEvent = MouseWheelEvent;
-                eventArgNew.Source = sender;
-                (((Control)sender).Parent as UIElement).RaiseEvent(eventArgNew);
-            }
         }
     }
 

@@ -1,14 +1,13 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace SolteRex
 {
     /// <summary>
     /// Монитор шлейфов: состояние и сопротивление каждого шлейфа по диагностике прибора.
     /// </summary>
-    public partial class MonitorShlControl : UserControl
+    public partial class MonitorShlControl : MonitorListControl
     {
         private readonly ObservableCollection<MonitorShlViewModel> _monShlViewModelColl;
 
@@ -17,33 +16,23 @@ namespace SolteRex
             get { return _monShlViewModelColl; }
         }
 
-        /// <summary>
-        /// The monitor assigns the same model again on each refresh, so the list is rebuilt in
-        /// the setter rather than in a property-changed callback.
-        /// </summary>
-        public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(MirevelDeviceModel), typeof(MonitorShlControl));
-        public MirevelDeviceModel Model
+        protected override void OnModelSet(MirevelDeviceModel model)
         {
-            get { return (MirevelDeviceModel)GetValue(ModelProperty); }
-            set
-            {
-                SetValue(ModelProperty, value);
-                if (value == null)
-                    return;
+            if (model == null)
+                return;
 
-                // An extension device (SKP12) has a loop block of its own after the device's
-                // loops in the same diag block.
-                int first = 0;
-                int count = MirevelDeviceModelConst.GetShlsCount(value.Typ);
-                if (IsForExtensionDevice)
-                {
-                    first = count;
-                    count = DeviceBlockShls.SHLS_COUNT;
-                }
-                _monShlViewModelColl.Clear();
-                for (int i = first; i < first + count && i < MirevelDiagBlockShls.SHLS_COUNT; i++)
-                    _monShlViewModelColl.Add(new MonitorShlViewModel(value, i, !IsForExtensionDevice));
+            // An extension device (SKP12) has a loop block of its own after the device's
+            // loops in the same diag block.
+            int first = 0;
+            int count = MirevelDeviceModelConst.GetShlsCount(model.Typ);
+            if (IsForExtensionDevice)
+            {
+                first = count;
+                count = DeviceBlockShls.SHLS_COUNT;
             }
+            _monShlViewModelColl.Clear();
+            for (int i = first; i < first + count && i < MirevelDiagBlockShls.SHLS_COUNT; i++)
+                _monShlViewModelColl.Add(new MonitorShlViewModel(model, i, !IsForExtensionDevice));
         }
 
         public bool IsForExtensionDevice { get; set; }
@@ -53,19 +42,6 @@ namespace SolteRex
             IsForExtensionDevice = false;
             _monShlViewModelColl = new ObservableCollection<MonitorShlViewModel>();
             InitializeComponent();
-        }
-
-        private void listViewReRiseEvent_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
-        {
-            // The wheel goes to the monitor's scroll viewer, not to this list.
-            if ((sender is ListView) && !e.Handled)
-            {
-                e.Handled = true;
-                var eventArgNew = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
-                eventArgNew.RoutedEvent = MouseWheelEvent;
-                eventArgNew.Source = sender;
-                (((Control)sender).Parent as UIElement).RaiseEvent(eventArgNew);
-            }
         }
     }
 
