@@ -187,65 +187,37 @@ namespace SolteRex
         {
             int adr = model.Addr;
             MirevelDeviceDiag diag = model.Diag;
-            MirevelDiagBlockBase block;
             bool isDapos = model.Typ == MirevelDeviceTyp.DAPOS2_M || model.Typ == MirevelDeviceTyp.DAPOS2_D || model.Typ == MirevelDeviceTyp.DAPOS2;
 
             switch (oper)
             {
                 case DeviceBaseOperation.RefreshTamper:
-                    if (isDapos)
-                    {
-                        MirevelServiceBlockBase service = new MirevelServiceBlockGetTamperDiag(diag.BlockTamper);
-                        return device.ReadService(adr, ref service, 15000);
-                    }
-                    block = diag.BlockTamper;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockTamper, isDapos ? new MirevelServiceBlockGetTamperDiag(diag.BlockTamper) : null);
                 case DeviceBaseOperation.RefreshShl:
-                    if (isDapos)
-                    {
-                        MirevelServiceBlockBase service = new MirevelServiceBlockGetShlsDiag(diag.BlockShls);
-                        return device.ReadService(adr, ref service, 15000);
-                    }
-                    block = diag.BlockShls;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockShls, isDapos ? new MirevelServiceBlockGetShlsDiag(diag.BlockShls) : null);
                 case DeviceBaseOperation.RefreshOuts:
-                    if (isDapos)
-                    {
-                        MirevelServiceBlockBase service = new MirevelServiceBlockGetOutputsDiag(diag.BlockOutputs);
-                        return device.ReadService(adr, ref service, 15000);
-                    }
-                    block = diag.BlockOutputs;
-                    return device.ReadDiag(model.Typ == MirevelDeviceTyp.MirajG2 ? 0 : adr, ref block);
+                    return ReadDiag(device, model.Typ == MirevelDeviceTyp.MirajG2 ? 0 : adr, diag.BlockOutputs, isDapos ? new MirevelServiceBlockGetOutputsDiag(diag.BlockOutputs) : null);
                 case DeviceBaseOperation.RefreshPower:
-                    block = diag.BlockPower;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockPower);
                 case DeviceBaseOperation.RefreshNets:
-                    block = diag.BlockModem1;
-                    if (!device.ReadDiag(adr, ref block)) return false;
+                    if (!ReadDiag(device, adr, diag.BlockModem1)) return false;
                     if (model.Typ != MirevelDeviceTyp.Gamma) return true;
-                    block = diag.BlockModem2;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockModem2);
                 case DeviceBaseOperation.RefreshEth:
-                    block = diag.BlockDiagEth;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockDiagEth);
                 case DeviceBaseOperation.RefreshWiFi:
-                    block = diag.BlockDiagWiFi;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockDiagWiFi);
                 case DeviceBaseOperation.RefreshRcd:
-                    block = diag.BlockRcd;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockRcd);
                 case DeviceBaseOperation.RefreshZe:
                     diag.BlockRielta5_Ze.ZeAdr = (byte)adr;
-                    block = diag.BlockRielta5_Ze;
-                    return device.ReadDiag(0, ref block);
+                    return ReadDiag(device, 0, diag.BlockRielta5_Ze);
                 case DeviceBaseOperation.RefreshSensors:
                     return RefreshSensors(model, device);
                 case DeviceBaseOperation.RefreshTemp:
-                    block = diag.BlockTemp;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockTemp);
                 case DeviceBaseOperation.RefreshExDs18:
-                    block = diag.BlockExDs18;
-                    return device.ReadDiag(adr, ref block);
+                    return ReadDiag(device, adr, diag.BlockExDs18);
                 case DeviceBaseOperation.ReadTelemExDiag:
                     if (!device.GetTelemExDiag(ref diag.TelemExDiag)) return false;
                     diag.TelemExDiagIsReadAtLeastOnce = true;
@@ -272,23 +244,20 @@ namespace SolteRex
                 return true;
             }
 
-            if (!device.ReadDiag(adr, ref block)) return false;
-            if (diag.BlockRielta2 != null && (sdm.Typ != MirevelDeviceTyp.MicroSiren || sdm.Config.BlockShlsRemote.Is2Supported))
-            {
-                block = diag.BlockRielta2;
-                if (!device.ReadDiag(adr, ref block)) return false;
-            }
-            if (diag.BlockRielta3 != null)
-            {
-                block = diag.BlockRielta3;
-                if (!device.ReadDiag(adr, ref block)) return false;
-            }
-            if (diag.BlockRielta4 != null)
-            {
-                block = diag.BlockRielta4;
-                if (!device.ReadDiag(adr, ref block)) return false;
-            }
+            if (!ReadDiag(device, adr, block)) return false;
+            if (diag.BlockRielta2 != null && (sdm.Typ != MirevelDeviceTyp.MicroSiren || sdm.Config.BlockShlsRemote.Is2Supported) &&
+                !ReadDiag(device, adr, diag.BlockRielta2)) return false;
+            if (diag.BlockRielta3 != null && !ReadDiag(device, adr, diag.BlockRielta3)) return false;
+            if (diag.BlockRielta4 != null && !ReadDiag(device, adr, diag.BlockRielta4)) return false;
             return true;
+        }
+        //-----------------------------------------------------------------------------------
+        // Чтение диагностического блока; у DAPOS - сервисным запросом service (ответ до 15 с).
+        private static bool ReadDiag(MirevelDeviceConnect device, int adr, MirevelDiagBlockBase block, MirevelServiceBlockBase service = null)
+        {
+            if (service != null)
+                return device.ReadService(adr, ref service, 15000);
+            return device.ReadDiag(adr, ref block);
         }
         //-----------------------------------------------------------------------------------
         // Отпустить соединение, как окно обмена: TCP не разрывается (одну сессию делят
