@@ -15,6 +15,56 @@ namespace SolteRex
 
     //***********************************************************************************
     /// <summary>
+    /// Радиодатчик с типом и шлейфом. Layout: тип датчика (2 байта, 0 - место свободно), шлейф
+    /// датчика (5 байт): 7 байт. The derived sensor names both in XML (its type property, then Shl).
+    /// </summary>
+    public abstract class DeviceBlockTypedSensor : IDeviceBlockSensor
+    {
+        public const int TOTAL_SIZE = 2 + DeviceBlockShl.TOTAL_SIZE;
+
+        protected ushort _type;
+        protected DeviceBlockShl _shl;
+        //-----------------------------------------------------------------------------------
+        [XmlIgnore]
+        public byte[] Buffer
+        {
+            get { return Read(); }
+            set { Write(value); }
+        }
+        //-----------------------------------------------------------------------------------
+        protected DeviceBlockTypedSensor()
+        {
+            _shl = new DeviceBlockShl();
+            Factory();
+        }
+        //-----------------------------------------------------------------------------------
+        public void Factory()
+        {
+            _type = 0;
+            _shl.Factory();
+        }
+        //-----------------------------------------------------------------------------------
+        private byte[] Read()
+        {
+            ByteList bl = new ByteList();
+
+            bl.AddByte16(_type, Endianess.Little);
+            bl.AddBufferLimited(_shl.Buffer, DeviceBlockShl.TOTAL_SIZE);
+
+            return bl.Buffer;
+        }
+        //-----------------------------------------------------------------------------------
+        private void Write(byte[] buffer)
+        {
+            ByteList bl = new ByteList(buffer);
+
+            _type = bl.GetByte16(Endianess.Little);
+            _shl.Buffer = bl.GetBuffer(DeviceBlockShl.TOTAL_SIZE);
+        }
+    }
+
+    //***********************************************************************************
+    /// <summary>
     /// Настройки радиодатчиков одной системы: count записей по size байт подряд.
     /// </summary>
     public abstract class DeviceBlockSensors<T> : ModuleNotifyBase where T : IDeviceBlockSensor, new()
