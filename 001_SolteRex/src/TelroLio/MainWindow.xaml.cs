@@ -66,6 +66,7 @@ namespace TelroLio
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             Program.Config.PrefMain.Save(this);
+            TasksRunner.Stop();
             _managerPcn.Disconnect();
         }
 
