@@ -48,6 +48,16 @@ partial class Panel
         }
         // the link password is the one the password block holds
         _blocks[(0, Low(DeviceBlockBaseTyp.Pass, false))] = new DeviceBlockPass { Pass = pass }.ToBuffer();
+        // the RS-485 table names the panel in its partition 1, then each peripheral as the master of the next one
+        var table = new DeviceBlockRs485();
+        table.Devices[0] = new DeviceBlockRs485Device { Razdel = 1, Code = (MirevelDeviceTyp)typ };
+        int i = 0;
+        foreach (var (adr, code) in rs485)
+        {
+            i++;
+            table.Devices[i] = new DeviceBlockRs485Device { Adr = adr, Razdel = (byte)(1 + i), Master = 1, Code = (MirevelDeviceTyp)code };
+        }
+        _blocks[(0, Low(DeviceBlockBaseTyp.Rs485, false))] = table.ToBuffer();
     }
 
     static byte Low(DeviceBlockBaseTyp t, bool isWrite) => (byte)(int)DeviceBlockBaseTable.GetCommandCode(t, isWrite);

@@ -9,7 +9,8 @@ namespace SolteRex.Tests;
 /// <summary>
 /// Starts the panel stand-in (stubs/Panel, built before the tests): a hub with a link password and a keypad
 /// on RS-485 address 1, on free ports for the framed link and the Drasaren API; its bootloader's serial port
-/// (a pseudo-terminal) writes the program it receives to SbinFile.
+/// (a pseudo-terminal) writes the program it receives to SbinFile. Tests reach it through the device model, as the program
+/// does: Model() gives the hub as the device list makes it, its link as the connection settings point it at the stand-in.
 /// </summary>
 public sealed class PanelFixture : IDisposable
 {
@@ -36,6 +37,32 @@ public sealed class PanelFixture : IDisposable
         BootloaderPort = line.Substring(line.LastIndexOf(' ') + 1);
     }
 
+    /// <summary>
+    /// The hub (or a panel of another type) as MirevelDeviceManager adds it to the program's device list, which gives it
+    /// the link of the connection settings (Program.Config): here the stand-in's TCP port, Drasaren API or bootloader port.
+    /// </summary>
+    public MirevelDeviceModel Model(MirevelDeviceTyp typ = Typ, string pass = Pass, DeviceConnectTyp link = DeviceConnectTyp.TCP)
+    {
+        AppConfig config = Program.Config;
+        config.ConnectTypStr = link.ToText();
+        config.TcpConnect.Address = "127.0.0.1";
+        config.TcpConnect.Port = Port.ToString();
+        config.DrasarenBaseAddress = "http://127.0.0.1:" + HttpPort;
+        config.Rs232Connect.Port = BootloaderPort;
+        config.Rs232Connect.Baudrate = "115200";
+        MirevelDeviceModel model = new MirevelDeviceManager().Add(typ, Serial, false, false);
+        model.LinkPassSet(pass);
+        return model;
+    }
+
+    /// <summary>The model's connection (GetDeviceConnect), connected as the window connects it.</summary>
+    public static MirevelDeviceConnect Connected(MirevelDeviceModel model)
+    {
+        var device = model.GetDeviceConnect(null);
+        Assert.True(device.Connect(model.Typ, model.Serial, null), device.LastError.Message);
+        return device;
+    }
+
     static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -54,9 +81,9 @@ public sealed class PanelFixture : IDisposable
 }
 
 /// <summary>
-/// The device exchange of window.writereadbase (RecursiveBaseRW): connect, then the version and every block of
-/// the hub and of each RS-485 peripheral. The device model (MirevelDeviceModel.GetDeviceConnect) is not in the
-/// build yet, so the tests make the TCP connection it makes: new MirevelDeviceConnect(TcpAddress, TcpPort, ...).
+/// The device exchange of window.writereadbase (RecursiveBaseRW, a full read or write): the model's connection, then the
+/// hub's version, on read its RS-485 table (which gives the model its peripherals), the peripherals' versions, and every
+/// block of the hub and of each peripheral the window flags, at the peripheral's RS-485 address.
 /// </summary>
 public class DeviceConnectTests : IClassFixture<PanelFixture>
 {
@@ -64,45 +91,85 @@ public class DeviceConnectTests : IClassFixture<PanelFixture>
 
     public DeviceConnectTests(PanelFixture panel) => _panel = panel;
 
-    MirevelDeviceConnect Tcp(string pass) => new MirevelDeviceConnect("127.0.0.1", _panel.Port.ToString(), pass, PanelFixture.Typ, PanelFixture.Serial);
-
-    MirevelDeviceConnect Connected()
-    {
-        var device = Tcp(PanelFixture.Pass);
-        Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
-        return device;
-    }
-
     static string Text(string key) => Application.Current.FindResource(key).ToString();
 
-    /// <summary>Every block of the configuration at one address, whole or in parts as the window sends them.</summary>
-    static void Exchange(MirevelDeviceConnect device, int adr, MirevelDeviceConfig config, bool isRead)
+    /// <summary>UpdateMainVersion's version step: the type confirmed, the blocks told the firmware; a peripheral takes its serial.</summary>
+    static void ReadVersion(MirevelDeviceConnect device, MirevelDeviceModel model)
     {
-        foreach (var b in config.Blocks)
-        {
-            var block = b;
-            int parts = block.Typ == DeviceBlockBaseTyp.Shls || block.Typ == DeviceBlockBaseTyp.Dvn2 ? block.GetPartialParts() : 1;
-            for (int part = 0; part < parts; part++)
+        DeviceBlockBase block = model.Config.BlockVersion;
+        Assert.True(device.ReadConfig(model.Addr, ref block), device.LastError.Message);
+        DeviceBlockVersion ver = model.Config.BlockVersion;
+        Assert.Equal(model.Typ, ver.DeviceTyp);
+        foreach (DeviceBlockBase b in model.Config.Blocks)
+            b.SetVerDevice(ver.Hi, ver.Lo, ver.Lit, ver.HwRev, ver.SwRev, ver.ProcRev);
+        if (model.Addr > 0) model.Serial = ver.Serial;
+    }
+
+    /// <summary>
+    /// RecursiveBlockOperationSet(Block) for the blocks these types have: a block the firmware lacks, the log (read on a
+    /// MARS only), a block without a command for the operation and, on read, the hub's RS-485 table are left out.
+    /// </summary>
+    static void Flag(MirevelDeviceModel model, bool isRead)
+    {
+        foreach (MirevelDeviceModel m in model.Devices.Prepend(model))
+            foreach (DeviceBlockBase b in m.Config.Blocks)
             {
-                bool ok = isRead ? device.ReadConfig(adr, ref block, parts > 1 ? part : -1) : device.WriteConfig(adr, block, parts > 1 ? part : -1);
-                Assert.True(ok, block.Desc + ": " + device.LastError.Message);
+                bool on = b.IsSupportedByFirmware && (isRead ? b.CmdRead : b.CmdWrite) != MsrvCommandCode.NULL
+                    && (b.Typ != DeviceBlockBaseTyp.Log || isRead && b.TypDevice == MirevelDeviceTyp.MARSE)
+                    && !(isRead && m == model && b.Typ == DeviceBlockBaseTyp.Rs485);
+                b.IsRead = isRead && on;
+                b.IsWrite = !isRead && on;
             }
+    }
+
+    /// <summary>RecursiveBaseRW in its order: relays and partitions recomputed before a write, the versions (and the
+    /// hub's DvnZe block on write), then the flagged blocks of the hub and of each peripheral, Shls and Dvn2 in parts.</summary>
+    static void Exchange(MirevelDeviceModel model, MirevelDeviceConnect device, bool isRead)
+    {
+        if (!isRead) // this hub has relays and a partition block its firmware knows
+        {
+            model.SetRelays();
+            model.RazdelsRefill();
         }
+        ReadVersion(device, model);
+        if (isRead)
+        {
+            DeviceBlockBase table = model.Config.BlockRs485;
+            Assert.True(device.ReadConfig(0, ref table), device.LastError.Message);
+            model.SetDevices();
+        }
+        Flag(model, isRead);
+        if (!isRead && model.Config.BlockDvnZe.IsWrite)
+        {
+            Assert.True(device.WriteConfig(0, model.Config.BlockDvnZe), device.LastError.Message);
+            model.Config.BlockDvnZe.IsWrite = false;
+        }
+        foreach (MirevelDeviceModel sub in model.Devices)
+            ReadVersion(device, sub);
+
+        foreach (MirevelDeviceModel m in model.Devices.Prepend(model))
+            foreach (DeviceBlockBase b in m.Config.Blocks.Where(b => b.IsSupportedByFirmware && (isRead ? b.IsRead : b.IsWrite)))
+            {
+                DeviceBlockBase block = b;
+                int parts = block.Typ == DeviceBlockBaseTyp.Shls || block.Typ == DeviceBlockBaseTyp.Dvn2 ? block.GetPartialParts() : 1;
+                for (int part = 0; part < parts; part++)
+                {
+                    bool ok = isRead ? device.ReadConfig(m.Addr, ref block, parts > 1 ? part : -1) : device.WriteConfig(m.Addr, block, parts > 1 ? part : -1);
+                    Assert.True(ok, block.Desc + ": " + device.LastError.Message);
+                }
+            }
     }
 
     [Fact]
     public void ReadsTheWholeConfigurationOfTheHubAndItsKeypad()
     {
-        var device = Connected();
-        var hub = new MirevelDeviceConfig(PanelFixture.Typ);
-        Exchange(device, 0, hub, true);
-        Assert.Equal(PanelFixture.Typ, hub.BlockVersion.DeviceTyp);
-        Assert.Equal(PanelFixture.Serial, hub.BlockVersion.Serial);
-        Assert.Equal(PanelFixture.Pass, hub.BlockPass.Pass);
-
-        var keypad = new MirevelDeviceConfig(PanelFixture.KeypadTyp);
-        Exchange(device, 1, keypad, true);
-        Assert.Equal(PanelFixture.KeypadTyp, keypad.BlockVersion.DeviceTyp);
+        var model = _panel.Model();
+        var device = PanelFixture.Connected(model);
+        Exchange(model, device, true);
+        Assert.Equal(PanelFixture.Serial, model.Config.BlockVersion.Serial);
+        Assert.Equal(PanelFixture.Pass, model.Config.BlockPass.Pass);
+        var keypad = Assert.Single(model.Devices);
+        Assert.Equal((1, 1, PanelFixture.KeypadTyp, PanelFixture.Serial * 1000 + 1), (keypad.Addr, keypad.Razdel, keypad.Config.BlockVersion.DeviceTyp, keypad.Serial));
 
         // no peripheral answers on address 2
         DeviceBlockBase version = new DeviceBlockVersion();
@@ -114,29 +181,30 @@ public class DeviceConnectTests : IClassFixture<PanelFixture>
     [Fact]
     public void WrittenConfigurationReadsBack()
     {
-        var device = Connected();
-        var hub = new MirevelDeviceConfig(PanelFixture.Typ);
-        Exchange(device, 0, hub, true);
-        hub.BlockStrings.Users[0] = "Охрана";
-        hub.BlockSms.Phone[0] = "+79001234567";
-        Exchange(device, 0, hub, false);
+        var model = _panel.Model();
+        var device = PanelFixture.Connected(model);
+        Exchange(model, device, true);
+        model.Config.BlockStrings.Users[0] = "Охрана";
+        model.Config.BlockSms.Phone[0] = "+79001234567";
+        Exchange(model, device, false);
         device.Disconnect(false);
 
-        device = Connected();
-        var again = new MirevelDeviceConfig(PanelFixture.Typ);
-        Exchange(device, 0, again, true);
-        Assert.Equal("Охрана", again.BlockStrings.Users[0]);
-        Assert.Equal("+79001234567", again.BlockSms.Phone[0]);
-        foreach (var block in hub.Blocks)
-            Assert.Equal(block.ToBuffer(), again.Blocks.First(b => b.Typ == block.Typ).ToBuffer());
+        var again = _panel.Model();
+        device = PanelFixture.Connected(again);
+        Exchange(again, device, true);
+        Assert.Equal("Охрана", again.Config.BlockStrings.Users[0]);
+        Assert.Equal("+79001234567", again.Config.BlockSms.Phone[0]);
+        Assert.Equal(model.Devices.Prepend(model).SelectMany(m => m.Config.Blocks).Select(b => b.ToBuffer()),
+            again.Devices.Prepend(again).SelectMany(m => m.Config.Blocks).Select(b => b.ToBuffer()));
         device.Disconnect(false);
     }
 
     [Fact]
     public void PanelOfAnotherTypeIsRefused()
     {
-        var device = Tcp(PanelFixture.Pass);
-        Assert.False(device.Connect(MirevelDeviceTyp.STEMAX_MX810, PanelFixture.Serial, null));
+        var model = _panel.Model(MirevelDeviceTyp.STEMAX_MX810);
+        var device = model.GetDeviceConnect(null);
+        Assert.False(device.Connect(model.Typ, model.Serial, null));
         Assert.False(device.IsConnected);
         Assert.Equal(Text("wrongType") + " - " + MirevelDevices.GetDesc(MirevelDeviceTyp.STEMAX_MX810) + ", " + Text("connected") + " "
             + MirevelDevices.GetDesc(PanelFixture.Typ), device.LastError.Message);
@@ -145,8 +213,9 @@ public class DeviceConnectTests : IClassFixture<PanelFixture>
     [Fact]
     public void WrongLinkPasswordIsRefused()
     {
-        var device = Tcp("9999");
-        Assert.False(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null));
+        var model = _panel.Model(pass: "9999");
+        var device = model.GetDeviceConnect(null);
+        Assert.False(device.Connect(model.Typ, model.Serial, null));
         Assert.Equal(Text("communicationPassword") + ": " + Text("fromDevice") + " " + MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR),
             device.LastError.Message);
     }
@@ -154,10 +223,10 @@ public class DeviceConnectTests : IClassFixture<PanelFixture>
     [Fact]
     public void DrasarenRouteReadsABlock()
     {
-        var device = new MirevelDeviceConnect("http://127.0.0.1:" + _panel.HttpPort, "");
-        Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
-        DeviceBlockBase block = new DeviceBlockPass();
+        var model = _panel.Model(link: DeviceConnectTyp.DRASAREN);
+        var device = PanelFixture.Connected(model);
+        DeviceBlockBase block = model.Config.BlockPass;
         Assert.True(device.ReadConfig(0, ref block), device.LastError.Message);
-        Assert.Equal(PanelFixture.Pass, ((DeviceBlockPass)block).Pass);
+        Assert.Equal(PanelFixture.Pass, model.Config.BlockPass.Pass);
     }
 }

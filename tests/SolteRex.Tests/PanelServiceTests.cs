@@ -7,7 +7,8 @@ namespace SolteRex.Tests;
 /// <summary>
 /// The panel's journal (WindowReadJournal), the monitor's refresh cycle (MirevelBkgndIo), the single commands of
 /// window.writereadbase (restart, time, guard, outputs), the radio sensor search (window.searchrielta) and the
-/// program write (WindowWriteSbin), against the panel stand-in, through the connections the device model gives:
+/// program write (WindowWriteSbin), against the panel stand-in, through the connections the device model (PanelFixture.Model,
+/// as the device list makes it) gives:
 /// GetDeviceConnect over TCP, GetDeviceConnectXmodem over RS-232 (the stand-in's pseudo-terminal).
 /// </summary>
 public class PanelServiceTests : IClassFixture<PanelFixture>
@@ -16,27 +17,9 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
 
     public PanelServiceTests(PanelFixture panel) => _panel = panel;
 
-    MirevelDeviceModel Model()
-    {
-        var model = new MirevelDeviceModel(PanelFixture.Typ, PanelFixture.Serial)
-            { ConnectTyp = DeviceConnectTyp.TCP, TcpAddress = "127.0.0.1", TcpPort = _panel.Port.ToString() };
-        model.LinkPassSet(PanelFixture.Pass);
-        return model;
-    }
+    MirevelDeviceConnect Connected() => PanelFixture.Connected(_panel.Model());
 
-    MirevelDeviceConnect Connected()
-    {
-        var device = Model().GetDeviceConnect(null);
-        Assert.True(device.Connect(PanelFixture.Typ, PanelFixture.Serial, null), device.LastError.Message);
-        return device;
-    }
-
-    MirevelDeviceConnect Xmodem()
-    {
-        var model = new MirevelDeviceModel(PanelFixture.Typ, PanelFixture.Serial)
-            { ConnectTyp = DeviceConnectTyp.RS232, Rs232Port = _panel.BootloaderPort, Rs232Baudrate = "115200" };
-        return model.GetDeviceConnectXmodem(null);
-    }
+    MirevelDeviceConnect Xmodem() => _panel.Model(link: DeviceConnectTyp.RS232).GetDeviceConnectXmodem(null);
 
     static string Text(string key) => Application.Current.FindResource(key).ToString();
 
@@ -85,7 +68,7 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
     [Fact]
     public void OneMonitorCycleFillsTheDiagnostics()
     {
-        var model = Model();
+        var model = _panel.Model();
         var refreshed = new List<DeviceBaseOperation>();
         var io = new MirevelBkgndIo(BkgndIoMode.MonitorTab) { ModelBkIo = model };
         io.CallbackUpdateStatistics += refreshed.Add;
