@@ -98,6 +98,15 @@ namespace SolteRex
         }
 
         /// <summary>
+        /// The loop's number can be reassigned (ShlControl's link in the "№" column) only where the
+        /// device keeps flexible sensor numbers; elsewhere there is no table to write it to.
+        /// </summary>
+        public bool IsNumberFlexible
+        {
+            get { return _model.IsSensorNumbersFlexible(); }
+        }
+
+        /// <summary>
         /// Раздел шлейфа в сквозной нумерации (со смещением собственного раздела прибора).
         /// </summary>
         public string RazdelItemSelected
