@@ -1028,7 +1028,7 @@ namespace SolteRex
 
 
             // GListType limits the priority choices: 1 and 2 each allow a fixed subset, and any
-            // other value allows all of them. _MIN is never listed.
+            // other value allows all of them. TPriUNKNOWN is never listed.
             _comboBoxGPriority = new ComboBox();
             foreach (EnumTPriModem enumtPriModem in (EnumTPriModem[])System.Enum.GetValues(typeof(EnumTPriModem)))
             {
