@@ -34,7 +34,7 @@ namespace SolteRex
             { DeviceBlockBaseTyp.Pass, new Row(32, 0x24, 0x25, "Пароль связи") },
             { DeviceBlockBaseTyp.PassMars, new Row(32, 0x26, 0x27, "Пароль связи Марс") },
             { DeviceBlockBaseTyp.Strings, new Row(592, 0x28, 0x29, "Строки") },
-            { DeviceBlockBaseTyp.Users, new Row(272, 0x2A, 0x2B, "Пользователи") },
+            { DeviceBlockBaseTyp.Users, new Row(336, 0x2A, 0x2B, "Пользователи") },
             { DeviceBlockBaseTyp.Keys, new Row(264, 0x2C, 0x2D, "Ключи 1-32") },
             { DeviceBlockBaseTyp.Keys2, new Row(552, 0x2E, 0x2F, "Ключи 33-100") },
             { DeviceBlockBaseTyp.KeysMars, new Row(264, 0x30, 0x31, "Ключи Марс") },

@@ -5,16 +5,17 @@ using SolteRex;
 namespace SolteRex
 {
     /// <summary>
-    /// Один пользователь: телефон, пароль, маска голосового оповещения, флаги, SMS для ПЦН.
+    /// Один пользователь: телефон, пароль, маски оповещения (голос, SMS), флаги, SMS для ПЦН, разделы.
     /// Layout: 16-byte phone, 8-byte password, voice mask (32 bits), flags (16 bits), SMS-for-PCN
-    /// byte, 1 reserved byte: 32 bytes. Flags: bit 0 set - not an administrator, bit 1 - gets the
+    /// byte, 1 reserved byte, SMS mask (32 bits), partition mask (32 bits): 40 bytes. The masks
+    /// hold one DeviceBlockUserFlags bit per event; partition n is bit n-1. Flags: bit 0 set - not an administrator, bit 1 - gets the
     /// operator's SMS, bit 2 - time in SMS.
     /// </summary>
     public class DeviceBlockUser
     {
         public const int PHONE_SIZE = 16;
         public const int PASS_SIZE = 8;
-        public const int TOTAL_SIZE = 32;
+        public const int TOTAL_SIZE = 40;
 
         private string _phone;
         public string Phone
@@ -35,6 +36,20 @@ namespace SolteRex
         {
             get { return _maskVoice; }
             set { _maskVoice = value; }
+        }
+
+        private UInt32 _maskSms;
+        public UInt32 MaskSms
+        {
+            get { return _maskSms; }
+            set { _maskSms = value; }
+        }
+
+        private UInt32 _maskRazdel;
+        public UInt32 MaskRazdel
+        {
+            get { return _maskRazdel; }
+            set { _maskRazdel = value; }
         }
 
         private UInt16 _maskFlags;
@@ -70,6 +85,8 @@ namespace SolteRex
             MaskVoice = 0;
             MaskFlags = 0;
             SmsForPcn = 0;
+            MaskSms = 0;
+            MaskRazdel = 0;
         }
 
         private byte[] Read()
@@ -81,6 +98,8 @@ namespace SolteRex
             bl.AddByte16(MaskFlags);
             bl.AddByte8(SmsForPcn);
             bl.AddByte8(0);
+            bl.AddByte32(MaskSms);
+            bl.AddByte32(MaskRazdel);
             return bl.Buffer;
         }
 
@@ -92,12 +111,15 @@ namespace SolteRex
             MaskVoice = bl.GetByte32();
             MaskFlags = bl.GetByte16();
             SmsForPcn = bl.GetByte8();
+            bl.GetByte8();
+            MaskSms = bl.GetByte32();
+            MaskRazdel = bl.GetByte32();
         }
     }
 
     /// <summary>
     /// Пользователи устройства.
-    /// Layout: version byte, 15 reserved bytes, then eight 32-byte users: 272 bytes.
+    /// Layout: version byte, 15 reserved bytes, then eight 40-byte users: 336 bytes.
     /// </summary>
     public class DeviceBlockUsers : DeviceBlockBase
     {

@@ -574,6 +574,32 @@ namespace SolteRex
 	/// </summary>
 	public enum DeviceBlockUserFlags
 	{
+		[EnumText("Тревога")]
+		Alarm = 1 << 0,
+		[EnumText("Восстановление")]
+		Restore = 1 << 1,
+		[EnumText("Пожар")]
+		Fire = 1 << 2,
+		[EnumText("Взятие")]
+		GuardOn = 1 << 3,
+		[EnumText("Снятие")]
+		GuardOff = 1 << 4,
+		[EnumText("Питание")]
+		Power = 1 << 5,
+		[EnumText("Вскрытие")]
+		Tamper = 1 << 6,
+		[EnumText("Баланс")]
+		Balance = 1 << 7,
+		[EnumText("Сеть")]
+		Net = 1 << 8,
+		[EnumText("Саботаж")]
+		Sabotage = 1 << 9,
+		[EnumText("Температура")]
+		Temp = 1 << 10,
+		[EnumText("Сервис")]
+		Service = 1 << 11,
+		[EnumText("Неисправность")]
+		Fault = 1 << 12
 	}
 
 	public enum MirevelDiagBlockTyp

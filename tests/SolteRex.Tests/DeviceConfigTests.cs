@@ -73,6 +73,8 @@ namespace SolteRex.Tests
             var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
             config.BlockUsers.Users[2].Phone = "+79001234567";
             config.BlockUsers.Users[2].MaskFlags = 5;
+            config.BlockUsers.Users[2].MaskSms = (uint)(DeviceBlockUserFlags.Alarm | DeviceBlockUserFlags.Fault);
+            config.BlockUsers.Users[2].MaskRazdel = 0b1010;
             config.BlockStrings.Users[2] = "Иванов";
             config.BlockMi.Points[1].Ip.Text = "127.0.0.1";
             config.BlockMi.Points[1].Port = 5000;
@@ -88,6 +90,8 @@ namespace SolteRex.Tests
 
             Assert.Equal("+79001234567", read.BlockUsers.Users[2].Phone);
             Assert.Equal(5, read.BlockUsers.Users[2].MaskFlags);
+            Assert.Equal((uint)(DeviceBlockUserFlags.Alarm | DeviceBlockUserFlags.Fault), read.BlockUsers.Users[2].MaskSms);
+            Assert.Equal(0b1010u, read.BlockUsers.Users[2].MaskRazdel);
             Assert.Equal("Иванов", read.BlockStrings.Users[2]);
             Assert.Equal("127.0.0.1", read.BlockMi.Points[1].Ip.Text);
             Assert.Equal(5000, read.BlockMi.Points[1].Port);

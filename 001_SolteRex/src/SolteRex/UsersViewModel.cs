@@ -83,6 +83,38 @@ namespace SolteRex
             }
         }
 
+        /// <summary>
+        /// Events the user gets an SMS about, one bit per event kind.
+        /// </summary>
+        public uint MaskSms
+        {
+            get { return User == null ? 0 : User.MaskSms; }
+            set
+            {
+                if (User == null || User.MaskSms == value)
+                    return;
+                User.MaskSms = value;
+                _model.Config.BlockUsers.IsDirty = true;
+                OnPropertyChanged("MaskSms");
+            }
+        }
+
+        /// <summary>
+        /// The user's partitions: partition n is bit n-1.
+        /// </summary>
+        public uint MaskRazdel
+        {
+            get { return User == null ? 0 : User.MaskRazdel; }
+            set
+            {
+                if (User == null || User.MaskRazdel == value)
+                    return;
+                User.MaskRazdel = value;
+                _model.Config.BlockUsers.IsDirty = true;
+                OnPropertyChanged("MaskRazdel");
+            }
+        }
+
         public UsersViewModel(int index)
         {
             _index = index;
@@ -94,6 +126,8 @@ namespace SolteRex
             OnPropertyChanged("UserName");
             OnPropertyChanged("Phone");
             OnPropertyChanged("MaskVoice");
+            OnPropertyChanged("MaskSms");
+            OnPropertyChanged("MaskRazdel");
         }
 
         private DeviceBlockUser User
