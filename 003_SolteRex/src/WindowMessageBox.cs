@@ -5,15 +5,13 @@ namespace SolteRex
 {
     /// <summary>
     /// Сообщения пользователю. Программа WPF ставит Handler, показывающий диалог. Без него
-    /// (тесты, работа без экрана) сообщение запоминается в Last*, вопрос получает QuestionAnswer.
+    /// (тесты, работа без экрана) сообщение запоминается в LastMessage, на вопрос ответ - No.
     /// </summary>
     public static class WindowMessageBox
     {
         public static Func<string, MessageBoxButton, MessageBoxImage, MessageBoxResult> Handler { get; set; }
 
         public static string LastMessage { get; private set; }
-        public static MessageBoxImage LastImage { get; private set; }
-        public static MessageBoxResult QuestionAnswer { get; set; } = MessageBoxResult.No;
 
         public static MessageBoxResult ShowError(string text) => Show(text, MessageBoxButton.OK, MessageBoxImage.Error);
         public static MessageBoxResult ShowWarning(string text) => Show(text, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -24,8 +22,7 @@ namespace SolteRex
         {
             if (Handler != null) return Handler(text, button, image);
             LastMessage = text;
-            LastImage = image;
-            return button == MessageBoxButton.OK ? MessageBoxResult.OK : QuestionAnswer;
+            return button == MessageBoxButton.OK ? MessageBoxResult.OK : MessageBoxResult.No;
         }
     }
 }
