@@ -1,27 +1,14 @@
-using System;
-
 namespace SolteRex
 {
     //***********************************************************************************
     /// <summary>
-    ///  Состояние выходов через сервисный запрос (у приборов, которые не отдают его командой
-    ///  диагностики): ответ - байты диагностического блока MirevelDiagBlockOutputs, которые
-    ///  ложатся в него.
+    ///  Состояние выходов через сервисный запрос: ответ ложится в MirevelDiagBlockOutputs.
     /// </summary>
-    public class MirevelServiceBlockGetOutputsDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetOutputsDiag : MirevelServiceBlockGetDiag
     {
-        private readonly MirevelDiagBlockOutputs _diagOutputs;
-
-        //-----------------------------------------------------------------------------------
         public MirevelServiceBlockGetOutputsDiag(MirevelDiagBlockOutputs diagOutputs)
-            : base(0xC7)
+            : base(0xC7, diagOutputs)
         {
-            _diagOutputs = diagOutputs;
-        }
-        //-----------------------------------------------------------------------------------
-        protected override bool Write(byte[] buffer)
-        {
-            return _diagOutputs.FromBuffer(buffer);
         }
     }
 }

@@ -1,27 +1,14 @@
-using System;
-
 namespace SolteRex
 {
     //***********************************************************************************
     /// <summary>
-    ///  Состояние шлейфов через сервисный запрос (у приборов, которые не отдают его командой
-    ///  диагностики): ответ - байты диагностического блока MirevelDiagBlockShls, которые
-    ///  ложатся в него.
+    ///  Состояние шлейфов через сервисный запрос: ответ ложится в MirevelDiagBlockShls.
     /// </summary>
-    public class MirevelServiceBlockGetShlsDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetShlsDiag : MirevelServiceBlockGetDiag
     {
-        private readonly MirevelDiagBlockShls _diagShls;
-
-        //-----------------------------------------------------------------------------------
         public MirevelServiceBlockGetShlsDiag(MirevelDiagBlockShls diagShls)
-            : base(0xC6)
+            : base(0xC6, diagShls)
         {
-            _diagShls = diagShls;
-        }
-        //-----------------------------------------------------------------------------------
-        protected override bool Write(byte[] buffer)
-        {
-            return _diagShls.FromBuffer(buffer);
         }
     }
 }

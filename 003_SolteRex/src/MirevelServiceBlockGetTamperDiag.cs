@@ -1,27 +1,14 @@
-using System;
-
 namespace SolteRex
 {
     //***********************************************************************************
     /// <summary>
-    ///  Состояние тампера через сервисный запрос (у приборов, которые не отдают его командой
-    ///  диагностики): ответ - байты диагностического блока MirevelDiagBlockTamper, которые
-    ///  ложатся в него.
+    ///  Состояние тампера через сервисный запрос: ответ ложится в MirevelDiagBlockTamper.
     /// </summary>
-    public class MirevelServiceBlockGetTamperDiag : MirevelServiceBlockBase
+    public class MirevelServiceBlockGetTamperDiag : MirevelServiceBlockGetDiag
     {
-        private readonly MirevelDiagBlockTamper _diagTamper;
-
-        //-----------------------------------------------------------------------------------
         public MirevelServiceBlockGetTamperDiag(MirevelDiagBlockTamper diagTamper)
-            : base(0xC5)
+            : base(0xC5, diagTamper)
         {
-            _diagTamper = diagTamper;
-        }
-        //-----------------------------------------------------------------------------------
-        protected override bool Write(byte[] buffer)
-        {
-            return _diagTamper.FromBuffer(buffer);
         }
     }
 }
