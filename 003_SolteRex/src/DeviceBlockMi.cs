@@ -126,9 +126,9 @@ namespace SolteRex
         private byte[] Read()
         {
             var bl = new ByteList();
-            bl.AddString(Login ?? "", LOGIN_SIZE);
-            bl.AddString(Pass ?? "", PASS_SIZE);
-            bl.AddString(Apn ?? "", APN_SIZE);
+            bl.AddString(Login, LOGIN_SIZE);
+            bl.AddString(Pass, PASS_SIZE);
+            bl.AddString(Apn, APN_SIZE);
             return bl.Buffer;
         }
 
@@ -284,8 +284,8 @@ namespace SolteRex
                 bl.AddBuffer(Points[i].Buffer);
             for (int i = 0; i < ISP_COUNT; i++)
                 bl.AddBuffer(Isp[i].Buffer);
-            bl.AddString(ProtLogin ?? "", PROT_STR_SIZE);
-            bl.AddString(ProtPass ?? "", PROT_STR_SIZE);
+            bl.AddString(ProtLogin, PROT_STR_SIZE);
+            bl.AddString(ProtPass, PROT_STR_SIZE);
 
             return bl.Buffer;
         }

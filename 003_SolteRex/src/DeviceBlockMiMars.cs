@@ -67,7 +67,7 @@ namespace SolteRex
             for (int i = 0; i < SIM_COUNT; i++)
                 bl.AddBuffer(Isp[i].Buffer);
             for (int i = 0; i < SIM_COUNT; i++)
-                bl.AddString(Provider[i] ?? "", PROVIDER_SIZE);
+                bl.AddString(Provider[i], PROVIDER_SIZE);
 
             return bl.Buffer;
         }

@@ -52,7 +52,7 @@ namespace SolteRex
 
             bl.AddByte8(Version);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
-            bl.AddString(Pass ?? "", PASS_SIZE);
+            bl.AddString(Pass, PASS_SIZE);
 
             return bl.Buffer;
         }

@@ -46,7 +46,7 @@ namespace SolteRex
             ByteList bl = new ByteList();
 
             for (int i = 0; i < PHONE_COUNT; i++)
-                bl.AddString(Phones[i] ?? "", PHONE_SIZE);
+                bl.AddString(Phones[i], PHONE_SIZE);
 
             return bl.Buffer;
         }

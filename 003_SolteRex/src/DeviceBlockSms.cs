@@ -58,7 +58,7 @@ namespace SolteRex
             bl.AddByte8(Flag);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
             for (int i = 0; i < PHONE_COUNT; i++)
-                bl.AddString(Phone[i] ?? "", DeviceBlockEndPoint.PHONE_SIZE);
+                bl.AddString(Phone[i], DeviceBlockEndPoint.PHONE_SIZE);
 
             return bl.Buffer;
         }

@@ -54,12 +54,12 @@ namespace SolteRex
         {
             ByteList bl = new ByteList();
 
-            bl.AddString(Pin ?? "", PIN_SIZE);
-            bl.AddString(Provider ?? "", PROVIDER_SIZE);
-            bl.AddString(SelfNumberUssd ?? "", STR_SIZE);
-            bl.AddString(BalanceUssd ?? "", STR_SIZE);
-            bl.AddString(BalancePrefix ?? "", STR_SIZE);
-            bl.AddString(BalanceMinus ?? "", STR_SIZE);
+            bl.AddString(Pin, PIN_SIZE);
+            bl.AddString(Provider, PROVIDER_SIZE);
+            bl.AddString(SelfNumberUssd, STR_SIZE);
+            bl.AddString(BalanceUssd, STR_SIZE);
+            bl.AddString(BalancePrefix, STR_SIZE);
+            bl.AddString(BalanceMinus, STR_SIZE);
             bl.AddByte32(BalanceThreshold);
 
             return bl.Buffer;

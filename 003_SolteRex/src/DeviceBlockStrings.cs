@@ -92,9 +92,9 @@ namespace SolteRex
             bl.AddByte8(Version);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
             for (int i = 0; i < USER_COUNT; i++)
-                bl.AddString(Users[i] ?? "", STRING_SIZE);
+                bl.AddString(Users[i], STRING_SIZE);
             for (int i = 0; i < TEMP_COUNT; i++)
-                bl.AddString(Temps_5_31[i] ?? "", STRING_SIZE);
+                bl.AddString(Temps_5_31[i], STRING_SIZE);
             bl.AddString(CONFIGURATOR_TYPE, STRING_SIZE);
 
             return bl.Buffer;

@@ -86,7 +86,7 @@ namespace SolteRex
             bl.AddByte16(DtmfTime, Endianess.Little);
             bl.AddByte32(ObjectId, Endianess.Little);
             for (int i = 0; i < PHONE_COUNT; i++)
-                bl.AddString(Phones[i] ?? "", PHONE_SIZE);
+                bl.AddString(Phones[i], PHONE_SIZE);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
 
             return bl.Buffer;

@@ -92,8 +92,8 @@ namespace SolteRex
         private byte[] Read()
         {
             var bl = new ByteList();
-            bl.AddString(Phone ?? "", PHONE_SIZE);
-            bl.AddString(Pass ?? "", PASS_SIZE);
+            bl.AddString(Phone, PHONE_SIZE);
+            bl.AddString(Pass, PASS_SIZE);
             bl.AddByte32(MaskVoice);
             bl.AddByte16(MaskFlags);
             bl.AddByte8(SmsForPcn);

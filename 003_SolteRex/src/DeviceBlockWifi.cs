@@ -53,8 +53,8 @@ namespace SolteRex
             var bl = new ByteList();
 
             bl.AddByte8(Version);
-            bl.AddString(WifiSsid ?? "", STRING_SIZE);
-            bl.AddString(WifiPass ?? "", STRING_SIZE);
+            bl.AddString(WifiSsid, STRING_SIZE);
+            bl.AddString(WifiPass, STRING_SIZE);
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
 
             return bl.Buffer;
