@@ -124,6 +124,12 @@ namespace SolteRex
             return family.Contains(typ);
         }
 
+        // Приборы с полным набором блоков: the panels, the older "Мираж" series, "Сибирь" and AXD.
+        private static bool IsPanel(MirevelDeviceTyp typ)
+        {
+            return Is(typ, _panels) || Is(typ, _mirages) || Is(typ, _siberia) || IsAxd(typ);
+        }
+
         #endregion
 
         /// <summary>
@@ -134,7 +140,7 @@ namespace SolteRex
         {
             var list = new List<DeviceBlockBaseTyp>() { DeviceBlockBaseTyp.Version };
 
-            if (Is(typ, _panels) || Is(typ, _mirages) || Is(typ, _siberia) || IsAxd(typ))
+            if (IsPanel(typ))
             {
                 list.AddRange(new[] {
                     DeviceBlockBaseTyp.Sn, DeviceBlockBaseTyp.Pass, DeviceBlockBaseTyp.Strings, DeviceBlockBaseTyp.Users,
@@ -239,7 +245,7 @@ namespace SolteRex
                 case MirevelDeviceTyp.Stemax_TR_Pyronix:
                     return 0;
             }
-            if (Is(typ, _panels) || Is(typ, _mirages) || Is(typ, _siberia) || IsAxd(typ))
+            if (IsPanel(typ))
                 return 8;
             if (Is(typ, _mars))
                 return 4;
@@ -379,8 +385,7 @@ namespace SolteRex
             var list = new List<MirevelDeviceTyp>();
             foreach (MirevelDeviceTyp typ in Enum.GetValues(typeof(MirevelDeviceTyp)))
             {
-                if (Is(typ, _panels) || Is(typ, _mirages) || Is(typ, _siberia) || Is(typ, _trackers) ||
-                    Is(typ, _kts) || Is(typ, _pcn) || IsAxd(typ))
+                if (IsPanel(typ) || Is(typ, _trackers) || Is(typ, _kts) || Is(typ, _pcn))
                 {
                     if (!list.Contains(typ))
                         list.Add(typ);
