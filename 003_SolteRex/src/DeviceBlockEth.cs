@@ -144,7 +144,11 @@ namespace SolteRex
         /// Прошивка принимает DhcpEnable; без неё адаптер задаётся только вручную.
         /// </summary>
         [XmlIgnore]
-        public bool IsDhcpSupported { get; set; }
+        public bool IsDhcpSupported
+        {
+            // No firmware without it is known, so every device with the block takes it.
+            get { return true; }
+        }
 
         public DeviceBlockEth()
             : this(DeviceBlockBaseTyp.Eth)
@@ -159,7 +163,6 @@ namespace SolteRex
                 Points[i] = new DeviceBlockMiPoint();
             Adaptor = new DeviceBlockEthAdaptor();
             Reserved = new byte[RESERVED_SIZE];
-            IsDhcpSupported = true;
         }
 
         protected override void OnFactory()
