@@ -78,8 +78,7 @@ namespace SolteRex
                 return;
 
             for (int i = 0; i < _shls.Length; i++)
-                if (_shls[i] != null)
-                    _shls[i].Index = _indexInt + i + 1;
+                _shls[i].Index = _indexInt + i + 1;
         }
         //-----------------------------------------------------------------------------------
         [XmlIgnore]
@@ -91,9 +90,10 @@ namespace SolteRex
         //-----------------------------------------------------------------------------------
         public ZeDevice()
         {
-            Shls = new DeviceBlockShl[SHLS_COUNT];
+            DeviceBlockShl[] shls = new DeviceBlockShl[SHLS_COUNT];
             for (int i = 0; i < SHLS_COUNT; i++)
-                Shls[i] = new DeviceBlockShl();
+                shls[i] = new DeviceBlockShl();
+            Shls = shls;
             Factory();
         }
         //-----------------------------------------------------------------------------------
