@@ -192,27 +192,16 @@ namespace SolteRex
                 if (!info.SelectedToAdd || info.IndexAfterAdd < 0 || main == null || !main.SelectedToAdd || main.EnabledToAdd)
                     continue;
                 model.GetRadioSensorAbsolute(info.IndexAfterAdd).Buffer = info.DblSensor.Buffer;
-                MarkRadioBlockDirty(model, info.IndexAfterAdd);
+                model.SetDirtyRadioSensorAbsolute(info.IndexAfterAdd);
                 if (info.DblSensor.LiviIsKeyFob && info.LNumCh == 0 && hidden < window.LiviBusyListInvisible.Count)
                 {
                     int slot = window.LiviBusyListInvisible[hidden++];
                     DeviceBlockLiviSensor buttons = model.GetRadioSensorAbsolute(slot);
                     buttons.Buffer = info.DblSensor.Buffer;
                     buttons.LNumCh = (byte)WOrtUpr.ORT;
-                    MarkRadioBlockDirty(model, slot);
+                    model.SetDirtyRadioSensorAbsolute(slot);
                 }
             }
-        }
-
-        /// <summary>
-        /// Radio sensor slots come in pages of 64: the first in the loop block, the next ones in
-        /// its extension blocks.
-        /// </summary>
-        private static void MarkRadioBlockDirty(MirevelDeviceModel model, int idx)
-        {
-            DeviceBlockBase[] pages = { model.Config.BlockDvn, model.Config.BlockDvn2, model.Config.BlockDvn3, model.Config.BlockDvn4 };
-            if (idx / 64 < pages.Length && pages[idx / 64] != null)
-                pages[idx / 64].IsDirty = true;
         }
 
         /// <summary>
