@@ -11,7 +11,10 @@ namespace SolteRex
     /// </summary>
     public static class GuiImages
     {
-        private static readonly BitmapSource _blank = CreateBlank();
+        /// <summary>
+        /// Прозрачная заготовка 16x16 (ее же дает ResourcesWpf вместо отсутствующего рисунка).
+        /// </summary>
+        internal static readonly BitmapSource Blank = CreateBlank();
 
         private static BitmapSource CreateBlank()
         {
@@ -22,7 +25,7 @@ namespace SolteRex
 
         private static Image Picture()
         {
-            return new Image { Source = _blank };
+            return new Image { Source = Blank };
         }
 
         public static Image IconAdd => Picture();

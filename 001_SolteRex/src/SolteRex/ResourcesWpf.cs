@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace SolteRex
@@ -33,18 +32,9 @@ namespace SolteRex
             }
         }
 
-        private static readonly BitmapSource _blank = CreateBlank();
-
-        private static BitmapSource CreateBlank()
-        {
-            BitmapSource b = BitmapSource.Create(16, 16, 96, 96, PixelFormats.Bgra32, null, new byte[16 * 16 * 4], 16 * 4);
-            b.Freeze();
-            return b;
-        }
-
         /// <summary>
         /// Картинка ресурса. Рисунков программы в репозитории нет: для отсутствующего ресурса
-        /// - прозрачная заготовка 16x16, как в GuiImages.
+        /// - прозрачная заготовка GuiImages.Blank.
         /// </summary>
         public static Image LoadImage(string path)
         {
@@ -56,7 +46,7 @@ namespace SolteRex
             }
             catch (IOException)
             {
-                return new Image { Source = _blank };
+                return new Image { Source = GuiImages.Blank };
             }
         }
 
