@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Threading;
 using System.Windows;
 
 namespace SolteRex
@@ -168,18 +166,6 @@ namespace SolteRex
         /// </summary>
         private static void RunFirmware(MirevelDeviceModel model, MirevelDeviceTask task)
         {
-            if (!File.Exists(task.TaskParam1))
-            {
-                End(model, task, false, Application.Current.FindResource("enterPathSelectSbinFile").ToString());
-                return;
-            }
-            MirevelDeviceConnect connect = model.GetDeviceConnectXmodem(null);
-            if (connect == null)
-            {
-                End(model, task, false, model.GetDeviceConnectNullReason());
-                return;
-            }
-            byte[] sbin = File.ReadAllBytes(task.TaskParam1);
             // Progress created on the interface thread reports there.
             var progress = new Progress<WriteSbinStatus>(status =>
             {
@@ -187,13 +173,9 @@ namespace SolteRex
                 RaiseTaskChanged(model);
             });
             _stopCurrent = null;
-            var thread = new Thread(() =>
-            {
-                bool ok = connect.XmodemWrite(0, sbin, progress);
-                Application.Current.Dispatcher.Invoke(() => End(model, task, ok, ok ? "" : connect.LastError.Message));
-            });
-            thread.IsBackground = true;
-            thread.Start();
+            string error = WindowWriteSbin.StartWrite(model, 0, task.TaskParam1, progress, (ok, message) => End(model, task, ok, message));
+            if (error != null)
+                End(model, task, false, error);
         }
 
         /// <summary>

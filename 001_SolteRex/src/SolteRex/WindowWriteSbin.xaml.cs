@@ -46,37 +46,47 @@ namespace SolteRex
         private void PART_buttonWrite_Click(object sender, RoutedEventArgs e)
         {
             string path = PART_textBoxPath.Text;
-            if (!File.Exists(path))
-            {
-                WindowMessageBox.ShowError(Application.Current.FindResource("enterPathSelectSbinFile").ToString());
-                return;
-            }
-            MirevelDeviceConnect connect = _model.GetDeviceConnectXmodem(null);
-            if (connect == null)
-            {
-                WindowMessageBox.ShowError(_model.GetDeviceConnectNullReason());
-                return;
-            }
-            Program.Config.SbinPath = path;
-            byte[] sbin = File.ReadAllBytes(path);
-
-            _isWriting = true;
-            PART_buttonWrite.IsEnabled = false;
-            PART_buttonBrowse.IsEnabled = false;
-            PART_buttonClose.IsEnabled = false;
             // Progress<T>, созданный в потоке окна, передаёт ход записи в этот поток.
             var progress = new Progress<WriteSbinStatus>(status =>
             {
                 PART_progressBar.Value = status.Progress;
                 PART_textBlockStatus.Text = status.Message;
             });
+            string error = StartWrite(_model, _addr, path, progress, OnWriteFinished);
+            if (error != null)
+            {
+                WindowMessageBox.ShowError(error);
+                return;
+            }
+            Program.Config.SbinPath = path;
+
+            _isWriting = true;
+            PART_buttonWrite.IsEnabled = false;
+            PART_buttonBrowse.IsEnabled = false;
+            PART_buttonClose.IsEnabled = false;
+        }
+
+        /// <summary>
+        /// Запись файла path в отдельном потоке (так же пишет и задание "Обновление ПО");
+        /// finished получает итог и текст ошибки в потоке интерфейса. Возвращает причину, по
+        /// которой запись не началась (нет файла, нет связи), или null.
+        /// </summary>
+        internal static string StartWrite(MirevelDeviceModel model, int addr, string path, IProgress<WriteSbinStatus> progress, Action<bool, string> finished)
+        {
+            if (!File.Exists(path))
+                return Application.Current.FindResource("enterPathSelectSbinFile").ToString();
+            MirevelDeviceConnect connect = model.GetDeviceConnectXmodem(null);
+            if (connect == null)
+                return model.GetDeviceConnectNullReason();
+            byte[] sbin = File.ReadAllBytes(path);
             var thread = new Thread(() =>
             {
-                bool ok = connect.XmodemWrite(_addr, sbin, progress);
-                Dispatcher.Invoke(() => OnWriteFinished(ok, ok ? "" : connect.LastError.Message));
+                bool ok = connect.XmodemWrite(addr, sbin, progress);
+                Application.Current.Dispatcher.Invoke(() => finished(ok, ok ? "" : connect.LastError.Message));
             });
             thread.IsBackground = true;
             thread.Start();
+            return null;
         }
 
         private void OnWriteFinished(bool ok, string error)
