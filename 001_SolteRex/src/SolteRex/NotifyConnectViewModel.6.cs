@@ -190,16 +190,16 @@ namespace SolteRex
 
         public string TcpIp_Ip0 { get { return IpGet(1, 0); } set { IpSet(1, 0, value); } }
         public string TcpIp_Ip1 { get { return IpGet(1, 1); } set { IpSet(1, 1, value); } }
-        public string TcpIp_PortStart0 { get { return PortStartGet(Mi, 0); } set { PortStartSet(Mi, 0, value); } }
-        public string TcpIp_PortStart1 { get { return PortStartGet(Mi, 1); } set { PortStartSet(Mi, 1, value); } }
-        public string TcpIp_PortEnd0 { get { return PortEndGet(Mi, 0); } set { PortEndSet(Mi, 0, value); } }
-        public string TcpIp_PortEnd1 { get { return PortEndGet(Mi, 1); } set { PortEndSet(Mi, 1, value); } }
+        public string TcpIp_PortStart0 { get { return PortStartGet(Mi?.Points[0]); } set { PortStartSet(Mi, 0, value); } }
+        public string TcpIp_PortStart1 { get { return PortStartGet(Mi?.Points[1]); } set { PortStartSet(Mi, 1, value); } }
+        public string TcpIp_PortEnd0 { get { return PortEndGet(Mi?.Points[0]); } set { PortEndSet(Mi, 0, value); } }
+        public string TcpIp_PortEnd1 { get { return PortEndGet(Mi?.Points[1]); } set { PortEndSet(Mi, 1, value); } }
         public string TcpIp2_Ip0 { get { return IpGet(2, 0); } set { IpSet(2, 0, value); } }
         public string TcpIp2_Ip1 { get { return IpGet(2, 1); } set { IpSet(2, 1, value); } }
-        public string TcpIp2_PortStart0 { get { return PortStartGet(Mi2, 0); } set { PortStartSet(Mi2, 0, value); } }
-        public string TcpIp2_PortStart1 { get { return PortStartGet(Mi2, 1); } set { PortStartSet(Mi2, 1, value); } }
-        public string TcpIp2_PortEnd0 { get { return PortEndGet(Mi2, 0); } set { PortEndSet(Mi2, 0, value); } }
-        public string TcpIp2_PortEnd1 { get { return PortEndGet(Mi2, 1); } set { PortEndSet(Mi2, 1, value); } }
+        public string TcpIp2_PortStart0 { get { return PortStartGet(Mi2?.Points[0]); } set { PortStartSet(Mi2, 0, value); } }
+        public string TcpIp2_PortStart1 { get { return PortStartGet(Mi2?.Points[1]); } set { PortStartSet(Mi2, 1, value); } }
+        public string TcpIp2_PortEnd0 { get { return PortEndGet(Mi2?.Points[0]); } set { PortEndSet(Mi2, 0, value); } }
+        public string TcpIp2_PortEnd1 { get { return PortEndGet(Mi2?.Points[1]); } set { PortEndSet(Mi2, 1, value); } }
 
         // The SIM access points are the same in both TCP/IP channels: the second follows the
         // first.
@@ -348,10 +348,10 @@ namespace SolteRex
 
         public string Ethernet_Ip0 { get { return IpGet(1, 2); } set { IpSet(1, 2, value); } }
         public string Ethernet_Ip1 { get { return IpGet(1, 3); } set { IpSet(1, 3, value); } }
-        public string Ethernet_PortStart0 { get { return PortStartGet(Eth, 0); } set { PortStartSet(Eth, 0, value); } }
-        public string Ethernet_PortStart1 { get { return PortStartGet(Eth, 1); } set { PortStartSet(Eth, 1, value); } }
-        public string Ethernet_PortEnd0 { get { return PortEndGet(Eth, 0); } set { PortEndSet(Eth, 0, value); } }
-        public string Ethernet_PortEnd1 { get { return PortEndGet(Eth, 1); } set { PortEndSet(Eth, 1, value); } }
+        public string Ethernet_PortStart0 { get { return PortStartGet(Eth?.Points[0]); } set { PortStartSet(Eth, 0, value); } }
+        public string Ethernet_PortStart1 { get { return PortStartGet(Eth?.Points[1]); } set { PortStartSet(Eth, 1, value); } }
+        public string Ethernet_PortEnd0 { get { return PortEndGet(Eth?.Points[0]); } set { PortEndSet(Eth, 0, value); } }
+        public string Ethernet_PortEnd1 { get { return PortEndGet(Eth?.Points[1]); } set { PortEndSet(Eth, 1, value); } }
         public string Ethernet_Time { get { return Eth == null ? "" : Eth.Time.ToString(); } set { SetIf(Eth, value, Eth?.Time.ToString(), v => Eth.Time = v.ToUInt16Ex()); } }
         public string Ethernet_Dhcp { get { return DhcpGet(Eth); } set { if (DhcpSet(Eth, value)) OnDhcpChanged(); } }
         public string Ethernet_LocalIp { get { return Eth == null ? "" : Eth.Adaptor.Local.Text; } set { SetIf(Eth, value, Eth?.Adaptor.Local.Text, v => Eth.Adaptor.Local.Text = v); } }
@@ -376,10 +376,10 @@ namespace SolteRex
 
         public string Ethernet2_Ip0 { get { return IpGet(2, 2); } set { IpSet(2, 2, value); } }
         public string Ethernet2_Ip1 { get { return IpGet(2, 3); } set { IpSet(2, 3, value); } }
-        public string Ethernet2_PortStart0 { get { return PortStartGet(Eth2, 0); } set { PortStartSet(Eth2, 0, value); } }
-        public string Ethernet2_PortStart1 { get { return PortStartGet(Eth2, 1); } set { PortStartSet(Eth2, 1, value); } }
-        public string Ethernet2_PortEnd0 { get { return PortEndGet(Eth2, 0); } set { PortEndSet(Eth2, 0, value); } }
-        public string Ethernet2_PortEnd1 { get { return PortEndGet(Eth2, 1); } set { PortEndSet(Eth2, 1, value); } }
+        public string Ethernet2_PortStart0 { get { return PortStartGet(Eth2?.Points[0]); } set { PortStartSet(Eth2, 0, value); } }
+        public string Ethernet2_PortStart1 { get { return PortStartGet(Eth2?.Points[1]); } set { PortStartSet(Eth2, 1, value); } }
+        public string Ethernet2_PortEnd0 { get { return PortEndGet(Eth2?.Points[0]); } set { PortEndSet(Eth2, 0, value); } }
+        public string Ethernet2_PortEnd1 { get { return PortEndGet(Eth2?.Points[1]); } set { PortEndSet(Eth2, 1, value); } }
         public string Ethernet2_Time { get { return Eth2 == null ? "" : Eth2.Time.ToString(); } set { SetIf(Eth2, value, Eth2?.Time.ToString(), v => Eth2.Time = v.ToUInt16Ex()); } }
         public string Ethernet2_Dhcp { get { return DhcpGet(Eth2); } set { if (DhcpSet(Eth2, value)) OnDhcpChanged2(); } }
         public string Ethernet2_LocalIp { get { return Eth2 == null ? "" : Eth2.Adaptor.Local.Text; } set { SetIf(Eth2, value, Eth2?.Adaptor.Local.Text, v => Eth2.Adaptor.Local.Text = v); } }
@@ -407,10 +407,10 @@ namespace SolteRex
 
         public string Tranzit_Ip0 { get { return Tranzit == null ? "" : Tranzit.Points[0].Ip.Text; } set { SetIf(Tranzit, value, Tranzit?.Points[0].Ip.Text, v => Tranzit.Points[0].Ip.Text = v); } }
         public string Tranzit_Ip1 { get { return Tranzit == null ? "" : Tranzit.Points[1].Ip.Text; } set { SetIf(Tranzit, value, Tranzit?.Points[1].Ip.Text, v => Tranzit.Points[1].Ip.Text = v); } }
-        public string Tranzit_PortStart0 { get { return Tranzit == null ? "" : Tranzit.Points[0].Port.ToString(); } set { PortStartSet(Tranzit, Tranzit?.Points[0], value); } }
-        public string Tranzit_PortStart1 { get { return Tranzit == null ? "" : Tranzit.Points[1].Port.ToString(); } set { PortStartSet(Tranzit, Tranzit?.Points[1], value); } }
-        public string Tranzit_PortEnd0 { get { return Tranzit == null ? "" : (Tranzit.Points[0].Port + Tranzit.Points[0].Delta).ToString(); } set { PortEndSet(Tranzit, Tranzit?.Points[0], value); } }
-        public string Tranzit_PortEnd1 { get { return Tranzit == null ? "" : (Tranzit.Points[1].Port + Tranzit.Points[1].Delta).ToString(); } set { PortEndSet(Tranzit, Tranzit?.Points[1], value); } }
+        public string Tranzit_PortStart0 { get { return PortStartGet(Tranzit?.Points[0]); } set { PortStartSet(Tranzit, Tranzit?.Points[0], value); } }
+        public string Tranzit_PortStart1 { get { return PortStartGet(Tranzit?.Points[1]); } set { PortStartSet(Tranzit, Tranzit?.Points[1], value); } }
+        public string Tranzit_PortEnd0 { get { return PortEndGet(Tranzit?.Points[0]); } set { PortEndSet(Tranzit, Tranzit?.Points[0], value); } }
+        public string Tranzit_PortEnd1 { get { return PortEndGet(Tranzit?.Points[1]); } set { PortEndSet(Tranzit, Tranzit?.Points[1], value); } }
         public string Tranzit_ConnPeriod { get { return Tranzit == null ? "" : Tranzit.ConnPeriod.ToString(); } set { SetIf(Tranzit, value, Tranzit?.ConnPeriod.ToString(), v => Tranzit.ConnPeriod = v.ToUInt16Ex()); } }
 
         #endregion
@@ -488,24 +488,14 @@ namespace SolteRex
         /// A point keeps its first port and the width of its range (Delta), so its last port is
         /// Port + Delta. Moving the first port keeps the last one where it can.
         /// </summary>
-        private static string PortStartGet(DeviceBlockMi block, int i)
+        private static string PortStartGet(DeviceBlockMiPoint point)
         {
-            return block == null ? "" : block.Points[i].Port.ToString();
+            return point == null ? "" : point.Port.ToString();
         }
 
-        private static string PortStartGet(DeviceBlockEth block, int i)
+        private static string PortEndGet(DeviceBlockMiPoint point)
         {
-            return block == null ? "" : block.Points[i].Port.ToString();
-        }
-
-        private static string PortEndGet(DeviceBlockMi block, int i)
-        {
-            return block == null ? "" : (block.Points[i].Port + block.Points[i].Delta).ToString();
-        }
-
-        private static string PortEndGet(DeviceBlockEth block, int i)
-        {
-            return block == null ? "" : (block.Points[i].Port + block.Points[i].Delta).ToString();
+            return point == null ? "" : (point.Port + point.Delta).ToString();
         }
 
         private void PortStartSet(DeviceBlockMi block, int i, string value)
