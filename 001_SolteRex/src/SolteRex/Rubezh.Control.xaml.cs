@@ -10,8 +10,6 @@ namespace SolteRex
     /// </summary>
     public partial class RubezhControl : UserControl
     {
-        private const int ZonesCount = 256;
-
         private readonly ObservableCollection<RubezhZoneViewModel> _rubezhViewModelColl;
 
         public ObservableCollection<RubezhZoneViewModel> RubezhViewModelColl
@@ -46,7 +44,7 @@ namespace SolteRex
             _rubezhViewModelColl.Clear();
             if (model == null || model.Config.BlockDvn == null || model.Config.BlockDvn.Rubezh == null)
                 return;
-            for (int i = 0; i < ZonesCount; i++)
+            for (int i = 0; i < model.Config.BlockDvn.Rubezh.MaskTypeZone.Length; i++)
                 _rubezhViewModelColl.Add(new RubezhZoneViewModel(model, i));
         }
     }
