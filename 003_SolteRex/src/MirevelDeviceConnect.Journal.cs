@@ -106,17 +106,5 @@ namespace SolteRex
         {
             return Exchange(adr, CMD_JOURNAL_CLEAR, new byte[] { bank }, 0) != null;
         }
-
-        // Данные ответа (после адреса, команды и результата); null - ошибка в LastError.
-        byte[] Exchange(int adr, int cmd, byte[] data, int timeoutMs)
-        {
-            byte[] ans = Channel.SendPacketGetAnswer(MsrvSubpacket.Command, (byte)adr, cmd, data, timeoutMs);
-            if (ans == null)
-            {
-                LastError = Channel.LastError;
-                return null;
-            }
-            return ans.AsSpan(3).ToArray();
-        }
     }
 }

@@ -232,7 +232,7 @@ public partial class MirevelDeviceConnect : ModuleBase
 	/// </summary>
 	public bool UnencryptedFactory()
 	{
-		return Unencrypted(() => Command(0, CMD_FACTORY, null) != null);
+		return Unencrypted(() => Exchange(0, CMD_FACTORY, null, 0) != null);
 	}
 
 	bool Unencrypted(Func<bool> action)
@@ -257,11 +257,16 @@ public partial class MirevelDeviceConnect : ModuleBase
 		return true;
 	}
 
-	byte[] Command(byte adr, int cmd, byte[] data)
+	// Данные ответа (после адреса, команды и результата); null - ошибка в LastError.
+	byte[] Exchange(int adr, int cmd, byte[] data, int timeoutMs)
 	{
-		byte[] ans = _channel.SendPacketGetAnswer(MsrvSubpacket.Command, adr, cmd, data);
-		if (ans == null) LastError = _channel.LastError;
-		return ans;
+		byte[] ans = _channel.SendPacketGetAnswer(MsrvSubpacket.Command, (byte)adr, cmd, data, timeoutMs);
+		if (ans == null)
+		{
+			LastError = _channel.LastError;
+			return null;
+		}
+		return ans.AsSpan(3).ToArray();
 	}
 
 	/// <summary>
@@ -277,13 +282,13 @@ public partial class MirevelDeviceConnect : ModuleBase
 		var bl = new ByteList();
 		bl.AddByte16((ushort)offset);
 		bl.AddByte16((ushort)length);
-		byte[] ans = Command((byte)adr, (int)block.CmdRead, bl.Buffer);
+		byte[] ans = Exchange(adr, (int)block.CmdRead, bl.Buffer, 0);
 		if (ans == null) return false;
 
 		if (part < 0)
-			buffer = ans.AsSpan(3).ToArray();
+			buffer = ans;
 		else
-			Array.Copy(ans, 3, buffer, offset, Math.Min(length, ans.Length - 3));
+			Array.Copy(ans, 0, buffer, offset, Math.Min(length, ans.Length));
 		block.FromBuffer(buffer);
 		return true;
 	}
@@ -300,7 +305,7 @@ public partial class MirevelDeviceConnect : ModuleBase
 		var bl = new ByteList();
 		bl.AddByte16((ushort)offset);
 		bl.AddBuffer(buffer.AsSpan(offset, length).ToArray());
-		return Command((byte)adr, (int)block.CmdWrite, bl.Buffer) != null;
+		return Exchange(adr, (int)block.CmdWrite, bl.Buffer, 0) != null;
 	}
 }
 }
