@@ -69,13 +69,8 @@ namespace SolteRex
         public bool JournalCountGet(int adr, byte bank, out int count)
         {
             count = 0;
-            byte[] payload = Exchange(adr, CMD_JOURNAL_COUNT, new byte[] { bank }, 0);
+            byte[] payload = Answer(adr, CMD_JOURNAL_COUNT, new byte[] { bank }, 2);
             if (payload == null) return false;
-            if (payload.Length != 2)
-            {
-                LastError = new ModuleError(ModuleErrorCode.Exception, "ошибка длины принятого пакета " + payload.Length.ToStringEx());
-                return false;
-            }
             count = new ByteList(payload).GetByte16(Endianess.Little);
             return true;
         }
@@ -90,13 +85,7 @@ namespace SolteRex
             bl.AddByte8(bank);
             bl.AddByte16((ushort)index);
             bl.AddByte8((byte)count);
-            byte[] payload = Exchange(adr, CMD_JOURNAL_READ, bl.Buffer, 0);
-            if (payload != null && payload.Length != count * Journal.RECORD_SIZE)
-            {
-                LastError = new ModuleError(ModuleErrorCode.Exception, "ошибка длины принятого пакета " + payload.Length.ToStringEx());
-                return null;
-            }
-            return payload;
+            return Answer(adr, CMD_JOURNAL_READ, bl.Buffer, count * Journal.RECORD_SIZE);
         }
 
         /// <summary>
