@@ -227,9 +227,12 @@ public abstract class LinkBase : ModuleBase
 		return true;
 	}
 
-	static ushort Crc16(byte[] data, int offset, int count)
+	/// <summary>
+	/// CRC-16 с полиномом 0x1021: начальное 0xFFFF - CCITT кадра, 0 - XMODEM.
+	/// </summary>
+	internal static ushort Crc16(byte[] data, int offset, int count, ushort init = 0xFFFF)
 	{
-		ushort crc = 0xFFFF;
+		ushort crc = init;
 		for (int i = offset; i < offset + count; i++)
 		{
 			crc ^= (ushort)(data[i] << 8);

@@ -261,7 +261,7 @@ namespace SolteRex
                     packet.AddByte8((byte)(i + 1));
                     packet.AddByte8((byte)~(i + 1));
                     packet.AddBuffer(data);
-                    ushort crc = XmodemCrc(data);
+                    ushort crc = LinkBase.Crc16(data, 0, data.Length, 0); // CRC-16 XMODEM
                     packet.AddByte8((byte)(crc >> 8));
                     packet.AddByte8((byte)crc);
                     if (!XmodemSend(packet.Buffer)) return false;
@@ -324,19 +324,6 @@ namespace SolteRex
             }
             LastError = new ModuleError(ModuleErrorCode.Exception, _channel.LinkName + ": прибор не принял блок после " + XMODEM_RETRIES.ToStringEx() + " попыток");
             return false;
-        }
-
-        // CRC-16 XMODEM: полином 0x1021, начальное 0.
-        static ushort XmodemCrc(byte[] data)
-        {
-            ushort crc = 0;
-            foreach (byte d in data)
-            {
-                crc ^= (ushort)(d << 8);
-                for (int b = 0; b < 8; b++)
-                    crc = (crc & 0x8000) != 0 ? (ushort)((crc << 1) ^ 0x1021) : (ushort)(crc << 1);
-            }
-            return crc;
         }
 
         // Данные ответа ровно size байт; иначе null и LastError.
