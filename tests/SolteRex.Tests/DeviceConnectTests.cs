@@ -18,22 +18,15 @@ public sealed class PanelFixture : IDisposable
     public const MirevelDeviceTyp KeypadTyp = MirevelDeviceTyp.RemoteControlZone;
     public const uint Serial = 4004;
     public const string Pass = "1234";
-    public readonly int Port = FreePort(), HttpPort = FreePort();
+    public readonly int Port = StandIn.FreePort(), HttpPort = StandIn.FreePort();
     public readonly string SbinFile = Path.GetTempFileName();
     public readonly string BootloaderPort;
     readonly Process _panel;
 
     public PanelFixture()
     {
-        var testDir = new DirectoryInfo(AppContext.BaseDirectory); // .../bin/<Configuration>/net10.0
-        var root = testDir;
-        while (!File.Exists(Path.Combine(root.FullName, "SolteRex.sln")))
-            root = root.Parent;
-        var dll = Path.Combine(root.FullName, "stubs", "Panel", "bin", testDir.Parent.Name, "net10.0", "Panel.dll");
-        var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        _panel = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" {(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --rs485 1:{(int)KeypadTyp} --sbin \"{SbinFile}\"")
-            { RedirectStandardOutput = true });
-        string line = _panel.StandardOutput.ReadLine(); // "listening on ..., bootloader (XMODEM) on /dev/pts/N"
+        _panel = StandIn.Start("Panel", $"{(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --rs485 1:{(int)KeypadTyp} --sbin \"{SbinFile}\"",
+            out string line); // "listening on ..., bootloader (XMODEM) on /dev/pts/N"
         BootloaderPort = line.Substring(line.LastIndexOf(' ') + 1);
     }
 
@@ -63,7 +56,28 @@ public sealed class PanelFixture : IDisposable
         return device;
     }
 
-    static int FreePort()
+    public void Dispose()
+    {
+        _panel.Kill();
+        _panel.Dispose();
+        File.Delete(SbinFile);
+    }
+}
+
+/// <summary>The stand-ins' fixtures: the repository's root, a free port, a stand-in (stubs/NAME) started as its own process.</summary>
+static class StandIn
+{
+    public static readonly string Root = FindRoot();
+
+    static string FindRoot()
+    {
+        var root = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(root.FullName, "SolteRex.sln")))
+            root = root.Parent;
+        return root.FullName;
+    }
+
+    public static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -72,11 +86,15 @@ public sealed class PanelFixture : IDisposable
         return port;
     }
 
-    public void Dispose()
+    /// <summary>Starts stubs/NAME as built before the tests (in the tests' configuration); firstLine: what it printed on listening.</summary>
+    public static Process Start(string name, string args, out string firstLine)
     {
-        _panel.Kill();
-        _panel.Dispose();
-        File.Delete(SbinFile);
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name; // .../bin/<Configuration>/net10.0
+        var dll = Path.Combine(Root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
+        var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+        var process = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" {args}") { RedirectStandardOutput = true });
+        firstLine = process.StandardOutput.ReadLine();
+        return process;
     }
 }
 

@@ -17,10 +17,7 @@ public sealed class PcnDesktopFixture : IDisposable
 
     public PcnDesktopFixture()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(root.FullName, "SolteRex.sln")))
-            root = root.Parent;
-        var data = JsonNode.Parse(File.ReadAllText(Path.Combine(root.FullName, "stubs", "PcnServer", "data.json")));
+        var data = JsonNode.Parse(File.ReadAllText(Path.Combine(StandIn.Root, "stubs", "PcnServer", "data.json")));
         data["devices"][0]["port"] = Panel.Port;
         _data = Path.Combine(Path.GetTempPath(), $"pcn-data-{Panel.Port}.json");
         File.WriteAllText(_data, data.ToJsonString());

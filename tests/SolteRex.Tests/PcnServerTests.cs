@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -19,18 +17,8 @@ public sealed class PcnServerFixture : IDisposable
     /// <summary>args: more arguments of the server, e.g. --data FILE</summary>
     internal PcnServerFixture(string args)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var testDir = new DirectoryInfo(AppContext.BaseDirectory); // .../bin/<Configuration>/net10.0
-        var root = testDir;
-        while (!File.Exists(Path.Combine(root.FullName, "SolteRex.sln")))
-            root = root.Parent;
-        var dll = Path.Combine(root.FullName, "stubs", "PcnServer", "bin", testDir.Parent.Name, "net10.0", "PcnServer.dll");
-        var dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        _server = Process.Start(new ProcessStartInfo(dotnet, $"\"{dll}\" --port {Port} {args}") { RedirectStandardOutput = true });
-        _server.StandardOutput.ReadLine(); // "listening on ..."
+        Port = StandIn.FreePort();
+        _server = StandIn.Start("PcnServer", $"--port {Port} {args}", out _); // "listening on ..."
     }
 
     public void Dispose()
