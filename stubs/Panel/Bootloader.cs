@@ -93,7 +93,7 @@ class Bootloader
             int got = 0;
             while (got < block.Length && _in.TryTake(out block[got], 1000)) got++;
             ushort crc = (ushort)(block[130] << 8 | block[131]);
-            if (got < block.Length || (byte)(block[0] ^ block[1]) != 0xFF || crc != Crc(block.AsSpan(2, 128)))
+            if (got < block.Length || (byte)(block[0] ^ block[1]) != 0xFF || crc != Connection.Crc16(block.AsSpan(2, 128), 0))
             {
                 Send(NAK);
                 continue;
@@ -118,16 +118,4 @@ class Bootloader
     }
 
     void Send(char c) => Send((byte)c);
-
-    static ushort Crc(ReadOnlySpan<byte> data)
-    {
-        ushort crc = 0;
-        foreach (byte d in data)
-        {
-            crc ^= (ushort)(d << 8);
-            for (int i = 0; i < 8; i++)
-                crc = (crc & 0x8000) != 0 ? (ushort)((crc << 1) ^ 0x1021) : (ushort)(crc << 1);
-        }
-        return crc;
-    }
 }

@@ -53,9 +53,10 @@ class Connection
         return buffer;
     }
 
-    static ushort Crc16(byte[] data)
+    /// <summary>CRC-16, polynomial 0x1021: start 0xFFFF for the link's frames, 0 for XMODEM (Bootloader).</summary>
+    internal static ushort Crc16(ReadOnlySpan<byte> data, ushort init = 0xFFFF)
     {
-        ushort crc = 0xFFFF;
+        ushort crc = init;
         foreach (byte b in data)
         {
             crc ^= (ushort)(b << 8);
