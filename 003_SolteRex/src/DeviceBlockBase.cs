@@ -236,7 +236,7 @@ namespace SolteRex
         }
 
         // An all-zero hi.lo.lit triple is treated as "version not reported" and leaves the stored
-        // version untouched, including both revisions; the hook still runs so subclasses can
+        // version untouched, including the three revisions; the hook still runs so subclasses can
         // re-evaluate support.
         public void SetVerDevice(byte hi, byte lo, byte lit, byte hwRev, byte swRev, byte procRev)
         {

@@ -240,9 +240,8 @@ namespace SolteRex
 
             if (i >= timeOutMax)
             {
-                // When the timeout runs out, the thread is aborted and the state is forced back to
-                // "not running".
-                // Thread.Abort is not supported on .NET 5+: with _run = 0 the thread ends after its current scan.
+                // When the timeout runs out, the state is forced back to "not running"; the thread is not
+                // aborted (Thread.Abort is not supported on .NET 5+): with _run = 0 it ends after its current scan.
                 _event.Reset();
                 _run = -1;
                 trace_ERROR("Истек период ожидания завершения потока " + _thread.Name);

@@ -35,7 +35,7 @@ namespace SolteRex
             MirevelDeviceTyp.LiviSmartHub,
         };
 
-        // Приборы "Мираж" прежних серий и радиоприемники: a radio or wired expander, no IP channels.
+        // Mirag_ types of the earlier series and the radio receivers: a radio or wired expander, no IP channels.
         private static readonly MirevelDeviceTyp[] _mirages =
         {
             MirevelDeviceTyp.Mirag_A4_02, MirevelDeviceTyp.Mirag_A4_03, MirevelDeviceTyp.Mirag_A8_01,
@@ -47,7 +47,7 @@ namespace SolteRex
             MirevelDeviceTyp.Stemax_TR_Pyronix,
         };
 
-        // "Сибирь": two module slots, addresses 129 and 130.
+        // SIB types: two module slots, addresses 129 and 130.
         private static readonly MirevelDeviceTyp[] _siberia =
         {
             MirevelDeviceTyp.SIB, MirevelDeviceTyp.SibOpto, MirevelDeviceTyp.Sib3,
@@ -68,7 +68,7 @@ namespace SolteRex
             MirevelDeviceTyp.ControlBoardVirt, MirevelDeviceTyp.MirevelKeypad, MirevelDeviceTyp.MirevelKeypad2,
         };
 
-        // Устройства "Марс": keypads and modules with the Mars set of blocks.
+        // Keypads and modules with the Mars set of blocks (DeviceBlockKeysMars).
         private static readonly MirevelDeviceTyp[] _mars =
         {
             MirevelDeviceTyp.Pulsar9_10, MirevelDeviceTyp.Pulsar9_20, MirevelDeviceTyp.MirajBleto2_20, MirevelDeviceTyp.T42,
@@ -124,7 +124,7 @@ namespace SolteRex
             return family.Contains(typ);
         }
 
-        // Приборы с полным набором блоков: the panels, the older "Мираж" series, "Сибирь" and AXD.
+        // Приборы с полным набором блоков: _panels, _mirages, _siberia and AXD.
         private static bool IsPanel(MirevelDeviceTyp typ)
         {
             return Is(typ, _panels) || Is(typ, _mirages) || Is(typ, _siberia) || IsAxd(typ);
@@ -350,7 +350,7 @@ namespace SolteRex
         }
 
         /// <summary>
-        /// Слоты модулей расширения: the two slots of the Siberia panels (addresses 129 and 130);
+        /// Слоты модулей расширения: the two slots of the _siberia types (addresses 129 and 130);
         /// no other type has any.
         /// </summary>
         public static List<MirevelSlot> GetSlots(MirevelDeviceTyp typ)

@@ -289,8 +289,6 @@ public class MirevelComApiClient
             handler.ClientCertificates.Add(cert);
         }
 
-        // These settings are process-wide in ServicePointManager and affect every other HTTPS
-        // connection in the process, not only this client.
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         // The server certificate is accepted only when the platform's chain and name checks report
         // no errors.

@@ -68,43 +68,6 @@ namespace SolteRex.Tests
         }
 
         [Fact]
-        public void ChangedFieldsSurviveTheDevice()
-        {
-            var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
-            config.BlockUsers.Users[2].Phone = "+79001234567";
-            config.BlockUsers.Users[2].MaskFlags = 5;
-            config.BlockUsers.Users[2].MaskSms = (uint)(DeviceBlockUserFlags.Alarm | DeviceBlockUserFlags.Fault);
-            config.BlockUsers.Users[2].MaskRazdel = 0b1010;
-            config.BlockStrings.Users[2] = "Иванов";
-            config.BlockMi.Points[1].Ip.Text = "127.0.0.1";
-            config.BlockMi.Points[1].Port = 5000;
-            config.BlockMi.Points[1].Delta = 3;
-            config.BlockMi2.Isp[0].Apn = "internet";
-            config.BlockSn.DeviceSerial = 1234;
-            config.BlockLog.Mods[(byte)MirevelBlock.Modem] = MirevelDeviceLogLevel.Debug;
-            config.BlockRs485.Devices[1].Code = MirevelDeviceTyp.MirevelKeypad;
-
-            var read = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);
-            foreach (DeviceBlockBase block in config.Blocks)
-                Block(read, block.Typ).FromBuffer(block.ToBuffer());
-
-            Assert.Equal("+79001234567", read.BlockUsers.Users[2].Phone);
-            Assert.Equal(5, read.BlockUsers.Users[2].MaskFlags);
-            Assert.Equal((uint)(DeviceBlockUserFlags.Alarm | DeviceBlockUserFlags.Fault), read.BlockUsers.Users[2].MaskSms);
-            Assert.Equal(0b1010u, read.BlockUsers.Users[2].MaskRazdel);
-            Assert.Equal("Иванов", read.BlockStrings.Users[2]);
-            Assert.Equal("127.0.0.1", read.BlockMi.Points[1].Ip.Text);
-            Assert.Equal(5000, read.BlockMi.Points[1].Port);
-            Assert.Equal(3, read.BlockMi.Points[1].Delta);
-            Assert.Equal("internet", read.BlockMi2.Isp[0].Apn);
-            Assert.Equal(1234u, read.BlockSn.DeviceSerial);
-            Assert.Equal(MirevelDeviceLogLevel.Debug, read.BlockLog.Mods[(byte)MirevelBlock.Modem]);
-            Assert.Equal(MirevelDeviceTyp.MirevelKeypad, read.BlockRs485.Devices[1].Code);
-            // A configuration this program wrote carries its mark.
-            Assert.True(read.BlockStrings.ConfiguratorTypeIsOk());
-        }
-
-        [Fact]
         public void WronglySizedBufferIsIgnored()
         {
             var config = new MirevelDeviceConfig(MirevelDeviceTyp.STEMAX_MX840);

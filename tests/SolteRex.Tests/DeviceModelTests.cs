@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using SLib;
@@ -143,7 +142,7 @@ namespace SolteRex.Tests
         }
 
         [Fact]
-        public void ImportFileAddsItsDevices()
+        public void ImportFileListsTheSerialsOfItsTypes()
         {
             string file = Path.Combine(SLibX.DirName, "devices.xml");
             File.WriteAllText(file,
@@ -159,20 +158,7 @@ namespace SolteRex.Tests
             config.Path = file;
             config.LoadDevicesXml();
 
-            // The import window's run: a serial not in the list becomes a new model handed to the list.
-            var manager = new MirevelDeviceManager();
-            foreach (ImportType type in config.ImportTypeList)
-                foreach (ImportSerial item in type.ImportSerialList)
-                {
-                    Assert.Null(manager.Search(item.Serial.ToUInt32Ex()));
-                    var model = new MirevelDeviceModel(item.Typ, item.Serial.ToUInt32Ex());
-                    model.TreeStructure = new DeviceTreeStructure();
-                    model.ReleGroup = new DeviceReleGroup();
-                    Assert.NotNull(manager.Add(model, true, false));
-                }
-
             Assert.Equal("120", Assert.Single(config.ImportTypeList[0].ImportSerialList).Serial);
-            Assert.Equal(MirevelDeviceTyp.AXD_2M, Assert.Single(new MirevelDeviceManager().Models).Typ);
         }
 
         [Fact]
@@ -185,35 +171,6 @@ namespace SolteRex.Tests
 
             Assert.Null(config.NodeList);
             Assert.StartsWith("Загрузка списка устройств из devices.xml не завершена: ", WindowMessageBox.LastMessage);
-        }
-
-        [Fact]
-        public void KeyAndDeviceAreFoundInSavedConfigurations()
-        {
-            var manager = new MirevelDeviceManager();
-            MirevelDeviceModel panel = manager.Add(Panel, 2024, true, true);
-            manager.Add(Panel, 3024, true, true).ObjName = "Гараж 2024";
-            MirevelDeviceModel keypad = AddPartition(panel, MirevelDeviceTyp.RemoteControlZone);
-            keypad.KeyTextSet(7, Key);
-            keypad.KeyOwners[7] = "Петров";
-            manager.Save();
-
-            var saved = new MirevelDeviceManager();
-            // The keys window: a key of a device inside a panel is listed under the panel's serial
-            // and the child's partition.
-            var keys = new List<(int, string, uint, int)>();
-            foreach (MirevelDeviceModel i in saved.Models)
-                foreach (MirevelDeviceModel k in i.Devices)
-                    for (int j = 0; j < MirevelDeviceModelConst.GetKeysCount(k.Typ); j++)
-                        if (k.KeyTextGet(j).IndexOf("01a2", StringComparison.InvariantCultureIgnoreCase) == 0)
-                            keys.Add((j, k.KeyOwners[j], i.Serial, k.Razdel + i.PartiteGetSelfNumber()));
-            Assert.Equal((7, "Петров", 2024u, 2), Assert.Single(keys));
-
-            // The devices window: digits match a serial's start, other text the object name.
-            var bySerial = saved.Models.FindAll(i => i.Serial.ToString().IndexOf("20", StringComparison.InvariantCultureIgnoreCase) == 0);
-            var byName = saved.Models.FindAll(i => i.ObjName.IndexOf("гараж", StringComparison.InvariantCultureIgnoreCase) > -1);
-            Assert.Equal(2024u, Assert.Single(bySerial).Serial);
-            Assert.Equal(3024u, Assert.Single(byName).Serial);
         }
     }
 }

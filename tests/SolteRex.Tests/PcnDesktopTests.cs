@@ -1,8 +1,29 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Text.Json.Nodes;
 using Xunit;
 
 namespace SolteRex.Tests;
+
+/// <summary>Starts the monitoring-station stand-in (stubs/PcnServer, built before the tests) on a free port.</summary>
+public sealed class PcnServerFixture : IDisposable
+{
+    public readonly int Port;
+    readonly Process _server;
+
+    /// <summary>args: more arguments of the server, e.g. --data FILE</summary>
+    internal PcnServerFixture(string args)
+    {
+        Port = StandIn.FreePort();
+        _server = StandIn.Start("PcnServer", $"--port {Port} {args}", out _); // "listening on ..."
+    }
+
+    public void Dispose()
+    {
+        _server.Kill();
+        _server.Dispose();
+    }
+}
 
 /// <summary>
 /// The panel stand-in and the monitoring-station stand-in whose device list names it: data.json with device
