@@ -24,12 +24,14 @@ partial class Panel
     public readonly uint Serial;
     string _pass;
     readonly Dictionary<byte, int> _rs485; // RS-485 address -> type code of the peripheral there
+    readonly byte[] _tm; // the Touch Memory key held to the reader, or null
     readonly Dictionary<(byte adr, byte cmd), byte[]> _blocks = new Dictionary<(byte, byte), byte[]>(); // by read command
     readonly Dictionary<byte, DeviceBlockBaseTyp> _byRead = new Dictionary<byte, DeviceBlockBaseTyp>();
     readonly Dictionary<byte, DeviceBlockBaseTyp> _byWrite = new Dictionary<byte, DeviceBlockBaseTyp>();
 
-    public Panel(int typ, uint serial, string pass, Dictionary<byte, int> rs485)
+    public Panel(int typ, uint serial, string pass, Dictionary<byte, int> rs485, byte[] tm)
     {
+        _tm = tm;
         _typ = typ;
         Serial = serial;
         _pass = pass;

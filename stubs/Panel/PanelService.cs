@@ -1,7 +1,8 @@
 // Stand-in for an alarm panel (device): its journal, diagnostics, service requests and control commands as
 // MirevelDeviceConnect asks for them (003_SolteRex/src/MirevelDeviceConnect.Journal.cs and .Service.cs): a clock
 // running from 01.01.2020 until the configurator sets it, partitions' guard states, outputs, a battery hour counter,
-// a journal of 64-byte records, and the radio and 1-Wire sensors it "hears" when asked to search.
+// a journal of 64-byte records, the radio and 1-Wire sensors it "hears" when asked to search, and the Touch Memory
+// key held to its reader (--tm).
 // The hub's state answers at every RS-485 address; only the hub (address 0, bank 0) has journal events.
 using SolteRex;
 
@@ -192,6 +193,9 @@ partial class Panel
                 b.AddRange(Fit(Conv.DeviceEncoding.GetBytes("TestNet"), 16));
                 b.AddRange(Fit(Conv.DeviceEncoding.GetBytes("356938035643809"), 16));
                 b.AddRange(Fit(Conv.DeviceEncoding.GetBytes("250011234567890"), 16));
+                break;
+            case 0xB6: // Touch Memory: new-key flag, key; a key held to the reader is touched anew at every read
+                if (_tm != null) b.AddRange(new byte[] { 1 }.Concat(_tm));
                 break;
             case 0xBB:
                 b.AddRange(Conv.DeviceEncoding.GetBytes("Баланс 150.00 р."));

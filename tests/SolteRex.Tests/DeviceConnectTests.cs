@@ -7,9 +7,9 @@ using Xunit;
 namespace SolteRex.Tests;
 
 /// <summary>
-/// Starts the panel stand-in (stubs/Panel, built before the tests): a hub with a link password and a keypad
-/// on RS-485 address 1, on free ports for the framed link and the Drasaren API; its bootloader's serial port
-/// (a pseudo-terminal) writes the program it receives to SbinFile. Tests reach it through the device model, as the program
+/// Starts the panel stand-in (stubs/Panel, built before the tests): a hub with a link password, a Touch Memory key
+/// held to its reader and a keypad on RS-485 address 1, on free ports for the framed link and the Drasaren API; its
+/// bootloader's serial port (a pseudo-terminal) writes the program it receives to SbinFile. Tests reach it through the device model, as the program
 /// does: Model() gives the hub as the device list makes it, its link as the connection settings point it at the stand-in.
 /// </summary>
 public sealed class PanelFixture : IDisposable
@@ -18,6 +18,7 @@ public sealed class PanelFixture : IDisposable
     public const MirevelDeviceTyp KeypadTyp = MirevelDeviceTyp.RemoteControlZone;
     public const uint Serial = 4004;
     public const string Pass = "1234";
+    public const string Tm = "01A2B3C4D5E6F7C8";
     public readonly int Port = StandIn.FreePort(), HttpPort = StandIn.FreePort();
     public readonly string SbinFile = Path.GetTempFileName();
     public readonly string BootloaderPort;
@@ -25,7 +26,7 @@ public sealed class PanelFixture : IDisposable
 
     public PanelFixture()
     {
-        _panel = StandIn.Start("Panel", $"{(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --rs485 1:{(int)KeypadTyp} --sbin \"{SbinFile}\"",
+        _panel = StandIn.Start("Panel", $"{(int)Typ} {Serial} --port {Port} --http-port {HttpPort} --pass {Pass} --tm {Tm} --rs485 1:{(int)KeypadTyp} --sbin \"{SbinFile}\"",
             out string line); // "listening on ..., bootloader (XMODEM) on /dev/pts/N"
         BootloaderPort = line.Substring(line.LastIndexOf(' ') + 1);
     }

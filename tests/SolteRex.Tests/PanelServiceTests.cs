@@ -6,7 +6,8 @@ namespace SolteRex.Tests;
 
 /// <summary>
 /// The panel's journal (WindowReadJournal), the monitor's refresh cycle (MirevelBkgndIo), the single commands of
-/// window.writereadbase (restart, time, guard, outputs), the radio sensor search (window.searchrielta) and the
+/// window.writereadbase (restart, time, guard, outputs), the radio sensor search (window.searchrielta), the Touch Memory
+/// key read (Window.SearchTm) and the
 /// program write (WindowWriteSbin), against the panel stand-in, through the connections the device model (PanelFixture.Model,
 /// as the device list makes it) gives:
 /// GetDeviceConnect over TCP, GetDeviceConnectXmodem over RS-232 (the stand-in's pseudo-terminal).
@@ -140,6 +141,17 @@ public class PanelServiceTests : IClassFixture<PanelFixture>
         Assert.True(device.SetRele(5, false), device.LastError.Message);
         Assert.False(Diag(device, new MirevelDiagBlockOutputs()).IsOn[5]);
         device.Disconnect(false);
+    }
+
+    [Fact]
+    public void KeyHeldToTheReaderShowsInTheTouchBlock()
+    {
+        var model = _panel.Model();
+        var device = PanelFixture.Connected(model);
+        var touch = Diag(device, model.Diag.BlockTouch);
+        device.Disconnect(false);
+        Assert.NotEqual(0, touch.IsNewKey);
+        Assert.Equal(PanelFixture.Tm, DallasRomId.KeyToStr(touch.Key.Buffer, 0, 0));
     }
 
     /// <summary>The window's loop: the panel answers "command executing" while it searches.</summary>
