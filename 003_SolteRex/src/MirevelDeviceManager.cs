@@ -177,5 +177,19 @@ namespace SolteRex
                 model.IsPcnConnected = isConnected;
             }
         }
+
+        /// <summary>
+        /// Прибор найден (isCreate) или потерян на виртуальном COM-порту USB (MirevelDeviceManagerUsbVirtCom.Callback):
+        /// прибор списка с типом и серийным номером из версии соединения берёт соединение или отдаёт его.
+        /// Возвращает этот прибор, чтобы дерево обновило его строку; null - такого прибора в списке нет.
+        /// </summary>
+        public MirevelDeviceModel UsbDeviceChanged(bool isCreate, MirevelDeviceConnect connect)
+        {
+            MirevelDeviceModel model = Search(connect.Version.Serial);
+            if (model == null || model.Typ != connect.Version.Typ) return null;
+            model.AttachedConnectUsb = isCreate ? connect : null;
+            model.OnlineUsb = isCreate ? MirevelOnline.Usb : MirevelOnline.Offline;
+            return model;
+        }
     }
 }

@@ -247,4 +247,23 @@ public class DeviceConnectTests : IClassFixture<PanelFixture>
         Assert.True(device.ReadConfig(0, ref block), device.LastError.Message);
         Assert.Equal(PanelFixture.Pass, model.Config.BlockPass.Pass);
     }
+
+    /// <summary>
+    /// The USB watcher (MirevelDeviceManagerUsbVirtCom) opens a new port with the version read (no link password) and takes
+    /// type and serial from it; its callback hands the connection to the device list: found attaches, lost detaches.
+    /// </summary>
+    [Fact]
+    public void PanelFoundOnUsbAttachesToItsModelAndLostDetaches()
+    {
+        var manager = new MirevelDeviceManager();
+        MirevelDeviceModel model = manager.Add(PanelFixture.Typ, PanelFixture.Serial, false, false);
+        var device = new MirevelDeviceConnect("127.0.0.1", _panel.Port.ToString(), "11111", MirevelDeviceTyp.Unknow, 0);
+        Assert.True(device.UnencryptedVersion(), device.LastError.Message);
+        device.UpdateExpectedTypSerialFromVersion();
+
+        Assert.Same(model, manager.UsbDeviceChanged(true, device));
+        Assert.Equal((device, MirevelOnline.Usb), (model.AttachedConnectUsb, model.OnlineUsb));
+        Assert.Same(model, manager.UsbDeviceChanged(false, device));
+        Assert.Equal((null, MirevelOnline.Offline), (model.AttachedConnectUsb, model.OnlineUsb));
+    }
 }

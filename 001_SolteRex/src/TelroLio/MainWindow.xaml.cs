@@ -20,6 +20,7 @@ namespace TelroLio
 
         private MirevelDeviceManager _manager;
         private MirevelDeviceManagerPcn _managerPcn;
+        private MirevelDeviceManagerUsbVirtCom _managerUsb;
 
         // Последний выбор в дереве: по нему вкладки строятся заново после смены языка.
         private MirevelDeviceModel _selModel;
@@ -40,6 +41,8 @@ namespace TelroLio
             _manager = App.DeviceManager;
             _managerPcn = new MirevelDeviceManagerPcn();
             _managerPcn.Callback += OnPcnDeviceState;
+            _managerUsb = new MirevelDeviceManagerUsbVirtCom();
+            _managerUsb.Callback += OnUsbDeviceState;
 
             PART_mainMenu.Init(OnMainMenu);
             PART_deviceTree.OnDeviceTreeSelectionChanged += OnDeviceTreeSelectionChanged;
@@ -68,6 +71,7 @@ namespace TelroLio
             Program.Config.PrefMain.Save(this);
             TasksRunner.Stop();
             _managerPcn.Disconnect();
+            _managerUsb.StopThread();
         }
 
         #region Главное меню
@@ -162,6 +166,15 @@ namespace TelroLio
             model.AttachedConnectPcn = data as MirevelDeviceConnect;
             _manager.UpdatePcnConnected();
             PART_deviceTree.RefreshOnlineStatus(model);
+        }
+
+        /// <summary>
+        /// Прибор найден или потерян на виртуальном COM-порту USB (в потоке интерфейса): прибор списка берёт или отдаёт соединение.
+        /// </summary>
+        private void OnUsbDeviceState(object sender, bool isCreate, object data, UsbAuthType authMethod)
+        {
+            MirevelDeviceModel model = _manager.UsbDeviceChanged(isCreate, (MirevelDeviceConnect)data);
+            if (model != null) PART_deviceTree.RefreshOnlineStatus(model);
         }
 
         /// <summary>
