@@ -114,10 +114,12 @@ public class WebTests
         foreach (var (arm, state, ev) in new[] { (false, "Снят с охраны", "Режим: СНЯТ С ОХРАНЫ; operator"), (true, "На охране", "Режим: НА ОХРАНЕ; operator") })
         {
             Assert.EndsWith("Команда отправлена на сервер.", await Get(client, "Home/ToArm?id=102&arm=" + arm));
-            await Task.Delay(300); // the page reads events on its timer, after the server's object-change push is taken in
+            var shown = "<b id=\"object-state\">" + state + "</b>";
+            for (var deadline = DateTime.Now.AddSeconds(10); DateTime.Now < deadline && !(await Get(client, "Home/ShowModal?id=102")).Contains(shown);)
+                await Task.Delay(100); // the server's object-change push shows the state; the page then reads events on its timer
             await Get(client, "Home/ReadEvent");
             var card = await Get(client, "Home/ShowModal?id=102");
-            Assert.Contains("<b id=\"object-state\">" + state + "</b>", card);
+            Assert.Contains(shown, card);
             var latest = Regex.Match(card, @"<tbody>\s*<tr><td>([^<]*)</td><td>([^<]*)</td>");
             Assert.Equal(ev, latest.Groups[2].Value);
             Assert.StartsWith(DateTime.Now.ToString("dd.MM.yyyy"), latest.Groups[1].Value);
@@ -191,6 +193,12 @@ public class WebTests
         Assert.Equal("Город", (await Api(client, HttpMethod.Get, "api/pa/Groups?guid=" + guid)).GetProperty("Data").GetProperty("1").GetProperty("Name").GetString());
         var objects = (await Api(client, HttpMethod.Get, "api/pa/Objects?guid=" + guid)).GetProperty("Data");
         Assert.Equal(new[] { "101", "102" }, objects.EnumerateObject().Select(p => p.Name).Order());
+        async Task<JsonElement> Events(string request) =>
+            (await Api(client, HttpMethod.Get, $"api/pa/Event?guid={guid}&request=" + Uri.EscapeDataString(request))).GetProperty("Data");
+        var events = await Events("object_id=101 AND (event_time BETWEEN '2024-05-06 00:00:00' AND '2024-05-06 23:59:59') ORDER BY event_id");
+        Assert.Equal(new[] { 2, 3, 4, 5 }, events.EnumerateArray().Select(e => e.GetProperty("ID").GetInt32()));
+        Assert.Equal("Режим: СНЯТ С ОХРАНЫ; operator", events[0].GetProperty("Descr").GetString());
+        Assert.Empty((await Events("object_id=101 AND (event_time BETWEEN '2000-01-01 00:00:00' AND '2000-01-01 23:59:59')")).EnumerateArray());
         Assert.True((await Api(client, HttpMethod.Post, $"api/pa/ToArm?guid={guid}&idObject=102&arm=true")).GetProperty("IsDone").GetBoolean());
         Assert.True((await Api(client, HttpMethod.Get, "api/pa/ReadEvent?guid=" + guid)).GetProperty("IsDone").GetBoolean());
         Assert.Equal("Необходима авторизация.", (await Api(client, HttpMethod.Get, "api/pa/Groups?guid=unknown")).GetProperty("Error").GetString());

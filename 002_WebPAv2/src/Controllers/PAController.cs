@@ -211,6 +211,8 @@ namespace WebPAv2.Controllers
             {
                 if (HelperCommunication.GetUsersApi.ContainsKey(guid))
                 {
+                    HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
+                    HelperCommunication.GetManager().ReadEvent(HelperCommunication.GetUsersApi[guid].IdClient);
                     return Ok(new ResultAction() { IsDone = true});
                 }
                 return Ok(new ResultAction() { IsDone = false, Error = "Необходима авторизация." });

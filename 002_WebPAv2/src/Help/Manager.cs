@@ -808,22 +808,26 @@ namespace WebPAv2.Help
         }
         public List<EventObj> GetEvent(string nameUser, int idObject)
         {
+            string str = "object_id=" + idObject + " AND " +
+                         "((event_type=2 AND (event_subtype=13 OR event_subtype=14 OR event_subtype=16 OR " +
+                         "event_subtype=22 OR event_subtype=23 OR event_subtype=24 OR event_subtype=25 OR " +
+                         "event_subtype=26)) " +
+                         "OR (event_type=3 AND (event_subtype=1 OR event_subtype=2 OR event_subtype=3 OR " +
+                         "event_subtype=4 OR event_subtype=5 OR event_subtype=6 OR event_subtype=13 OR " +
+                         "event_subtype=14 OR event_subtype=15 OR event_subtype=16 OR event_subtype=25 OR " +
+                         "event_subtype=28 OR event_subtype=29 OR event_subtype=30 OR event_subtype=31 OR " +
+                         "event_subtype=91 OR event_subtype=92 OR event_subtype=93 OR event_subtype=94)))";
+            str += @" ORDER BY event_id DESC LIMIT 10";  // Последние 10 событий!!!
+            return GetEvent(nameUser, str) ?? new List<EventObj>();
+        }
+        public List<EventObj> GetEvent(string nameUser, string request)
+        {
             try
             {
                 if (HelperCommunication.GetUsers.ContainsKey(nameUser))
                 {
-                    string str = "object_id=" + idObject + " AND " +
-                                 "((event_type=2 AND (event_subtype=13 OR event_subtype=14 OR event_subtype=16 OR " +
-                                 "event_subtype=22 OR event_subtype=23 OR event_subtype=24 OR event_subtype=25 OR " +
-                                 "event_subtype=26)) " +
-                                 "OR (event_type=3 AND (event_subtype=1 OR event_subtype=2 OR event_subtype=3 OR " +
-                                 "event_subtype=4 OR event_subtype=5 OR event_subtype=6 OR event_subtype=13 OR " +
-                                 "event_subtype=14 OR event_subtype=15 OR event_subtype=16 OR event_subtype=25 OR " +
-                                 "event_subtype=28 OR event_subtype=29 OR event_subtype=30 OR event_subtype=31 OR " +
-                                 "event_subtype=91 OR event_subtype=92 OR event_subtype=93 OR event_subtype=94)))";
-                    str += @" ORDER BY event_id DESC LIMIT 10";  // Последние 10 событий!!!
                     var list = new List<byte>();
-                    list.AddRange(Encoding.ASCII.GetBytes(str));
+                    list.AddRange(Encoding.ASCII.GetBytes(request));
                     list.Add(0);
                     byte[] dataReceived = null;
                     var idClient = HelperCommunication.GetUsers[nameUser].IdClient;
@@ -865,18 +869,6 @@ namespace WebPAv2.Help
                     }
                     return retList;
                 }
-                return new List<EventObj>();
-            }
-            catch (Exception ex)
-            {
-                HelperCommunication.GetLogger().Error(ex, @"Manager.GetEvent(" + nameUser + ", " + idObject + ")");
-                return new List<EventObj>();
-            }
-        }
-        public List<EventObj> GetEvent(string nameUser, string request)
-        {
-            try
-            {
                 return null;
             }
             catch (Exception ex)
