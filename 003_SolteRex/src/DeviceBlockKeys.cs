@@ -140,19 +140,10 @@ namespace SolteRex
     /// u, u + 8, u + 16 and u + 24.
     /// Layout: version byte, 7 reserved bytes, then 32 eight-byte keys: 264 bytes.
     /// </summary>
-    public class DeviceBlockKeys : DeviceBlockBase
+    public class DeviceBlockKeys : DeviceBlockKeysArray
     {
-        const int RESERVED_SIZE = 7;
         public const int KEY_COUNT = 32;
 
-        private byte[] _reserved;
-        public byte[] Reserved
-        {
-            get { return _reserved; }
-            set { _reserved = value; }
-        }
-
-        private DallasRomId[] _keys;
         public DallasRomId[] Keys
         {
             get { return _keys; }
@@ -166,48 +157,13 @@ namespace SolteRex
         public bool IsPrivat4KeysSupported { get; set; }
 
         public DeviceBlockKeys()
-            : base(DeviceBlockBaseTyp.Keys)
+            : base(DeviceBlockBaseTyp.Keys, KEY_COUNT)
         {
-            Reserved = new byte[RESERVED_SIZE];
-            Keys = new DallasRomId[KEY_COUNT];
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i] = new DallasRomId();
-        }
-
-        protected override void OnFactory()
-        {
-            Reserved = new byte[RESERVED_SIZE];
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i].Buffer = new byte[8];
         }
 
         protected override void OnSetVerDevice()
         {
             IsPrivat4KeysSupported = !(IsVerKnown() && IsVerBelow(1, 3, 1));
-        }
-
-        protected override byte[] OnRead()
-        {
-            var bl = new ByteList();
-
-            bl.AddByte8(Version);
-            bl.AddBufferLimited(Reserved, RESERVED_SIZE);
-            for (int i = 0; i < KEY_COUNT; i++)
-                bl.AddBufferLimited(Keys[i].Buffer, 8);
-
-            return bl.Buffer;
-        }
-
-        protected override bool OnWrite(byte[] buffer)
-        {
-            var bl = new ByteList(buffer);
-
-            Version = bl.GetByte8();
-            Reserved = bl.GetBuffer(RESERVED_SIZE);
-            for (int i = 0; i < KEY_COUNT; i++)
-                Keys[i].Buffer = bl.GetBuffer(8);
-
-            return true;
         }
     }
 }
