@@ -22,10 +22,8 @@ namespace TelroLio
         private MirevelDeviceManagerPcn _managerPcn;
         private MirevelDeviceManagerUsbVirtCom _managerUsb;
 
-        // Последний выбор в дереве: по нему вкладки строятся заново после смены языка.
-        private MirevelDeviceModel _selModel;
-        private DeviceTreeItemTyp _selItemType;
-        private int _selAdr;
+        // Последний выбор в дереве - из нескольких узлов; прибор, узел и адрес выбора хранят вкладки
+        // (PART_tabs): по ним вкладки строятся заново после смены языка.
         private bool _selIsMultiple;
 
         // Текст поиска остаётся до следующего открытия окна поиска.
@@ -342,17 +340,14 @@ namespace TelroLio
 
         private void OnDeviceTreeSelectionChanged(MirevelDeviceModel model, DeviceTreeItemTyp itemType, int adr, bool isMultipleSel)
         {
-            _selModel = model;
-            _selItemType = itemType;
-            _selAdr = adr;
             _selIsMultiple = isMultipleSel;
-            SetView();
+            SetView(model, itemType, adr);
         }
 
-        private void SetView()
+        private void SetView(MirevelDeviceModel model, DeviceTreeItemTyp itemType, int adr)
         {
             bool isCommentAreaClear = false;
-            PART_tabs.SetView(_selModel, _selItemType, _selAdr, ref isCommentAreaClear, _selIsMultiple);
+            PART_tabs.SetView(model, itemType, adr, ref isCommentAreaClear, _selIsMultiple);
             // Вкладка, что была открыта и раньше, о выборе не сообщает: заголовок и справка - здесь.
             OnTabSelectionChanged();
             if (isCommentAreaClear) ShowCommentArea(true);
@@ -383,7 +378,7 @@ namespace TelroLio
             {
                 PART_deviceTree.UpdateDeviceInTree(model);
             }
-            SetView();
+            SetView(PART_tabs.Model, PART_tabs.ItemType, PART_tabs.Adr);
         }
 
         #endregion
