@@ -60,27 +60,10 @@ namespace TelroLio
                 Thread.CurrentThread.CurrentUICulture = value;
                 CultureInfo.DefaultThreadCurrentUICulture = value;
 
-                // Словарь прежнего языка заменяется на своём месте среди словарей программы.
+                // Словарь прежнего языка - единственный словарь App.xaml - заменяется словарём нового.
                 ResourceDictionary dict = new ResourceDictionary();
                 dict.Source = new Uri("pack://application:,,," + LANG_DICTIONARY_PATH + value.Name + ".xaml", UriKind.Absolute);
-                var dictionaries = Current.Resources.MergedDictionaries;
-                int index = -1;
-                for (int i = 0; i < dictionaries.Count; i++)
-                {
-                    if (dictionaries[i].Source != null && dictionaries[i].Source.OriginalString.Contains("Languages/lang."))
-                    {
-                        index = i;
-                        break;
-                    }
-                }
-                if (index >= 0)
-                {
-                    dictionaries[index] = dict;
-                }
-                else
-                {
-                    dictionaries.Add(dict);
-                }
+                Current.Resources.MergedDictionaries[0] = dict;
 
                 if (LanguageChanged != null) LanguageChanged(Current, EventArgs.Empty);
             }
