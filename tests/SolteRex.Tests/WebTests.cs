@@ -15,14 +15,9 @@ public class WebTests
 {
     static readonly Uri Site = new("http://127.0.0.1:" + Setting("SitePort") + "/");
 
-    static string Setting(string key)
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "SolteRex.sln")))
-            dir = dir.Parent;
-        return XDocument.Load(Path.Combine(dir.FullName, "002_WebPAv2", "Web.config")).Descendants("add")
+    static string Setting(string key) =>
+        XDocument.Load(Path.Combine(StandIn.Root, "002_WebPAv2", "Web.config")).Descendants("add")
             .First(a => (string)a.Attribute("key") == key).Attribute("value").Value;
-    }
 
     static HttpClient NewClient() =>
         new(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = Site, Timeout = TimeSpan.FromSeconds(60) };
