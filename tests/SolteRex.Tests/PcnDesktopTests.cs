@@ -5,35 +5,17 @@ using Xunit;
 
 namespace SolteRex.Tests;
 
-/// <summary>Starts the monitoring-station stand-in (stubs/PcnServer, built before the tests) on a free port.</summary>
-public sealed class PcnServerFixture : IDisposable
-{
-    public readonly int Port;
-    readonly Process _server;
-
-    /// <summary>args: more arguments of the server, e.g. --data FILE</summary>
-    internal PcnServerFixture(string args)
-    {
-        Port = StandIn.FreePort();
-        _server = StandIn.Start("PcnServer", $"--port {Port} {args}", out _); // "listening on ..."
-    }
-
-    public void Dispose()
-    {
-        _server.Kill();
-        _server.Dispose();
-    }
-}
-
 /// <summary>
-/// The panel stand-in and the monitoring-station stand-in whose device list names it: data.json with device
-/// 4004 pointed at the panel's port; device 4010 stays on a port no panel listens on.
+/// The panel stand-in and the monitoring-station stand-in (stubs/PcnServer, built before the tests, on a free port)
+/// whose device list names it: data.json with device 4004 pointed at the panel's port; device 4010 stays on a port
+/// no panel listens on.
 /// </summary>
 public sealed class PcnDesktopFixture : IDisposable
 {
     public const uint OfflineSerial = 4010;
     public readonly PanelFixture Panel = new();
-    public readonly PcnServerFixture Server;
+    public readonly int ServerPort = StandIn.FreePort();
+    readonly Process _server;
     readonly string _data;
 
     public PcnDesktopFixture()
@@ -42,12 +24,13 @@ public sealed class PcnDesktopFixture : IDisposable
         data["devices"][0]["port"] = Panel.Port;
         _data = Path.Combine(Path.GetTempPath(), $"pcn-data-{Panel.Port}.json");
         File.WriteAllText(_data, data.ToJsonString());
-        Server = new PcnServerFixture($"--data \"{_data}\"");
+        _server = StandIn.Start("PcnServer", $"--port {ServerPort} --data \"{_data}\"", out _); // "listening on ..."
     }
 
     public void Dispose()
     {
-        Server.Dispose();
+        _server.Kill();
+        _server.Dispose();
         Panel.Dispose();
         File.Delete(_data);
     }
@@ -63,7 +46,7 @@ public class PcnDesktopTests : IClassFixture<PcnDesktopFixture>, IDisposable
 
     public void Dispose() => _manager.Disconnect();
 
-    PcnConnect Server => new() { Name = "ПЦН", Addr = "127.0.0.1", Port = _stands.Server.Port.ToString(), User = "operator" };
+    PcnConnect Server => new() { Name = "ПЦН", Addr = "127.0.0.1", Port = _stands.ServerPort.ToString(), User = "operator" };
 
     [Fact]
     public void RefreshListsTheServersDevicesWithTheirState()
