@@ -40,8 +40,8 @@ partial class Panel
         {
             try
             {
-                _byRead[(byte)DeviceBlockBaseTable.GetCommandCode(t, false)] = t;
-                _byWrite[(byte)DeviceBlockBaseTable.GetCommandCode(t, true)] = t;
+                _byRead[Low(t, false)] = t;
+                _byWrite[Low(t, true)] = t;
             }
             catch (KeyNotFoundException)
             {
