@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 
 namespace SolteRex
 {
@@ -42,8 +41,7 @@ namespace SolteRex
 		private static byte[] ToBuffer(UInt64 value)
 		{
 			byte[] b = new byte[SIZE];
-			for (int i = 0; i < SIZE; i++)
-				b[i] = (byte)(value >> (8 * i));
+			Mem.PutByte64(b, 0, value, Endianess.Little);
 			return b;
 		}
 
@@ -85,10 +83,7 @@ namespace SolteRex
 				UInt64 v = ToValue(buffer, offset);
 				return v == 0 ? "" : v.ToString();
 			}
-			StringBuilder sb = new StringBuilder(SIZE * 2);
-			for (int i = 0; i < SIZE; i++)
-				sb.Append(buffer[offset + i].ToString("X2"));
-			return sb.ToString();
+			return Conv.BufferToAscii(buffer.AsSpan(offset, SIZE).ToArray());
 		}
 
 		/// <summary>
