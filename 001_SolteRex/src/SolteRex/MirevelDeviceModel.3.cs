@@ -954,7 +954,7 @@ namespace SolteRex
 					ReleGroup.RelaysCount = 32;
 					int k = index - 32;
 					// A total above 64 leaves ReleGroup2 with count 0.
-					if (k >= 0 && k < 32)
+					if (k >= 0 && k <= 32)
 					{
 						if (ReleGroup2 != null) ReleGroup2.RelaysCount = k;
 					}
