@@ -322,7 +322,12 @@ namespace SolteRex
         {
             byte selectedOutIdx = 0;
             var oStr = Application.Current.FindResource("out").ToString();
-            // Config.BlockDvn must not be null here, unlike in GetKeyFobOutControlSelected.
+            // A missing Config.BlockDvn gives 0, as GetKeyFobOutControlSelected gives "".
+            if (Config.BlockDvn == null)
+            {
+                return selectedOutIdx;
+            }
+
             if (Config.BlockDvn.Proto == MirevelProto.DA)
             {
                 if (Typ == MirevelDeviceTyp.StSP2 || Typ == MirevelDeviceTyp.Relay18 || Typ == MirevelDeviceTyp.SharkDvnMp)
