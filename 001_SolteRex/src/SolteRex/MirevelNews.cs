@@ -258,9 +258,9 @@ namespace SolteRex
             {
                 return null;
             }
-            // Skips one extra character after the closing tag, for example after "</tr>" ending at
-            // 20 the next search starts at 21.
-            pos = startTagEndEndPos + endTag.Length + 1;
+            // The next search starts right after the closing tag, so a tag written straight after
+            // it is found too.
+            pos = startTagEndEndPos + endTag.Length;
             return html.Substring(startTagEndStartPos + startTagEnd.Length, startTagEndEndPos - (startTagEndStartPos + startTagEnd.Length));
         }
     }
