@@ -25,19 +25,37 @@ namespace SolteRex
             }
             else
             {
-                // In masked mode, each typed character is kept and each bullet is replaced by the
-                // stored character at the same index. For example, with stored "abc" and box text
-                // "••d", the result is "abd". A bullet past the stored length is dropped.
-                for(int i = 0; i < _textBoxEthernetWifi_Pass.Text.Length; i++)
+                // In masked mode, each reported change removes its range from the stored password
+                // and inserts the added text there. A typed character is kept and an added bullet
+                // is replaced by the stored character at the same index; a bullet past the stored
+                // length is dropped. A value pushed from the model for another password (the first
+                // fill, another device) replaces bullets of another length; the box then shows the
+                // stored password, which stays as it is.
+                string storedPass = _model.Config.BlockWifi.WifiPass;
+                string boxText = _textBoxEthernetWifi_Pass.Text;
+                int shownLength = boxText.Length;
+                foreach (TextChange change in e.Changes)
+                    shownLength += change.RemovedLength - change.AddedLength;
+                wifiPass = storedPass;
+                foreach (TextChange change in e.Changes)
                 {
-                    if (_textBoxEthernetWifi_Pass.Text[i] != '•')
-                        wifiPass += _textBoxEthernetWifi_Pass.Text[i].ToString();
-                    else
+                    if (shownLength != storedPass.Length)
+                        break;
+                    int start = System.Math.Min(change.Offset, wifiPass.Length);
+                    int removed = System.Math.Min(change.RemovedLength, wifiPass.Length - start);
+                    string added = "";
+                    for (int i = change.Offset; i < change.Offset + change.AddedLength && i < boxText.Length; i++)
                     {
-                        // impossible happen case - when error with differentiting saved pass and field value
-                        if (i < _model.Config.BlockWifi.WifiPass.Length)
-                            wifiPass += _model.Config.BlockWifi.WifiPass[i].ToString();
+                        if (boxText[i] != '•')
+                            added += boxText[i].ToString();
+                        else
+                        {
+                            // impossible happen case - when error with differentiting saved pass and field value
+                            if (i < storedPass.Length)
+                                added += storedPass[i].ToString();
+                        }
                     }
+                    wifiPass = wifiPass.Remove(start, removed).Insert(start, added);
                 }
                 // The box is refilled with one bullet per password character, so the real text
                 // never stays visible.
