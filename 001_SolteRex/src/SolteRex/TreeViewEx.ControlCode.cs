@@ -79,6 +79,8 @@ namespace SolteRex {
                     selectedItem.IsSelected = false;
                 _multiLastSelected = PART_treeView.Items[0] as TreeViewItemEx;
                 TreeViewItemEx lastItem = PART_treeView.Items[PART_treeView.Items.Count - 1] as TreeViewItemEx;
+                while (lastItem != null && lastItem.Items.Count > 0)
+                    lastItem = lastItem.Items[lastItem.Items.Count - 1] as TreeViewItemEx;
                 if (_multiLastSelected == null || lastItem == null) return;
                 bool isStartFound = false;
                 bool isEndFound = false;
@@ -289,7 +291,21 @@ namespace SolteRex {
         /// </summary>
         /// <remarks>Items.Clear metodunu çağırır.</remarks>
         public void ClearAll() {
+            foreach (TreeViewItemEx treeViewItem in new List<TreeViewItemEx>(_multiSelectedItems.Keys))
+                MultiDeselect(treeViewItem);
+            _multiLastSelected = null;
             Items.Clear();
+        }
+
+        private void MultiForget(TreeViewItemEx treeViewItem) {
+            MultiDeselect(treeViewItem);
+            if (treeViewItem == _multiLastSelected)
+                _multiLastSelected = null;
+            foreach (object child in treeViewItem.Items) {
+                TreeViewItemEx childItem = child as TreeViewItemEx;
+                if (childItem != null)
+                    MultiForget(childItem);
+            }
         }
 
         /// <summary>
@@ -317,8 +333,11 @@ namespace SolteRex {
         /// <param name="item">Silinecek olan TreeViewItemEx tipindeki dosya değişkeni.</param>
         public void DeleteItem(TreeViewItemEx item) {
             // A null item is ignored. Only root entries are removed this way.
-            if (item != null)
+            if (item != null) {
+                if (Items.Contains(item))
+                    MultiForget(item);
                 Items.Remove(item);
+            }
         }
         #endregion
     }
