@@ -124,15 +124,15 @@ namespace SolteRex
 
         private uint GetMask()
         {
-            // Starts from all ones and clears only the bits of disabled items, so bits 4..31
-            // always stay set. Example: with items 1 and 3 enabled the result is 0xFFFFFFF5.
-            uint mask = uint.MaxValue;
+            // Starts from zero and sets only the bits of enabled items, so bits 4..31
+            // always stay clear. Example: with items 1 and 3 enabled the result is 0x00000005.
+            uint mask = 0;
             foreach (var userControl in _items)
             {
                 uint bit = 1u << (userControl.Number - 1);
-                if (!userControl.Enable)
+                if (userControl.Enable)
                 {
-                    mask &= (~bit);
+                    mask |= bit;
                 }
             }
             return mask;
