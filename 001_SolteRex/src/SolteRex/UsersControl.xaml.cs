@@ -271,7 +271,8 @@ namespace SolteRex
             // The dialog receives a fresh 8-byte array, not the device key buffer itself. Device
             // keys change only through KeySaveBufferAvoidDuplicates after OK.
             byte[] tmp = new byte[8];
-            Mem.Copy(tmp, device.Config.BlockKeys.Keys[model.Index].Buffer);
+            if (device.Config.BlockKeys != null)
+                Mem.Copy(tmp, device.Config.BlockKeys.Keys[model.Index].Buffer);
             wndUser.RomId = tmp;
             wndUser.Pass = model.Pass;
             wndUser.DevTyp = device.Typ;
