@@ -948,22 +948,19 @@ namespace SolteRex
                         }
                     }
                     //Добавление устройства и его компонент
+                    MirevelDeviceModel modelExisting = null;
                     while (!_isImportInterruptedByError)
                     {
                         // Serial lookup runs before the model is built. With overwrite on, the
-                        // existing device is deleted first, and a failed delete skips this device.
+                        // existing device is deleted only after the new one is built, and a failed
+                        // delete skips this device.
                         // With overwrite off, an existing serial is an error whatever its type.
                         model = RaiseEventImportSearch(serial);
                         if (model != null)
                         {
                             if (_isOverwriteSameSerial)
                             {
-                                strError = RaiseEventImportDelete(model);
-                                if (strError != "")
-                                {
-                                    RaiseError(strDevName + ", S/N " + strSerial, strError);
-                                    break;
-                                }
+                                modelExisting = model;
                             }
                             else
                             {
@@ -2429,6 +2426,14 @@ namespace SolteRex
                     }
                     // The device is added only if every step above succeeded. A failed add is
                     // still counted as an error.
+                    if (!_isImportInterruptedByError && modelExisting != null)
+                    {
+                        strError = RaiseEventImportDelete(modelExisting);
+                        if (strError != "")
+                        {
+                            RaiseError(strDevName + ", S/N " + strSerial, strError);
+                        }
+                    }
                     if (!_isImportInterruptedByError)
                     {
                         strError = RaiseEventImportAdd(model);
