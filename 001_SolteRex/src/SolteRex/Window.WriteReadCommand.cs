@@ -530,11 +530,11 @@ namespace SolteRex
         /// <param name="e"></param>
         private void Control_KeyUp(object sender, KeyEventArgs e)
         {
-            // Enter accepts without running OkClick, so CheckedItems keeps the value it had
-            // before, normally 0.
+            // Enter accepts through OkClick, so CheckedItems is counted the same way as for the
+            // OK button.
             if (e.Key == Key.Return)
             {
-                DialogResult = true;
+                OkClick(sender, e);
             }
         }
 
