@@ -194,20 +194,14 @@ namespace  SolteRex
 				if (_isTextChangedInProgress) { return; }
 				_isTextChangedInProgress = true;
 
-				string pass = "";
-				for (int n = 0; n < textBox.Text.Length; n++) {
-					// A bullet (8226) keeps the earlier character at the same index, and any other
-					// character is taken as typed. For example, with "ab" entered, the box shows
-					// "••"; typing c gives "••c", so the password becomes "abc" and the box shows
-					// "•••".
-					if (textBox.Text[n] != 8226) {
-						pass += textBox.Text[n];
-					}
-					else {
-						if (n < _passEntered.Length) {
-							pass += _passEntered[n];
-						}
-					}
+				string pass = _passEntered ?? "";
+				foreach (TextChange change in e.Changes) {
+					// Each change removes characters at its offset and inserts the typed ones. For
+					// example, with "ab" entered, the box shows "••"; typing c gives "••c", so the
+					// password becomes "abc" and the box shows "•••".
+					int offset  = System.Math.Min(change.Offset, pass.Length);
+					int removed = System.Math.Min(change.RemovedLength, pass.Length - offset);
+					pass = pass.Remove(offset, removed).Insert(offset, textBox.Text.Substring(change.Offset, change.AddedLength));
 				}
 				_passEntered = pass;
 
