@@ -269,8 +269,9 @@ namespace SolteRex
 
         void ExecuteThread()
         {
-            // Assume success up front. Only the lock failure and running out of attempts clear
-            // this flag, so a user interruption still closes the window once the thread finishes.
+            // Assume success up front. Only the lock failure, a journal file that cannot be opened
+            // and running out of attempts clear this flag, so a user interruption still closes the
+            // window once the thread finishes.
             _allComplete = true;
 
             // Проверяем блокировку мульти-сессии.
@@ -296,6 +297,9 @@ namespace SolteRex
                 if (!journal.JournalWriterOpen())
                 {
                     result=false;
+                    _allComplete = false;
+                    _thread.RaiseCallbackAsync(new JournalStatus(-1,
+                        journal.JournalError));
                 }
             }
 
