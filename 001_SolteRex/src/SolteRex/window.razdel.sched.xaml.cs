@@ -273,11 +273,11 @@ namespace SolteRex
                     _blockShed.MMTo = _mmTo;
                     _model.Config.BlockPartite3.IsDirty = true;
                 }
-                // Compares the stored low bits with the whole local value, which is equal only
-                // while the local high bits are clear; the write keeps the stored high bits.
-                if ((_blockShed.Misc & 3) != _misc)
+                // Compares the stored low bits with the local low bits; the write keeps the
+                // stored high bits.
+                if ((_blockShed.Misc & 3) != (_misc & 3))
                 {
-                    _blockShed.Misc = (ushort)(byte)((_blockShed.Misc & (~3)) | (_misc & 3));
+                    _blockShed.Misc = (ushort)((_blockShed.Misc & (~3)) | (_misc & 3));
                     _model.Config.BlockPartite3.IsDirty = true;
                 }
             }
