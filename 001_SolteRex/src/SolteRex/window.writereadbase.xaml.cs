@@ -402,11 +402,12 @@ namespace SolteRex
 
         public void StopThread()
         {
-            if (this._thread.IsRun) this._thread.StopThread();
+            bool wasRun = this._thread.IsRun;
+            if (wasRun) this._thread.StopThread();
 
             // On cancel, a GSM link that the caller asked to keep is still closed, because the
             // thread was interrupted before it could finish normally.
-            if (this._device != null && this.IsNotDisconnectModemOnFinish && this._device.ConnectTyp == DeviceConnectTyp.GSM && this._device.ConnectTyp != DeviceConnectTyp.TCP && this._device.IsConnected)
+            if (wasRun && this._device != null && this.IsNotDisconnectModemOnFinish && this._device.ConnectTyp == DeviceConnectTyp.GSM && this._device.ConnectTyp != DeviceConnectTyp.TCP && this._device.IsConnected)
                 this._device.Disconnect(false);
         }
 
