@@ -392,9 +392,9 @@ namespace TelroLio
                         this.Items.Add(new Separator());
                         this.Items.Add(this.WriteBaseItem);
                         this.Items.Add(this.ReadBaseItem);
-                        // This line dereferences rcd_model_ret without a null check, so it assumes
-                        // the lookup succeeded whenever the D069 branch was not taken.
-                        if (rcd_model_ret.Typ != MirevelDeviceTyp.D111)
+                        // When the lookup returned no model, the node is treated like any model
+                        // other than D111.
+                        if (rcd_model_ret == null || rcd_model_ret.Typ != MirevelDeviceTyp.D111)
                         {
                             if (App.Language.Name == "ru-RU")
                                 this.Items.Add(this.CommandItem);
