@@ -44,10 +44,10 @@ namespace TelroLio
             this.Adr = adr;
             this.Master = master;
 
-            // This lookup is dereferenced without a null check, so the constructor assumes the
-            // address resolves to a model. The version text below, by contrast, is checked for
-            // null.
-            this.Node.Header = String.Format("[{0}] - {1} ", this.Adr, this.Model.GetModelByAddr(adr).Desc);
+            // This lookup may not resolve to a model; the description is then left empty. The
+            // version text below is likewise checked for null.
+            MirevelDeviceModel adrModel = this.Model.GetModelByAddr(adr);
+            this.Node.Header = String.Format("[{0}] - {1} ", this.Adr, adrModel != null ? adrModel.Desc : String.Empty);
 
             // Version text is added only for addresses above zero.
             if (adr > 0)
