@@ -509,7 +509,7 @@ namespace TelroLio
                 
                 //-------------------------
                 if ((_model.Typ == MirevelDeviceTyp.Ts15Plc       && 
-                    (!_model.Config.BlockPower.IsVerKnown()  || !model.Config.BlockPower.IsVerBelow((byte)1,0,2))) ||
+                    (!_model.Config.BlockVersion.IsVerKnown()  || !model.Config.BlockVersion.IsVerBelow((byte)1,0,2))) ||
                     _model.Typ == MirevelDeviceTyp.CServerV2)
                 {
                     _rcdPowerViewModelColl.Add(_listItem_comboBoxPower_RipControlInvert);
