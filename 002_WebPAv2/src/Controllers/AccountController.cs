@@ -96,7 +96,7 @@ namespace WebPAv2.Controllers
                                     HelperCommunication.GetUsers[model.Name].IsDisarm = false;
                                     HelperCommunication.GetUsers[model.Name].IsPersonal = false;
 
-                                    if (list.Count==1 && list.ContainsKey(model.Name))
+                                    if (list.ContainsKey(model.Name))
                                     {
                                         int r = list[model.Name].Role;
                                         switch(r) {
@@ -146,11 +146,11 @@ namespace WebPAv2.Controllers
                                     }
                                     else
                                     {
-                                        // admin
-                                        HelperCommunication.GetUsers[model.Name].IsAdm = true;
-                                        HelperCommunication.GetUsers[model.Name].IsArm = true;
-                                        HelperCommunication.GetUsers[model.Name].IsDisarm = true;
-                                        HelperCommunication.GetUsers[model.Name].IsPersonal = true;
+                                        // no rights
+                                        HelperCommunication.GetUsers[model.Name].IsAdm = false;
+                                        HelperCommunication.GetUsers[model.Name].IsArm = false;
+                                        HelperCommunication.GetUsers[model.Name].IsDisarm = false;
+                                        HelperCommunication.GetUsers[model.Name].IsPersonal = false;
                                     }
 
                                     ClaimsIdentity identity = new ClaimsIdentity("ApplicationCookie",
