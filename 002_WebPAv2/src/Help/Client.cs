@@ -263,6 +263,8 @@ namespace WebPAv2.Help {
             }
             // Every key is written even with an empty value, so each call yields all six lines,
             // each ending with CRLF.
+            if (Settings != "" && !Settings.EndsWith("\r\n", StringComparison.Ordinal))
+                Settings = Settings + "\r\n";
             Settings = Settings + "Wrk=" + Post + "\r\n";
             Settings = Settings + "Phone1=" + Phone1 + "\r\n";
             Settings = Settings + "Phone2=" + Phone2 + "\r\n";
