@@ -95,10 +95,12 @@ public class WebTests
         await Get(client, "Home/ShowModal?id=102");
         var phone = "+7 900 " + Random.Shared.Next(100, 1000) + "-00-00";
         Assert.Equal("Данные сохранены.", await Get(client, "Home/SaveDataClient", HttpMethod.Post,
-            ("ObjectID", "102"), ("ID", "12"), ("Name", "Петров Пётр"), ("Post", "Кладовщик"), ("Phone1", phone)));
+            ("ObjectID", "102"), ("ID", "12"), ("Name", "Петров Пётр"), ("Post", "Кладовщик & сторож"), ("Phone1", phone)));
         var (admin, _) = await Login("admin", "admin"); // another user, whose card comes from the server
         await Get(admin, "Home/ShowModal?id=102");
-        Assert.Contains("name=\"Phone1\" value=\"" + phone + "\"", await Get(admin, "Home/GetClientInfo?idObject=102&idClient=12"));
+        var card = await Get(admin, "Home/GetClientInfo?idObject=102&idClient=12");
+        Assert.Contains("name=\"Phone1\" value=\"" + phone + "\"", card);
+        Assert.Contains("name=\"Post\" value=\"Кладовщик & сторож\"", card);
     }
 
     [Fact]

@@ -325,8 +325,8 @@ namespace WebPAv2.Controllers
 
                             if (HelperCommunication.GetUsers.ContainsKey(User.Identity.Name) == true)
                             {
-                                HelperCommunication.GetManager().SetObjectClient(HelperCommunication.GetUsers[User.Identity.Name].IdClient, tmpClient);
-                                return Content("Данные сохранены.");
+                                if (HelperCommunication.GetManager().SetObjectClient(HelperCommunication.GetUsers[User.Identity.Name].IdClient, tmpClient))
+                                    return Content("Данные сохранены.");
                             }
 
                         }

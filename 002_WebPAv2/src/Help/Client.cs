@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Xml;
 
 namespace WebPAv2.Help {
@@ -262,15 +263,16 @@ namespace WebPAv2.Help {
                 }
             }
             // Every key is written even with an empty value, so each call yields all six lines,
-            // each ending with CRLF.
+            // each ending with CRLF. The request puts this text into its XML as it is, so the
+            // values are escaped.
             if (Settings != "" && !Settings.EndsWith("\r\n", StringComparison.Ordinal))
                 Settings = Settings + "\r\n";
-            Settings = Settings + "Wrk=" + Post + "\r\n";
-            Settings = Settings + "Phone1=" + Phone1 + "\r\n";
-            Settings = Settings + "Phone2=" + Phone2 + "\r\n";
-            Settings = Settings + "Address=" + Address + "\r\n";
-            Settings = Settings + "Eml=" + Email + "\r\n";
-            Settings = Settings + "Comment=" + Comment + "\r\n";
+            Settings = Settings + "Wrk=" + SecurityElement.Escape(Post) + "\r\n";
+            Settings = Settings + "Phone1=" + SecurityElement.Escape(Phone1) + "\r\n";
+            Settings = Settings + "Phone2=" + SecurityElement.Escape(Phone2) + "\r\n";
+            Settings = Settings + "Address=" + SecurityElement.Escape(Address) + "\r\n";
+            Settings = Settings + "Eml=" + SecurityElement.Escape(Email) + "\r\n";
+            Settings = Settings + "Comment=" + SecurityElement.Escape(Comment) + "\r\n";
 
             // CRLF becomes XML character references in the text; calling this again finds no
             // "\r\n" to end the old lines, so it is meant to run once on parsed text.

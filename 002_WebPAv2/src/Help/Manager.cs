@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Xml;
 using SolteRex;
@@ -486,7 +487,7 @@ namespace WebPAv2.Help
                             "<var name=\"ObjectID\">"+client.ObjectID+"</var>" +
                             "<var name=\"Type\">"+client.Type+"</var>" +
                             "<var name=\"Flags\">"+client.Flags+"</var>" +
-                            "<var name=\"Name\">"+client.Name+"</var>" +
+                            "<var name=\"Name\">"+SecurityElement.Escape(client.Name)+"</var>" +
                             "<var name=\"Settings\">"+client.Settings+"</var>" +
                             "<var name=\"State\">"+client.State+"</var>" +
                             "</client></clientlist>");
@@ -499,10 +500,13 @@ namespace WebPAv2.Help
                 listId.AddRange(Encoding.Default.GetBytes(strXml.ToString()));
 
                 var dataReceived = listId.ToArray();
-                _protoMscLib.MscIoCtrl(idClient, 203, listData.ToArray(), ref dataReceived);
+                var isSaved = _protoMscLib.MscIoCtrl(idClient, 203, listData.ToArray(), ref dataReceived);
 
                 var lastError = _protoMscLib.LastError;
-                return true;
+                if (!isSaved)
+                    LastError = @"Ошибка при сохранении клиента. CodeError : " + lastError.Code
+                        + @";\nСообщение: " + lastError.Message + @".";
+                return isSaved;
             }
             catch (Exception ex)
             {
@@ -1131,6 +1135,7 @@ namespace WebPAv2.Help
                         {
                             int indexAddress = ob.Value.Settings.IndexOf("Address=");
                             int end = ob.Value.Settings.IndexOf("\r\n", indexAddress);
+                            if (end < 0) end = ob.Value.Settings.Length;
                             mask = ob.Value.Settings.Substring(indexAddress + 8, end - indexAddress - 8);
                         }
 
@@ -1141,6 +1146,7 @@ namespace WebPAv2.Help
                         {
                             int indexSubLabel = ob.Value.Settings.IndexOf("SubLabel=");
                             int end = ob.Value.Settings.IndexOf("\r\n", indexSubLabel);
+                            if (end < 0) end = ob.Value.Settings.Length;
                             subLabel = ob.Value.Settings.Substring(indexSubLabel + 9, end- indexSubLabel-9);
                         }
 
@@ -1319,7 +1325,7 @@ namespace WebPAv2.Help
             long state = obj.State & 0xFF;
             if (((obj.State >> 18) & 0x1) == 1 || ((obj.State >> 23) & 0x1) == 1)
             {
-                if ((obj.DynamicState >> 21) == 1)
+                if (((obj.DynamicState >> 21) & 0x1) == 1)
                     return true;
             }
             switch (state)
