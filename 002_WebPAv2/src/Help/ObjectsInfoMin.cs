@@ -17,6 +17,7 @@ namespace WebPAv2.Help
                 {
                     int start = obj.Settings.IndexOf("SubLabel=");
                     int end = obj.Settings.IndexOf("\r\n", start);
+                    if (end < 0) end = obj.Settings.Length;
                     string rem = obj.Settings.Substring(start + 9, end - start - 9);
                     int r = -1;
                     if (int.TryParse(rem, out r))
@@ -30,6 +31,7 @@ namespace WebPAv2.Help
                 {
                     int start = obj.Settings.IndexOf("Address=");
                     int end = obj.Settings.IndexOf("\r\n", start);
+                    if (end < 0) end = obj.Settings.Length;
                     Address = obj.Settings.Substring(start + 8, end - start - 8);
                 }
                 else
