@@ -641,16 +641,16 @@ namespace SolteRex
                 {
                     int selfNumber = _model.PartiteGetSelfNumber();
                     // Set to self if given unreal.
-                    byte sra = (value.ToByteEx() < selfNumber || value.ToByteEx() >= 16) ? (byte)selfNumber : value.ToByteEx();
+                    byte razdel = (value.ToByteEx() < selfNumber || value.ToByteEx() >= 16) ? (byte)selfNumber : value.ToByteEx();
                     bool isConfChanged = false;
                     if (_idx < 32)
                     {
                         bool isSkp = _model.IsSkpProhibitsSelfRazdelChange();
-                        if (sra != _model.Config.BlockPartite.Keys[_idx].Razdel)
+                        if (razdel != _model.Config.BlockPartite.Keys[_idx].Razdel)
                         {
                             // When the mode forbids it, only the own partition may be set. The
                             // stored value stays unchanged.
-                            if (isSkp && sra != _model.PartiteGetSelfNumber())
+                            if (isSkp && razdel != _model.PartiteGetSelfNumber())
                             {
                                 WindowMessageBox.ShowWarning(Application.Current.FindResource("warnPartitChange").ToString());
                                 // Raising the change from inside this setter would collide with
@@ -663,7 +663,7 @@ namespace SolteRex
                             }
                             else
                             {
-                                _model.Config.BlockPartite.Keys[_idx].Razdel = sra;
+                                _model.Config.BlockPartite.Keys[_idx].Razdel = razdel;
                                 _model.Config.BlockPartite.IsDirty = true;
                                 isConfChanged = true;
                             }
@@ -672,9 +672,9 @@ namespace SolteRex
                     else if (_idx < 100)
                     {
                         bool isSkp = _model.IsSkpProhibitsSelfRazdelChange();
-                        if (_model.Config.BlockPartite2 != null && _model.Config.BlockKeys2 != null && _model.Config.BlockKeys2.IsSupportedByFirmware && sra != _model.Config.BlockPartite2.RazdelKeys2[_idx - 32])
+                        if (_model.Config.BlockPartite2 != null && _model.Config.BlockKeys2 != null && _model.Config.BlockKeys2.IsSupportedByFirmware && razdel != _model.Config.BlockPartite2.RazdelKeys2[_idx - 32])
                         {
-                            if (isSkp && sra != _model.PartiteGetSelfNumber())
+                            if (isSkp && razdel != _model.PartiteGetSelfNumber())
                             {
                                 WindowMessageBox.ShowWarning(Application.Current.FindResource("warnPartitChange").ToString());
                                 DispatcherTimer timer = new DispatcherTimer();  // Avoid reentrance.
@@ -684,7 +684,7 @@ namespace SolteRex
                             }
                             else
                             {
-                                _model.Config.BlockPartite2.RazdelKeys2[_idx - 32] = sra;
+                                _model.Config.BlockPartite2.RazdelKeys2[_idx - 32] = razdel;
                                 _model.Config.BlockPartite2.IsDirty = true;
                                 isConfChanged = true;
                             }
