@@ -677,10 +677,10 @@ namespace SolteRex
 			int j = 0;
 			var devs = model.Config.BlockRs485.Devices;
 
-			int salv = PartiteGetSelfNumber();
+			int selfNumber = PartiteGetSelfNumber();
 			// own
 			Byte addr = (Byte)Addr;
-			Byte razd = (Byte)(Razdel + salv);
+			Byte razd = (Byte)(Razdel + selfNumber);
 			Byte stan = (Byte)(IsMaster ? 1 : 0);
 			MirevelDeviceTyp typ = Typ;
 			if (devs[j].Adr != addr)
@@ -710,7 +710,7 @@ namespace SolteRex
 				if (j < 32)
 				{
 					addr = (Byte)m.Addr;
-					razd = (Byte)(m.Razdel + salv);
+					razd = (Byte)(m.Razdel + selfNumber);
 					stan = (Byte)(m.IsMaster ? 1 : 0);
 					typ = m.Typ;
 					if (devs[j].Adr != addr)
