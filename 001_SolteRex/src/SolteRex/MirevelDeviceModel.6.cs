@@ -1124,17 +1124,17 @@ namespace SolteRex
 
             if (blockDns != null && blockDns.IsSupportedByFirmware)
             {
-                string iStrr = ipEdit.Text;
+                string ipStr = ipEdit.Text;
                 // The all-ones address marks that the point holds a DNS name, so the name is shown
                 // instead of the address.
-                if (iStrr == "255.255.255.255")
+                if (ipStr == "255.255.255.255")
                 {
                     return blockDns.Dns[index].DnsName;
                 }
 
                 // With DNS support the empty address is shown as an empty field; DnsSetAddress
                 // turns an empty field back into 0.0.0.0.
-                if (iStrr == "0.0.0.0")
+                if (ipStr == "0.0.0.0")
                 {
                     return "";
                 }
