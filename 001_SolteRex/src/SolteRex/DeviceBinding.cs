@@ -667,25 +667,25 @@ namespace SolteRex
         {
             if (Config.BlockDvn != null && Config.BlockDvn.Proto == MirevelProto.Livi)
             {
-                DeviceBlockLiviSensor sensor = Config.BlockDvn.Livi.GetChannelBySerial(lSerial, (int)ch);
+                DeviceBlockLiviSensor sensor = Config.BlockDvn.Livi.GetChannelBySerial(lSerial, ch);
 
                 if (sensor != null) return sensor;
 
                 if (Config.BlockDvn2 != null)
                 {
-                    sensor = Config.BlockDvn2.Livi.GetChannelBySerial(lSerial, (int)ch);
+                    sensor = Config.BlockDvn2.Livi.GetChannelBySerial(lSerial, ch);
                     if (sensor != null) return sensor;
                 }
 
                 if (Config.BlockDvn3 != null)
                 {
-                    sensor = Config.BlockDvn3.Livi.GetChannelBySerial(lSerial, (int)ch);
+                    sensor = Config.BlockDvn3.Livi.GetChannelBySerial(lSerial, ch);
                     if (sensor != null) return sensor;
                 }
 
                 if (Config.BlockDvn4 != null)
                 {
-                    sensor = Config.BlockDvn4.Livi.GetChannelBySerial(lSerial, (int)ch);
+                    sensor = Config.BlockDvn4.Livi.GetChannelBySerial(lSerial, ch);
                     if (sensor != null) return sensor;
                 }
 
