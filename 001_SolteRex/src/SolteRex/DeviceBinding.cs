@@ -183,21 +183,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.Devs[iIdxMod];
@@ -232,21 +232,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityAlarm(iIdxMod, strTypDetailed);
@@ -279,21 +279,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityGuard(iIdxMod, strTypDetailed);
@@ -326,21 +326,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityDischargeSec(iIdxMod, strTypDetailed);
@@ -373,21 +373,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityDischargePrim(iIdxMod, strTypDetailed);
@@ -420,21 +420,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityDefect_1(iIdxMod, strTypDetailed);
@@ -468,21 +468,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityDefect_2(iIdxMod, strTypDetailed);
@@ -515,21 +515,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacitySabotage(iIdxMod, strTypDetailed);
@@ -562,21 +562,21 @@ namespace SolteRex
 
                     if (Diag.BlockRielta2 != null)
                     {
-                        int iRelitCount = Diag.BlockRielta2.Count;
+                        int iRieltaCount2 = Diag.BlockRielta2.Count;
 
-                        if (iIdxMod >= iRelitCount)
+                        if (iIdxMod >= iRieltaCount2)
                         {
-                            iIdxMod -= iRelitCount;
+                            iIdxMod -= iRieltaCount2;
                             if (Diag.BlockRielta3 != null)
                             {
-                                int iRelitCount3 = Diag.BlockRielta3.Count;
-                                if (iIdxMod >= iRelitCount3)
+                                int iRieltaCount3 = Diag.BlockRielta3.Count;
+                                if (iIdxMod >= iRieltaCount3)
                                 {
-                                    iIdxMod -= iRelitCount3;
+                                    iIdxMod -= iRieltaCount3;
                                     if (Diag.BlockRielta4 != null)
                                     {
-                                        int iRelitCount4 = Diag.BlockRielta4.Count;
-                                        if (iIdxMod >= iRelitCount4)
+                                        int iRieltaCount4 = Diag.BlockRielta4.Count;
+                                        if (iIdxMod >= iRieltaCount4)
                                         {
                                         }
                                         else return Diag.BlockRielta4.GetOpacityOffline(iIdxMod, strTypDetailed);
