@@ -206,7 +206,6 @@ namespace SolteRex
                 WindowMessageBox.ShowError(Application.Current.FindResource("deviceNotSel").ToString());
                 return;
             }
-            MirevelDeviceConfig conf = Model.Config;
             OpenFileDialog fileDialog = new OpenFileDialog();
             fileDialog.FileName = "";
             fileDialog.Filter =
