@@ -60,8 +60,8 @@ namespace SolteRex
             : base(DeviceBlockBaseTyp.Data)
         {
             Reserved = new byte[RESERVED_SIZE];
-            Points = new DeviceBlockEndPoint[2];
-            for (int i = 0; i < 2; i++)
+            Points = new DeviceBlockEndPoint[ENDPOINT_COUNT];
+            for (int i = 0; i < ENDPOINT_COUNT; i++)
                 Points[i] = new DeviceBlockEndPoint();
             PointIncom = new DeviceBlockEndPoint();
             Reserved_1 = new byte[RESERVED_SIZE_1];
@@ -91,7 +91,7 @@ namespace SolteRex
                 Proto = MirevelProto.V110;
             }
 
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < ENDPOINT_COUNT; i++)
                 Points[i].Factory();
             PointIncom.Factory();
             Reserved_1 = new byte[RESERVED_SIZE_1];
@@ -107,7 +107,7 @@ namespace SolteRex
             // AddBufferLimited keeps the reserved areas at their fixed width so later fields stay
             // at fixed offsets.
             bl.AddBufferLimited(Reserved, RESERVED_SIZE);
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < ENDPOINT_COUNT; i++)
                 bl.AddBuffer(Points[i].Buffer);
             bl.AddBuffer(PointIncom.Buffer);
             bl.AddBufferLimited(Reserved_1, RESERVED_SIZE_1);
@@ -123,9 +123,9 @@ namespace SolteRex
             Flag = bl.GetByte8();
             Proto = (MirevelProto)bl.GetByte8();
             Reserved = bl.GetBuffer(RESERVED_SIZE);
-            for (int i = 0; i < 2; i++)
-                Points[i].Buffer = bl.GetBuffer(32);
-            PointIncom.Buffer = bl.GetBuffer(32);
+            for (int i = 0; i < ENDPOINT_COUNT; i++)
+                Points[i].Buffer = bl.GetBuffer(DeviceBlockEndPoint.TOTAL_SIZE);
+            PointIncom.Buffer = bl.GetBuffer(DeviceBlockEndPoint.TOTAL_SIZE);
             Reserved_1 = bl.GetBuffer(RESERVED_SIZE_1);
 
             return true;
