@@ -108,12 +108,12 @@ public class MirevelTelemEasy
         UInt32 indexExHi =  bl.GetByte8();
         // Rebuilds the little-endian 32-bit index. Each byte is widened to UInt32 first, so the
         // shifts do not lose bits.
-        IndexChannelEasy =  (UInt32)(indexLo | (indexMi << 8) | (indexHi << 16) | (indexExHi << 24));
+        IndexChannelEasy =  indexLo | (indexMi << 8) | (indexHi << 16) | (indexExHi << 24);
         GlobalIndexEasy =   bl.GetByte8();
         Flt =               bl.GetByte8();
         // Floats are read in the same order Read writes them: low threshold, then high threshold.
-        FltLvlLo =          (float)bl.GetFloat();
-        FltLvlHi =          (float)bl.GetFloat();
+        FltLvlLo =          bl.GetFloat();
+        FltLvlHi =          bl.GetFloat();
     }
 }
 
