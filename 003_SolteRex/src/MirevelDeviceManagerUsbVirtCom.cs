@@ -102,11 +102,11 @@ namespace SolteRex
             MirevelDeviceConnect mirevelInstanceLost = null;
 
             // Only the first device bound to the lost port name is removed.
-            foreach (var statement in _listDevices)
+            foreach (var device in _listDevices)
             {
-                if (statement.Channel.LinkName == usbVirtComInfo.Name)
+                if (device.Channel.LinkName == usbVirtComInfo.Name)
                 {
-                    mirevelInstanceLost = statement;
+                    mirevelInstanceLost = device;
                     break;
                 }
             }
@@ -136,34 +136,34 @@ namespace SolteRex
                 {
                     isChanged = false;
 
-                    foreach (var statement in _listUsbVirtComDevices)
+                    foreach (var known in _listUsbVirtComDevices)
                     {
                         bool isUpdateNotFoundNeed = true;
-                        foreach (var statementActual in listUsbVirtComDevicesActual)
+                        foreach (var portName in listUsbVirtComDevicesActual)
                         {
                             //Запись уже существует и устройство найдено
-                            if (statement.Name == statementActual)
+                            if (known.Name == portName)
                             {
                                 isUpdateNotFoundNeed = false;
 
-                                if (statement.IsConnected)
+                                if (known.IsConnected)
                                     break;
 
                                 //Кэширует операции по подключению, если новое устройство на одном порту будет успевать свапать старым (петля)
-                                statement.DecimationCounter++;
-                                if (statement.DecimationCounter <= statement.DecimationCounterMax)
+                                known.DecimationCounter++;
+                                if (known.DecimationCounter <= known.DecimationCounterMax)
                                     break;
-                                statement.DecimationCounter = 0;
+                                known.DecimationCounter = 0;
 
-                                RaiseUsbConnect(statement);
+                                RaiseUsbConnect(known);
                                 break;
                             }
                         }
                         //Запись уже существует, но устройство не найдено - удаляем запись
                         if (isUpdateNotFoundNeed)
                         {
-                            RaiseUsbDisconnect(statement);
-                            _listUsbVirtComDevices.Remove(statement);
+                            RaiseUsbDisconnect(known);
+                            _listUsbVirtComDevices.Remove(known);
                             isChanged = true;
                             break;
                         }
@@ -175,12 +175,12 @@ namespace SolteRex
                 do
                 {
                     isChanged = false;
-                    foreach (var statementActual in listUsbVirtComDevicesActual)
+                    foreach (var portName in listUsbVirtComDevicesActual)
                     {
                         bool isFound = false;
-                        foreach (var statement in _listUsbVirtComDevices)
+                        foreach (var known in _listUsbVirtComDevices)
                         {
-                            if (statement.Name == statementActual)
+                            if (known.Name == portName)
                             {
                                 isFound = true;
                                 break;
@@ -188,7 +188,7 @@ namespace SolteRex
                         }
                         if (!isFound)
                         {
-                            var usbInfo = new UsbDeviceInfo(statementActual);
+                            var usbInfo = new UsbDeviceInfo(portName);
                             _listUsbVirtComDevices.Add(usbInfo);
 
                             // The first connect attempt for a new port happens immediately,
