@@ -56,10 +56,10 @@ public class DeviceBlockShlsRemote : DeviceBlockBase
         }
 
         for (int i = maxDefaultShl; i < 255; i++)
-            ExShlIndex[i] = (byte)0xFF;
+            ExShlIndex[i] = 0xFF;
 
         for (int i = maxDefaultShl; i < 511; i++)
-            ExShlIndex2[i] = (ushort)0xFFFF;
+            ExShlIndex2[i] = 0xFFFF;
     }
     //-----------------------------------------------------------------------------------
     protected override bool OnWrite(byte[] buffer)
@@ -170,13 +170,13 @@ public class DeviceBlockShlsRemote : DeviceBlockBase
             {
                 // 255 means "unused" in the 8-bit form, so it is widened to 0xFFFF for the 16-bit
                 // array.
-                ushort i = newIndex;
+                ushort wideIndex = newIndex;
                 if (newIndex == 255)
-                    i = 0xFFFF;
+                    wideIndex = 0xFFFF;
 
-                if (ExShlIndex2[j] != i)
+                if (ExShlIndex2[j] != wideIndex)
                 {
-                    ExShlIndex2[j] = i;
+                    ExShlIndex2[j] = wideIndex;
 
                     IsDirty = true;
                     return;
@@ -194,15 +194,15 @@ public class DeviceBlockShlsRemote : DeviceBlockBase
 
             if (j >= 0 && j < 255)
             {
-                ushort a = newIndex;
+                ushort narrowIndex = newIndex;
                 // Values above 255 cannot fit the 8-bit form and are stored as 255 (unused).
                 // Example: 300 is stored as 255.
                 if (newIndex > 255)
-                    a = 255;
+                    narrowIndex = 255;
 
-                if (ExShlIndex[j] != (byte)a)
+                if (ExShlIndex[j] != (byte)narrowIndex)
                 {
-                    ExShlIndex[j] = (byte)a;
+                    ExShlIndex[j] = (byte)narrowIndex;
                     IsDirty = true;
                 }
             }
