@@ -1046,10 +1046,10 @@ namespace SolteRex
 		public override int GetPartialParts()
 		{
 			// Uses ceiling division. Example: Size 1024 with a part size of 205 gives 4 full parts
-			// plus a remainder of 4 bytes, so 5 parts.
-			int rem = Size / GetPartialSize();
+			// plus a remainder of 204 bytes, so 5 parts.
+			int fullParts = Size / GetPartialSize();
 			int plus = (((Size % GetPartialSize()) > 0) ? (1) : (0));
-			return rem + plus;
+			return fullParts + plus;
 		}
 
 		/// <summary>
@@ -1490,16 +1490,16 @@ namespace SolteRex
 			// band.
 			if(TypDevice == MirevelDeviceTyp.Stemax_TR_Pyronix)
             {
-				byte rssi_abs = (byte)rssi;
-				if (2 <= rssi_abs && rssi_abs <= 6)
+				byte rssiWithoutSign = (byte)rssi;
+				if (2 <= rssiWithoutSign && rssiWithoutSign <= 6)
 				{
 					return true;
 				}
 			}
 			else if(TypDevice == MirevelDeviceTyp.Stemax_TR_Astra)
             {
-				byte rssiAbs = (byte)rssi;
-				if (0 < rssiAbs && rssiAbs <= 3)
+				byte rssiWithoutSign = (byte)rssi;
+				if (0 < rssiWithoutSign && rssiWithoutSign <= 3)
 				{
 					return true;
 				}
@@ -1535,8 +1535,8 @@ namespace SolteRex
 			// reading, so any other value, positive ones included, is plotted.
 			if(TypDevice == MirevelDeviceTyp.Stemax_TR_Pyronix)
             {
-				byte rssi_abs = (byte)rssi;
-				if (rssi_abs == 0 || rssi_abs == 1)
+				byte rssiWithoutSign = (byte)rssi;
+				if (rssiWithoutSign == 0 || rssiWithoutSign == 1)
 				{
 					return false;
 				}
