@@ -1463,7 +1463,7 @@ namespace SolteRex
 
 				// Values above 13 are clamped so the percentage never goes over 100. Example: raw
 				// 7 gives 7*100/13 = 53 %.
-				if (rssiWithoutSign > 13) rssiWithoutSign = (byte)13;
+				if (rssiWithoutSign > 13) rssiWithoutSign = 13;
 
 				if (rssiWithoutSign > 0)
 					return ((rssiWithoutSign * 100) / 13).ToString() + " %";
