@@ -62,7 +62,7 @@ partial class Panel
         _blocks[(0, Low(DeviceBlockBaseTyp.Rs485, false))] = table.ToBuffer();
     }
 
-    static byte Low(DeviceBlockBaseTyp t, bool isWrite) => (byte)(int)DeviceBlockBaseTable.GetCommandCode(t, isWrite);
+    static byte Low(DeviceBlockBaseTyp t, bool isWrite) => (byte)DeviceBlockBaseTable.GetCommandCode(t, isWrite);
 
     /// <summary>Answers a command subpacket [adr, cmd, data] with [adr, cmd, result, payload].</summary>
     public byte[] Execute(Session session, byte[] request)
