@@ -34,17 +34,17 @@ static class Program
         var api = new DrasarenApi(panel, httpPort);
         new Thread(api.Run) { IsBackground = true }.Start();
 
-        string serial = "";
+        string bootloaderNote = "";
         if (OperatingSystem.IsLinux())
         {
             var bootloader = new Bootloader(a => a == 0 || rs485.ContainsKey(a), sbin);
             new Thread(bootloader.Run) { IsBackground = true }.Start();
-            serial = ", bootloader (XMODEM) on " + bootloader.PortName;
+            bootloaderNote = ", bootloader (XMODEM) on " + bootloader.PortName;
         }
 
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        Console.WriteLine("Panel stand-in listening on 127.0.0.1:" + port + ", Drasaren API on http://127.0.0.1:" + httpPort + serial);
+        Console.WriteLine("Panel stand-in listening on 127.0.0.1:" + port + ", Drasaren API on http://127.0.0.1:" + httpPort + bootloaderNote);
         while (true)
         {
             var connection = new Connection(listener.AcceptTcpClient(), panel);
