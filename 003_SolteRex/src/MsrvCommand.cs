@@ -9,7 +9,7 @@ public static class MsrvCommand
 {
 	public static string GetText(MsrvCommandResult result)
 	{
-		return Attributes.ToText((Enum)(CommandResultType)(int)result);
+		return Attributes.ToText((Enum)(CommandResultType)result);
 	}
 }
 }
