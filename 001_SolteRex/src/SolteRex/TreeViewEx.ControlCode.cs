@@ -179,46 +179,46 @@ namespace SolteRex {
         }
 
         private void PART_treeView_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
-            var targtedItem = SearchItemByHit(sender, e);
+            var targetedItem = SearchItemByHit(sender, e);
 
-            if (targtedItem != null) {
+            if (targetedItem != null) {
                 // Focuses the entry under the cursor on right-button down, and marks the event
                 // handled so the TreeView's default handling does not run.
-                targtedItem.Focus();
+                targetedItem.Focus();
                 e.Handled = true;
             }
         }
 
         private void PART_treeView_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e) {
-            var targtedItem = SearchItemByHit(sender, e);
+            var targetedItem = SearchItemByHit(sender, e);
 
-            if (targtedItem != null) {
+            if (targetedItem != null) {
                 e.Handled = true;
             }
 
             // This event is raised even when the cursor is over no entry, in which case the
             // handler receives null.
-            RaiseEventContexMenu(targtedItem);
+            RaiseEventContexMenu(targetedItem);
         }
 
         private void PART_treeView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             if (IsMultiSelect) {
-                TreeViewItemEx targtedItem = SearchItemByHit(sender, e);
-                if (targtedItem != null) {
+                TreeViewItemEx targetedItem = SearchItemByHit(sender, e);
+                if (targetedItem != null) {
                     TreeViewItemEx selectedItem = GetSelectedItem();
 
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) {
                         if (selectedItem != null)
                             selectedItem.IsSelected = false;
                         // The Ctrl-clicked entry becomes the anchor for a later Shift-click.
-                        _multiLastSelected = targtedItem;
-                        MultiSelectedFlip(targtedItem);
+                        _multiLastSelected = targetedItem;
+                        MultiSelectedFlip(targetedItem);
                         // Native selection is cleared so that only the multi-select highlight
                         // shows, and so that no SelectedItemChanged event runs the plain-click
                         // reset.
-                        if (targtedItem.IsSelected) {
-                            targtedItem.IsSelected = false;
-                            targtedItem.Focus();
+                        if (targetedItem.IsSelected) {
+                            targetedItem.IsSelected = false;
+                            targetedItem.Focus();
                         }
                         e.Handled = true;
                         RaiseEventMultipleSelChanged(_multiSelectedItems);
@@ -231,13 +231,13 @@ namespace SolteRex {
                             // just the clicked entry.
                             _multiLastSelected = selectedItem;
                         }
-                        if (_multiLastSelected == null) { _multiLastSelected = targtedItem; }
+                        if (_multiLastSelected == null) { _multiLastSelected = targetedItem; }
                         bool isStartFound = false;
                         bool isEndFound = false;
-                        MultiRecursiveSelection(ref isStartFound, ref isEndFound, PART_treeView.Items, targtedItem);
-                        if (targtedItem.IsSelected) {
-                            targtedItem.IsSelected = false;
-                            targtedItem.Focus();
+                        MultiRecursiveSelection(ref isStartFound, ref isEndFound, PART_treeView.Items, targetedItem);
+                        if (targetedItem.IsSelected) {
+                            targetedItem.IsSelected = false;
+                            targetedItem.Focus();
                         }
                         e.Handled = true;
                         RaiseEventMultipleSelChanged(_multiSelectedItems);
@@ -245,7 +245,7 @@ namespace SolteRex {
                         // A plain click selects the entry only when nothing is natively selected.
                         // Otherwise the TreeView's own click handling does the selection.
                         if(selectedItem == null)
-                            targtedItem.IsSelected = true;
+                            targetedItem.IsSelected = true;
                     }
                 }
             }
