@@ -2043,7 +2043,7 @@ namespace SolteRex
                                 // in that slot, so the slot is filled with a placeholder module.
                                 if (blockVersion.DeviceTyp == MirevelDeviceTyp.Sib3)
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - не подключен";
                                     }
@@ -2058,7 +2058,7 @@ namespace SolteRex
                                       || blockVersion.DeviceTyp == MirevelDeviceTyp.MS4 || blockVersion.DeviceTyp == MirevelDeviceTyp.MS5 || blockVersion.DeviceTyp == MirevelDeviceTyp.MS6
                                       || blockVersion.DeviceTyp == MirevelDeviceTyp.Bagira)
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - подключен " + MirevelDevices.GetDesc(blockVersion.DeviceTyp);
                                     }
@@ -2071,7 +2071,7 @@ namespace SolteRex
                                 }
                                 else // Неподдерживаемый тип модуля
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - ошибочное подключение " + MirevelDevices.GetDesc(blockVersion.DeviceTyp) + " - не поддерживается.";
                                     }
