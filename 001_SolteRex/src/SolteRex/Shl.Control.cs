@@ -369,7 +369,7 @@ namespace SolteRex
                 promt.PART_comboBox.SelectedValue = defIx.ToString();
                 if (promt.ShowDialog().Value)
                 {
-                    newIndex = ((string)promt.PART_comboBox.Text).ToIntEx() - 1;
+                    newIndex = promt.PART_comboBox.Text.ToIntEx() - 1;
                     // Both the old flexible index and the chosen number are passed 0-based.
                     device.SetNewFlexibleIndexWithRepetitionDel(flexIndex - 1, (ushort)newIndex, razdelIndex);
                     this.ShlVM.ApplyViewModel(deviceShl, IsForExtensionDevice);
