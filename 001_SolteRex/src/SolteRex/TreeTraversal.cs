@@ -28,10 +28,10 @@ namespace SolteRex
                         T element    = stack.Peek().Current;
                         yield return element;
 
-                        IEnumerable<T> enumerator = recursion(element);
+                        IEnumerable<T> children = recursion(element);
 
-                        if (enumerator != null)
-                            stack.Push(enumerator.GetEnumerator());
+                        if (children != null)
+                            stack.Push(children.GetEnumerator());
                     }
                     stack.Pop().Dispose();
                 }
