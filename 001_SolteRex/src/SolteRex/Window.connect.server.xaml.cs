@@ -178,7 +178,7 @@ namespace  SolteRex
 				// because the handler ignores them.
 				PART_buttonOk_Click(null, null);
 			}
-			if ((sender as TextEdit) is TextEdit textEdit) {
+			if (sender is TextEdit textEdit) {
 				if ((string)textEdit.Tag == "tagEditDllPath") {
 					SetDllPathTooltip(textEdit.Text);
 				}
@@ -206,11 +206,11 @@ namespace  SolteRex
 				_passEntered = pass;
 
 				// "•"
-				string emptyPass = "";
+				string maskedPass = "";
 				for (int n = 0; n < pass.Length; n++) {
-					emptyPass += "•";
+					maskedPass += "•";
 				}
-				textBox.Text = emptyPass;
+				textBox.Text = maskedPass;
 				textBox.CaretIndex = textBox.Text.Length + 1;
 
 				_isTextChangedInProgress = false;
