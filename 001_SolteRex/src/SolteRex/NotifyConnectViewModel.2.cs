@@ -133,18 +133,18 @@ namespace SolteRex
         private void UpdateSelfNumberUssd0State()
         {
             // Starts as true, so an unmatched provider or an empty list also shows the button.
-            var eqv = true;
+            var differs = true;
             foreach (CellProvider cellProvider in ThisAppCellProviders.ProvidersColl)
             {
                 if (TcpIp_Provider0 == cellProvider.NameLocalized)
                 {
                     if (TcpIp_SelfNumberUssd0 != cellProvider.UssdSelfNumber)
                         break;
-                    eqv = false;
+                    differs = false;
                     break;
                 }
             }
-            if (eqv)
+            if (differs)
             {
                 // Shows the 25-pixel button column and narrows the text box, with a 4-pixel gap
                 // before the button.
@@ -182,18 +182,18 @@ namespace SolteRex
         }
         private void UpdateSelfNumberUssd1State()
         {
-            var eqv = true;
+            var differs = true;
             foreach (CellProvider cellProvider in ThisAppCellProviders.ProvidersColl)
             {
                 if (TcpIp_Provider1 == cellProvider.NameLocalized)
                 {
                     if (TcpIp_SelfNumberUssd1 != cellProvider.UssdSelfNumber)
                         break;
-                    eqv = false;
+                    differs = false;
                     break;
                 }
             }
-            if (eqv)
+            if (differs)
             {
                 _gridSelfNumberUssd1.ColumnDefinitions[0].Width = new System.Windows.GridLength(0.7, System.Windows.GridUnitType.Star);
                 _gridSelfNumberUssd1.ColumnDefinitions[1].Width = new System.Windows.GridLength(25, System.Windows.GridUnitType.Pixel);
@@ -233,18 +233,18 @@ namespace SolteRex
         /// </summary>
         private void UpdateBalanceUssd0State()
         {
-            var eqv = true;
+            var differs = true;
             foreach (CellProvider cellProvider in ThisAppCellProviders.ProvidersColl)
             {
                 if (TcpIp_Provider0 == cellProvider.NameLocalized)
                 {
                     if (TcpIp_BalanceUssd0 != cellProvider.Ussd)
                         break;
-                    eqv = false;
+                    differs = false;
                     break;
                 }
             }
-            if (eqv)
+            if (differs)
             {
                 _gridBalanceUssd0.ColumnDefinitions[0].Width = new System.Windows.GridLength(0.7, System.Windows.GridUnitType.Star);
                 _gridBalanceUssd0.ColumnDefinitions[1].Width = new System.Windows.GridLength(25, System.Windows.GridUnitType.Pixel);
@@ -279,18 +279,18 @@ namespace SolteRex
         }
         private void UpdateBalanceUssd1State()
         {
-            var eqv = true;
+            var differs = true;
             foreach (CellProvider cellProvider in ThisAppCellProviders.ProvidersColl)
             {
                 if (TcpIp_Provider1 == cellProvider.NameLocalized)
                 {
                     if (TcpIp_BalanceUssd1 != cellProvider.Ussd)
                         break;
-                    eqv = false;
+                    differs = false;
                     break;
                 }
             }
-            if (eqv)
+            if (differs)
             {
                 _gridBalanceUssd1.ColumnDefinitions[0].Width = new System.Windows.GridLength(0.7, System.Windows.GridUnitType.Star);
                 _gridBalanceUssd1.ColumnDefinitions[1].Width = new System.Windows.GridLength(25, System.Windows.GridUnitType.Pixel);
