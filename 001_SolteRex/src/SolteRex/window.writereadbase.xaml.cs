@@ -1891,12 +1891,12 @@ namespace SolteRex
                                 if (subModel.Addr != 0)
                                 {
                                     // Для подустройств: ответ RESULT_ERROR - прекращаем обращение к подустройству
-                                    string message00 = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
+                                    string resultErrorText = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
                                     // The device can report RESULT_ERROR either bare or prefixed
                                     // by the "from device" text. Both forms mark the sub-device as
                                     // not answering (0), and that stops further retries through
                                     // the probe check above.
-                                    if (message00 == this._device.LastError.Message || (Application.Current.FindResource("fromDevice").ToString() + " " + message00) == this._device.LastError.Message)
+                                    if (resultErrorText == this._device.LastError.Message || (Application.Current.FindResource("fromDevice").ToString() + " " + resultErrorText) == this._device.LastError.Message)
                                     {
                                         subModel.DeviceProbeByVersionRequest = 0;
                                     }
@@ -2491,8 +2491,8 @@ namespace SolteRex
                                             {
                                                 // ZE-03 не отвечает пока не считает Диагностику ОВ
                                                 // возможен ответ NAK от устройства - try again or update firmware
-                                                string message00 = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
-                                                if (message00 != this._device.LastError.Message && (Application.Current.FindResource("fromDevice").ToString() + " " + message00) != this._device.LastError.Message)
+                                                string resultErrorText = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
+                                                if (resultErrorText != this._device.LastError.Message && (Application.Current.FindResource("fromDevice").ToString() + " " + resultErrorText) != this._device.LastError.Message)
                                                 {
                                                     message = this._device.LastError.Message;
                                                     this._device.DisconnectIfNotResponding(); // Для совместимости с устаревшей прошивкой
