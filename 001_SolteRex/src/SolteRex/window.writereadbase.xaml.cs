@@ -1692,7 +1692,7 @@ namespace SolteRex
                     partsCount = block.GetPartialParts();
                 }
                 
-                bool tmpTyp = true;
+                bool isBlockOk = true;
 
                 for (int partsIndex = 0; partsIndex < partsCount; partsIndex++)
                 {
@@ -1752,7 +1752,7 @@ namespace SolteRex
                             if (this._device.IsConnected)
                             {
                                 this._tryCountConnect = 0;
-                                tmpTyp = true;
+                                isBlockOk = true;
 
                                 if (isRead)
                                 {
@@ -1763,15 +1763,15 @@ namespace SolteRex
                                     // explains the probe state.
                                     if (subModel.DeviceProbeByVersionRequest == 1)
                                     {
-                                        tmpTyp = this._device.ReadConfig(subModel.Addr, ref block, partsCount > 1 ? partsIndex : -1);
+                                        isBlockOk = this._device.ReadConfig(subModel.Addr, ref block, partsCount > 1 ? partsIndex : -1);
                                     }
                                     else
                                     {
-                                        tmpTyp = false;
+                                        isBlockOk = false;
                                     }
 
                                     // Для чтения - переименование выходов
-                                    if (tmpTyp && block.Typ == DeviceBlockBaseTyp.Zes)
+                                    if (isBlockOk && block.Typ == DeviceBlockBaseTyp.Zes)
                                     {
                                         int outCount = MirevelDeviceModelConst.GetOutputsCount(this._model.Typ);
 
@@ -1822,21 +1822,21 @@ namespace SolteRex
                                                     ExecuteThreadStatusUpdate(progress, statusTmp + Application.Current.FindResource("secrWr").ToString() + "...");
                                                     if (subModel.DeviceProbeByVersionRequest == 1)
                                                     {
-                                                        tmpTyp = this._device.KeysSecretWrite(subModel.Addr, 0, this._model.Config.BlockRcd.TokenSecret.Buffer);
-                                                        if (tmpTyp)
+                                                        isBlockOk = this._device.KeysSecretWrite(subModel.Addr, 0, this._model.Config.BlockRcd.TokenSecret.Buffer);
+                                                        if (isBlockOk)
                                                         {
                                                             ExecuteThreadStatusUpdate(-1, "OK");
                                                             isKeysSecretDone = true;
                                                             // tries is reset so that the block write after a
                                                             // successful key write gets the full number of
-                                                            // attempts. If the key write fails, tmpTyp stays
+                                                            // attempts. If the key write fails, isBlockOk stays
                                                             // false and the block write is skipped on this try.
                                                             tries = 0;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        tmpTyp = false;
+                                                        isBlockOk = false;
                                                         // Marked as done even though nothing was sent, so
                                                         // that an unconfirmed module does not make the key
                                                         // step run again on every block.
@@ -1847,7 +1847,7 @@ namespace SolteRex
                                         }
                                     }
 
-                                    if (tmpTyp)
+                                    if (isBlockOk)
                                     {
                                         ExecuteThreadStatusUpdate(progress, statusTmp + Application.Current.FindResource("write").ToString() + " '" + block.Desc + "'...");
 
@@ -1869,16 +1869,16 @@ namespace SolteRex
 
                                         if (subModel.DeviceProbeByVersionRequest == 1)
                                         {
-                                            tmpTyp = this._device.WriteConfig(subModel.Addr, block, partsCount > 1 ? partsIndex : -1);
+                                            isBlockOk = this._device.WriteConfig(subModel.Addr, block, partsCount > 1 ? partsIndex : -1);
                                         }
                                         else
                                         {
-                                            tmpTyp = false;
+                                            isBlockOk = false;
                                         }
                                     }
                                 }
 
-                                if (tmpTyp)
+                                if (isBlockOk)
                                 {
                                     ExecuteThreadStatusUpdate(-1, "OK");
 
@@ -1947,7 +1947,7 @@ namespace SolteRex
                     // If a part fails, the rest of the parts of that block are skipped. Later
                     // blocks are still tried unless the attempt limit or a stop is reached.
                     if (!this._allComplete) break;
-                    if (!tmpTyp) break;
+                    if (!isBlockOk) break;
                 }
             }
 
