@@ -61,18 +61,18 @@ namespace SolteRex
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string strDefined = Application.Current.FindResource("notDetermined").ToString();
+            string outputName = Application.Current.FindResource("notDetermined").ToString();
             
             DeviceBlockOutput2 dbo2 = _model.DeviceBlockOutput2Get(_outIndex);
             if (_model != null)
             {
                 if (dbo2 != null)
                 {
-                    strDefined = dbo2.Name;
+                    outputName = dbo2.Name;
                 }
             }
 
-            Title = Application.Current.FindResource("releUserDefinedSettingsFor").ToString() + " " + strDefined;
+            Title = Application.Current.FindResource("releUserDefinedSettingsFor").ToString() + " " + outputName;
 
             DataContext = this;
             // The view has to exist before OnOutputTacticListChanged runs, because the refresh it
