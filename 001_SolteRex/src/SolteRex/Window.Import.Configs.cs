@@ -2023,22 +2023,22 @@ namespace SolteRex
                                                 string[] valarr = strValue.Split(';');
                                                 if (valarr.Length == 2)
                                                 {
-                                                    string keyVerse = valarr[0];
-                                                    if (keyVerse.Length == 0)
-                                                        keyVerse = "0000000000000000";
+                                                    string keyText = valarr[0];
+                                                    if (keyText.Length == 0)
+                                                        keyText = "0000000000000000";
                                                     // The key text must be exactly 16 characters after
                                                     // the empty-case substitution. A wrong length is
                                                     // reported with the 1-based key number.
-                                                    if (keyVerse.Length != 16)
+                                                    if (keyText.Length != 16)
                                                     {
                                                         RaiseError(strDevName + ", S/N " + strSerial, "Ошибка длины ключа " + (i + 1).ToString()
                                                             );
                                                         break;
                                                     }
                                                     if (modelRemote.Config.BlockKeys != null)
-                                                        modelRemote.Config.BlockKeys.Keys[i].Buffer = DallasRomId.TextToKey(keyVerse);
+                                                        modelRemote.Config.BlockKeys.Keys[i].Buffer = DallasRomId.TextToKey(keyText);
                                                     if (modelRemote.Config.BlockKeysMars != null)
-                                                        modelRemote.Config.BlockKeysMars.Keys[i].Buffer = DallasRomId.TextToKey(keyVerse);
+                                                        modelRemote.Config.BlockKeysMars.Keys[i].Buffer = DallasRomId.TextToKey(keyText);
                                                     // An empty owner field leaves the existing owner
                                                     // unchanged.
                                                     if (valarr[1] != "")
