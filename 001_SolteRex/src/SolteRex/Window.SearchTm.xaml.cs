@@ -174,7 +174,7 @@ namespace SolteRex
             }
 
             // Шлитаем до упора.
-            bool f = true;
+            bool isFirstRead = true;
             var time = DateTime.Now;
             int attempts = 0;
             while (true)
@@ -256,21 +256,21 @@ namespace SolteRex
                         if (_device.ReadDiag(0, ref b) == true)
                         {
                             // IsNewKey == 0 means no fresh touch, so the first reply is only used
-                            // to clear f. A nonzero flag on the very first reply is skipped, since
+                            // to clear isFirstRead. A nonzero flag on the very first reply is skipped, since
                             // it may be a key touched before the dialog opened. A nonzero flag is
                             // accepted only after at least one earlier good read.
                             if (model.Diag.BlockTouch.IsNewKey == 0)
                             {
-                                f = false;
+                                isFirstRead = false;
                                 // An empty key buffer, with first byte 0, keeps polling; a
                                 // non-empty buffer without the new-key flag also falls through and
                                 // polls again.
                                 if (model.Diag.BlockTouch.Key.Buffer[0] == 0)
                                     continue;
                             }
-                            else if (f == true)
+                            else if (isFirstRead == true)
                             {
-                                f = false;
+                                isFirstRead = false;
                                 continue;
                             }
                             else
