@@ -1692,7 +1692,7 @@ namespace SolteRex
                     partsCount = block.GetPartialParts();
                 }
                 
-                bool tmpTyp = true;
+                bool isBlockOk = true;
 
                 for (int partsIndex = 0; partsIndex < partsCount; partsIndex++)
                 {
@@ -1752,7 +1752,7 @@ namespace SolteRex
                             if (this._device.IsConnected)
                             {
                                 this._tryCountConnect = 0;
-                                tmpTyp = true;
+                                isBlockOk = true;
 
                                 if (isRead)
                                 {
@@ -1763,15 +1763,15 @@ namespace SolteRex
                                     // explains the probe state.
                                     if (subModel.DeviceProbeByVersionRequest == 1)
                                     {
-                                        tmpTyp = this._device.ReadConfig(subModel.Addr, ref block, partsCount > 1 ? partsIndex : -1);
+                                        isBlockOk = this._device.ReadConfig(subModel.Addr, ref block, partsCount > 1 ? partsIndex : -1);
                                     }
                                     else
                                     {
-                                        tmpTyp = false;
+                                        isBlockOk = false;
                                     }
 
                                     // Для чтения - переименование выходов
-                                    if (tmpTyp && block.Typ == DeviceBlockBaseTyp.Zes)
+                                    if (isBlockOk && block.Typ == DeviceBlockBaseTyp.Zes)
                                     {
                                         int outCount = MirevelDeviceModelConst.GetOutputsCount(this._model.Typ);
 
@@ -1822,21 +1822,21 @@ namespace SolteRex
                                                     ExecuteThreadStatusUpdate(progress, statusTmp + Application.Current.FindResource("secrWr").ToString() + "...");
                                                     if (subModel.DeviceProbeByVersionRequest == 1)
                                                     {
-                                                        tmpTyp = this._device.KeysSecretWrite(subModel.Addr, 0, this._model.Config.BlockRcd.TokenSecret.Buffer);
-                                                        if (tmpTyp)
+                                                        isBlockOk = this._device.KeysSecretWrite(subModel.Addr, 0, this._model.Config.BlockRcd.TokenSecret.Buffer);
+                                                        if (isBlockOk)
                                                         {
                                                             ExecuteThreadStatusUpdate(-1, "OK");
                                                             isKeysSecretDone = true;
                                                             // tries is reset so that the block write after a
                                                             // successful key write gets the full number of
-                                                            // attempts. If the key write fails, tmpTyp stays
+                                                            // attempts. If the key write fails, isBlockOk stays
                                                             // false and the block write is skipped on this try.
                                                             tries = 0;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        tmpTyp = false;
+                                                        isBlockOk = false;
                                                         // Marked as done even though nothing was sent, so
                                                         // that an unconfirmed module does not make the key
                                                         // step run again on every block.
@@ -1847,7 +1847,7 @@ namespace SolteRex
                                         }
                                     }
 
-                                    if (tmpTyp)
+                                    if (isBlockOk)
                                     {
                                         ExecuteThreadStatusUpdate(progress, statusTmp + Application.Current.FindResource("write").ToString() + " '" + block.Desc + "'...");
 
@@ -1869,16 +1869,16 @@ namespace SolteRex
 
                                         if (subModel.DeviceProbeByVersionRequest == 1)
                                         {
-                                            tmpTyp = this._device.WriteConfig(subModel.Addr, block, partsCount > 1 ? partsIndex : -1);
+                                            isBlockOk = this._device.WriteConfig(subModel.Addr, block, partsCount > 1 ? partsIndex : -1);
                                         }
                                         else
                                         {
-                                            tmpTyp = false;
+                                            isBlockOk = false;
                                         }
                                     }
                                 }
 
-                                if (tmpTyp)
+                                if (isBlockOk)
                                 {
                                     ExecuteThreadStatusUpdate(-1, "OK");
 
@@ -1891,12 +1891,12 @@ namespace SolteRex
                                 if (subModel.Addr != 0)
                                 {
                                     // Для подустройств: ответ RESULT_ERROR - прекращаем обращение к подустройству
-                                    string message00 = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
+                                    string resultErrorText = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
                                     // The device can report RESULT_ERROR either bare or prefixed
                                     // by the "from device" text. Both forms mark the sub-device as
                                     // not answering (0), and that stops further retries through
                                     // the probe check above.
-                                    if (message00 == this._device.LastError.Message || (Application.Current.FindResource("fromDevice").ToString() + " " + message00) == this._device.LastError.Message)
+                                    if (resultErrorText == this._device.LastError.Message || (Application.Current.FindResource("fromDevice").ToString() + " " + resultErrorText) == this._device.LastError.Message)
                                     {
                                         subModel.DeviceProbeByVersionRequest = 0;
                                     }
@@ -1947,7 +1947,7 @@ namespace SolteRex
                     // If a part fails, the rest of the parts of that block are skipped. Later
                     // blocks are still tried unless the attempt limit or a stop is reached.
                     if (!this._allComplete) break;
-                    if (!tmpTyp) break;
+                    if (!isBlockOk) break;
                 }
             }
 
@@ -2043,7 +2043,7 @@ namespace SolteRex
                                 // in that slot, so the slot is filled with a placeholder module.
                                 if (blockVersion.DeviceTyp == MirevelDeviceTyp.Sib3)
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - не подключен";
                                     }
@@ -2058,7 +2058,7 @@ namespace SolteRex
                                       || blockVersion.DeviceTyp == MirevelDeviceTyp.MS4 || blockVersion.DeviceTyp == MirevelDeviceTyp.MS5 || blockVersion.DeviceTyp == MirevelDeviceTyp.MS6
                                       || blockVersion.DeviceTyp == MirevelDeviceTyp.Bagira)
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - подключен " + MirevelDevices.GetDesc(blockVersion.DeviceTyp);
                                     }
@@ -2071,7 +2071,7 @@ namespace SolteRex
                                 }
                                 else // Неподдерживаемый тип модуля
                                 {
-                                    if ((int)sdmSub.Typ == 251)
+                                    if (sdmSub.Typ == MirevelDeviceTyp.NullSupports)
                                     {
                                         message = "Модуль " + i + " - ошибочное подключение " + MirevelDevices.GetDesc(blockVersion.DeviceTyp) + " - не поддерживается.";
                                     }
@@ -2491,8 +2491,8 @@ namespace SolteRex
                                             {
                                                 // ZE-03 не отвечает пока не считает Диагностику ОВ
                                                 // возможен ответ NAK от устройства - try again or update firmware
-                                                string message00 = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
-                                                if (message00 != this._device.LastError.Message && (Application.Current.FindResource("fromDevice").ToString() + " " + message00) != this._device.LastError.Message)
+                                                string resultErrorText = MsrvCommand.GetText(MsrvCommandResult.RESULT_ERROR);
+                                                if (resultErrorText != this._device.LastError.Message && (Application.Current.FindResource("fromDevice").ToString() + " " + resultErrorText) != this._device.LastError.Message)
                                                 {
                                                     message = this._device.LastError.Message;
                                                     this._device.DisconnectIfNotResponding(); // Для совместимости с устаревшей прошивкой
