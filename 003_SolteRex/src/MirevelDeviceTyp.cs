@@ -265,7 +265,7 @@ namespace SolteRex
 		AXD_19G,
 		AXD_9G,
 		AXD_TH2,
-		// Заглушка пустого слота модуля; window.writereadbase проверяет её как (int)Typ == 251.
+		// Заглушка пустого слота модуля; window.writereadbase сравнивает с ней тип модуля.
 		NullSupports = 251,
 		AXD_USM3x,
 		AXD_USM4x,
