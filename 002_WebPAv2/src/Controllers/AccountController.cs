@@ -117,11 +117,11 @@ namespace WebPAv2.Controllers
                                                     break;
 
                                                 int endSetting = list[model.Name].Settings.IndexOf("\r\n", startSetting);
-                                                string abc = list[model.Name].Settings.Substring(startSetting + 7, endSetting - startSetting - 7);
+                                                string rights = list[model.Name].Settings.Substring(startSetting + 7, endSetting - startSetting - 7);
 
-                                                if (abc.Length > 4)
+                                                if (rights.Length > 4)
                                                 {
-                                                    int charA = int.Parse(abc[4].ToString(), System.Globalization.NumberStyles.HexNumber);
+                                                    int charA = int.Parse(rights[4].ToString(), System.Globalization.NumberStyles.HexNumber);
                                                     if (((charA >> 2) & 0x1) == 1)
                                                         HelperCommunication.GetUsers[model.Name].IsAdm = true;
 
@@ -134,9 +134,9 @@ namespace WebPAv2.Controllers
                                                     
                                                 }
 
-                                                if (abc.Length > 1)
+                                                if (rights.Length > 1)
                                                 {
-                                                    int charI = int.Parse(abc[1].ToString(), System.Globalization.NumberStyles.HexNumber);
+                                                    int charI = int.Parse(rights[1].ToString(), System.Globalization.NumberStyles.HexNumber);
                                                     if ((charI & 0x1) == 1)
                                                         HelperCommunication.GetUsers[model.Name].IsPersonal = true;
                                                 }
