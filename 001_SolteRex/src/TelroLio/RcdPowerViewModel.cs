@@ -408,7 +408,7 @@ namespace TelroLio
                     (_model.Typ == MirevelDeviceTyp.RM_1       && 
                     (!model.Config.BlockVersion.IsVerKnown() ||
                      model.Config.BlockVersion.VerProcRev != 0x01 ||
-                     model.Config.BlockVersion.IsVerBelow((byte)1,9,1))) ||
+                     model.Config.BlockVersion.IsVerBelow(1,9,1))) ||
                     _model.Typ == MirevelDeviceTyp.Vega)
                 {
                     _rcdPowerViewModelColl.Add(_listItem_comboBoxPower_Src12VInternal);
@@ -509,7 +509,7 @@ namespace TelroLio
                 
                 //-------------------------
                 if ((_model.Typ == MirevelDeviceTyp.Ts15Plc       && 
-                    (!_model.Config.BlockVersion.IsVerKnown()  || !model.Config.BlockVersion.IsVerBelow((byte)1,0,2))) ||
+                    (!_model.Config.BlockVersion.IsVerKnown()  || !model.Config.BlockVersion.IsVerBelow(1,0,2))) ||
                     _model.Typ == MirevelDeviceTyp.CServerV2)
                 {
                     _rcdPowerViewModelColl.Add(_listItem_comboBoxPower_RipControlInvert);
