@@ -22,7 +22,6 @@ namespace WebPAv2.Help
                     int r = -1;
                     if (int.TryParse(rem, out r))
                     {
-                        r.ToString();
                     }
                 }
                 Number = obj.Number.ToString();
