@@ -150,26 +150,26 @@ namespace WebPAv2.Controllers
             {
                 if ((HelperCommunication.GetProtoMscLib().IsOpened && HelperCommunication.IsConnect(User.Identity.Name)) == true)
                 {
-                    List<Node> sourse = HelperCommunication.GetManager().ListNode(User.Identity.Name);
-                    List<Node> rezult = new List<Node>();
+                    List<Node> source = HelperCommunication.GetManager().ListNode(User.Identity.Name);
+                    List<Node> result = new List<Node>();
 
                     if (idGroup == "")
                     {
-                        foreach (Node value in sourse)
+                        foreach (Node value in source)
                         {
                             if (value.IdNode == id)
                             {
-                                rezult = value.Nodes;
+                                result = value.Nodes;
                                 break;
                             }
                         }
                     }
                     else
                     {
-                        SearchNodes(sourse, rezult, id, idGroup);
+                        SearchNodes(source, result, id, idGroup);
                     }
                     ObjectModel objects = new ObjectModel();
-                    objects.ListNode = rezult;
+                    objects.ListNode = result;
                     return PartialView(objects);
                 }
                 else
@@ -188,7 +188,7 @@ namespace WebPAv2.Controllers
             }
         }
 
-        private bool SearchNodes(List<Node> source, List<Node> rezult, string id, string idGroup)
+        private bool SearchNodes(List<Node> source, List<Node> result, string id, string idGroup)
         {
             foreach (Node value in source)
             {
@@ -196,18 +196,18 @@ namespace WebPAv2.Controllers
                 {
                     if (value.Group == true)
                     {
-                        rezult.AddRange(value.Nodes);
+                        result.AddRange(value.Nodes);
                     }
                     else
                     {
-                        rezult.AddRange(source);
+                        result.AddRange(source);
                     }
                 }
 
-                if (rezult.Count != 0)
+                if (result.Count != 0)
                     return true;
                 else
-                    if (this.SearchNodes(value.Nodes, rezult, id, idGroup))
+                    if (this.SearchNodes(value.Nodes, result, id, idGroup))
                         return true;
             }
             return false;
