@@ -496,10 +496,10 @@ namespace WebPAv2.Help
                 var listData = new List<byte>();
                 listData.AddRange(BitConverter.GetBytes(client.ObjectID));
 
-                var listId = new List<byte>();
-                listId.AddRange(Encoding.Default.GetBytes(strXml.ToString()));
+                var xmlBytes = new List<byte>();
+                xmlBytes.AddRange(Encoding.Default.GetBytes(strXml.ToString()));
 
-                var dataReceived = listId.ToArray();
+                var dataReceived = xmlBytes.ToArray();
                 var isSaved = _protoMscLib.MscIoCtrl(idClient, 203, listData.ToArray(), ref dataReceived);
 
                 var lastError = _protoMscLib.LastError;
@@ -881,14 +881,14 @@ namespace WebPAv2.Help
                 return null;
             }
         }
-        public List<EventObj> GetEventReport(string nameUser, int idObject, string reguest, int type = 1, int subType = 1)
+        public List<EventObj> GetEventReport(string nameUser, int idObject, string request, int type = 1, int subType = 1)
         {
             try
             {
                 if (HelperCommunication.GetUsers.ContainsKey(nameUser))
                 {
                     var list = new List<byte>();
-                    var str = @"object_id=" + idObject + reguest;
+                    var str = @"object_id=" + idObject + request;
                     list.AddRange(Encoding.ASCII.GetBytes(str));
                     list.Add(0);
                     byte[] dataReceived = null;
@@ -1129,14 +1129,14 @@ namespace WebPAv2.Help
                     Node parentNode = null;
                     if (groupNodes.TryGetValue(ob.Value.Group, out parentNode))
                     {
-                        string mask = "";
+                        string address = "";
 
                         if (ob.Value.Settings.Contains("Address="))
                         {
                             int indexAddress = ob.Value.Settings.IndexOf("Address=");
                             int end = ob.Value.Settings.IndexOf("\r\n", indexAddress);
                             if (end < 0) end = ob.Value.Settings.Length;
-                            mask = ob.Value.Settings.Substring(indexAddress + 8, end - indexAddress - 8);
+                            address = ob.Value.Settings.Substring(indexAddress + 8, end - indexAddress - 8);
                         }
 
                         string num = "";
@@ -1178,9 +1178,9 @@ namespace WebPAv2.Help
                                 var flt = IsFault(ob.Value);
                                 var alarm = IsAlarm(ob.Value);
                                 var supp = IsSuppression(ob.Value);
-                                var _glAl = state != StateObject.Deactivation && state != StateObject.Technical && (fire || alarm || supp);
-                                subFolder = CreateSubFolders(parentNode, subFolders, _glAl);
-                                parentNode.IsGlobalAlarm |= _glAl;
+                                var isGlobalAlarm = state != StateObject.Deactivation && state != StateObject.Technical && (fire || alarm || supp);
+                                subFolder = CreateSubFolders(parentNode, subFolders, isGlobalAlarm);
+                                parentNode.IsGlobalAlarm |= isGlobalAlarm;
 
                                 nodeObject = new Node
                                 {
@@ -1197,7 +1197,7 @@ namespace WebPAv2.Help
                                     IsSuppression = supp,
                                     Partition = ob.Value.Partition,
                                     Name = ob.Value.Name,
-                                    Address = mask,
+                                    Address = address,
                                     CanMove = ob.Value.CanMove,
                                     Text = @"[" + num + @"] - " + ob.Value.Name,
                                     TextSearch = @"\[" + num + @"\] - " + ob.Value.Name,
@@ -1205,7 +1205,7 @@ namespace WebPAv2.Help
                                     KeyForList = k
                                 };
 
-                                nodeObject.IsGlobalAlarm = _glAl;
+                                nodeObject.IsGlobalAlarm = isGlobalAlarm;
                                 if (nodeObject.CanMove == 2)
                                     nodeObject.Icon = @"glyphicon glyphicon-user";
                                 else
@@ -1233,7 +1233,7 @@ namespace WebPAv2.Help
                                 IsSuppression = IsSuppression(ob.Value),
                                 Partition = ob.Value.Partition,
                                 Name = ob.Value.Name,
-                                Address = mask,
+                                Address = address,
                                 CanMove = ob.Value.CanMove,
                                 Text = @"[" + num + @"] - " + ob.Value.Name,
                                 TextSearch = @"\[" + num + @"\] - " + ob.Value.Name,
