@@ -492,7 +492,6 @@ namespace WebPAv2.Help
                             "<var name=\"State\">"+client.State+"</var>" +
                             "</client></clientlist>");
 
-                var xml = strXml.ToString();
                 var listData = new List<byte>();
                 listData.AddRange(BitConverter.GetBytes(client.ObjectID));
 
@@ -637,8 +636,6 @@ namespace WebPAv2.Help
                 stopWatch.Restart();
                 stopWatch.Stop();
                 allTime.Stop();
-                var n = JsonConvert.SerializeObject(groups, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                var n1 = JsonConvert.SerializeObject(objects, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
                 HelperCommunication.GetLogger().Debug(@"Кеш: Загрузка всех данных для: "+ nameUser + @". Время выполнения - " + allTime.Elapsed + @".");
 
@@ -742,8 +739,8 @@ namespace WebPAv2.Help
                         var dict = new Dictionary<int, Client>();
                         foreach (XmlNode item in xml.DocumentElement.ChildNodes)
                         {
-                            var clients = new Client(item);
-                            dict.Add(clients.ID, clients);
+                            var client = new Client(item);
+                            dict.Add(client.ID, client);
                         }
                         obj.Clients = dict;
                     }
@@ -804,7 +801,7 @@ namespace WebPAv2.Help
             try
             {
                 string s = ev.Data.Substring(0, 2);
-                byte state = Convert.ToByte(byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
+                byte state = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
                 return ListStatusPriority[state];
             }
             catch (Exception) { }
@@ -953,7 +950,7 @@ namespace WebPAv2.Help
                                                         try
                                                         {
                                                             string s = ev.Data.Substring(0, 2);
-                                                            state = Convert.ToByte(byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
+                                                            state = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
                                                         }
                                                         catch (Exception) { }
                                                     }
@@ -1378,10 +1375,8 @@ namespace WebPAv2.Help
                 {
                     retNode = nodes;
                 }
-                var retList = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                var retList2 = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                retList = retList.Replace(@"""nodes"": []", "");
-                return retList2.Replace(@",""nodes"":[]", "");
+                var json = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
+                return json.Replace(@",""nodes"":[]", "");
             }
             catch (Exception ex)
             {
