@@ -28,8 +28,8 @@ namespace WebPAv2.Controllers
         {
             try
             {
-                var manager = HelperCommunication.GetProtoMscLib();
-                if (manager.IsOpened)
+                var library = HelperCommunication.GetProtoMscLib();
+                if (library.IsOpened)
                 {
                     var idClient = -1;
                     if (HelperCommunication.GetUsers.ContainsKey(name + "_api"))
@@ -38,7 +38,7 @@ namespace WebPAv2.Controllers
                     }
                     else
                     {
-                        idClient = manager.CreateClient();
+                        idClient = library.CreateClient();
                         if (idClient != -1)
                         {
                             HelperCommunication.GetUsers.TryAdd(name + "_api", new User()
@@ -51,7 +51,7 @@ namespace WebPAv2.Controllers
                             HelperCommunication.GetUsersAlt.TryAdd(idClient, name + "_api");
                         }
                     }
-                    if (manager.MscConnect(idClient, name, password))
+                    if (library.MscConnect(idClient, name, password))
                     {
                         try
                         {
@@ -74,10 +74,10 @@ namespace WebPAv2.Controllers
                         }
                     }
                 }
-                HelperCommunication.GetLogger().Warn("Ошибка авторизации ( web api): " + name + ". Ошибка: " + manager.LastError.Message);
+                HelperCommunication.GetLogger().Warn("Ошибка авторизации ( web api): " + name + ". Ошибка: " + library.LastError.Message);
                 return Ok(new ResultAction()
                 {
-                    Error = "Подключение и авторизация не выполнены. Сообщение: " + manager.LastError.Message,
+                    Error = "Подключение и авторизация не выполнены. Сообщение: " + library.LastError.Message,
                     IsDone = false
                 });
 
@@ -101,10 +101,10 @@ namespace WebPAv2.Controllers
                 if (HelperCommunication.GetUsersApi.ContainsKey(guid))
                 {
                     HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
-                    var user = HelperCommunication.GetManager().ListGroups(HelperCommunication.GetUsersApi[guid].Name);
-                    if (user != null)
+                    var groups = HelperCommunication.GetManager().ListGroups(HelperCommunication.GetUsersApi[guid].Name);
+                    if (groups != null)
                     {
-                        return Ok(new ResultAction() { IsDone = true, Data = user});
+                        return Ok(new ResultAction() { IsDone = true, Data = groups});
                     }
                     else
                     {
@@ -129,10 +129,10 @@ namespace WebPAv2.Controllers
                 if (HelperCommunication.GetUsersApi.ContainsKey(guid))
                 {
                     HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
-                    var user = HelperCommunication.GetManager().ListObjects(HelperCommunication.GetUsersApi[guid].Name);
-                    if (user != null)
+                    var objects = HelperCommunication.GetManager().ListObjects(HelperCommunication.GetUsersApi[guid].Name);
+                    if (objects != null)
                     {
-                        return Ok(new ResultAction() {IsDone = true, Data = user});
+                        return Ok(new ResultAction() {IsDone = true, Data = objects});
                     }
                     else
                     {
@@ -157,8 +157,8 @@ namespace WebPAv2.Controllers
                 if (HelperCommunication.GetUsersApi.ContainsKey(guid))
                 {
                     HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
-                    var user = HelperCommunication.GetManager().ToArm(HelperCommunication.GetUsersApi[guid].Name,idObject, arm);
-                    if (user)
+                    var isSent = HelperCommunication.GetManager().ToArm(HelperCommunication.GetUsersApi[guid].Name,idObject, arm);
+                    if (isSent)
                     {
                         return Ok(new ResultAction() { IsDone = true});
                     }
@@ -183,10 +183,10 @@ namespace WebPAv2.Controllers
                 if (HelperCommunication.GetUsersApi.ContainsKey(guid))
                 {
                     HelperCommunication.GetUsersApi[guid].LastActivity = DateTime.Now;
-                    var user = HelperCommunication.GetManager().GetEvent(HelperCommunication.GetUsersApi[guid].Name, request);
-                    if (user != null)
+                    var events = HelperCommunication.GetManager().GetEvent(HelperCommunication.GetUsersApi[guid].Name, request);
+                    if (events != null)
                     {
-                        return Ok(new ResultAction() { IsDone = true, Data = user });
+                        return Ok(new ResultAction() { IsDone = true, Data = events });
                     }
                     else
                     {
