@@ -321,8 +321,7 @@ namespace TelroLio
                 return;
             }
 
-            DeviceTreeItem tiPropt = item.Tag as DeviceTreeItem;
-            _contextMenu.ShowMenu(tiPropt);
+            _contextMenu.ShowMenu(item.Tag as DeviceTreeItem);
         }
 
         public void OnModelAdded(MirevelDeviceModel model)
@@ -358,7 +357,7 @@ namespace TelroLio
 
                 // Looked up before Add. If Add returns null, for example for an existing serial,
                 // the existing hub is selected instead.
-                MirevelDeviceModel model2 = _manager.Search(serial);
+                MirevelDeviceModel existingModel = _manager.Search(serial);
 
                 Program.Config.TypLastAdded = wap.SelectedDevice;
 
@@ -395,9 +394,9 @@ namespace TelroLio
 
                 OnModelAdded(model);
 
-                if (model == null && model2!=null)
+                if (model == null && existingModel!=null)
                 {
-                    SelectDevice(model2);
+                    SelectDevice(existingModel);
                 }
             }
             return model;
@@ -442,9 +441,9 @@ namespace TelroLio
         {
             foreach (TreeViewItemEx item in PART_treeView.Items)
             {
-                DeviceTreeItem tiPropt = item.Tag as DeviceTreeItem;
-                tiPropt.Model.OnlinePcn = MirevelOnline.Offline;
-                tiPropt.Node.Icon = ResourcesWpf.LoadImage(IconStiSelect(tiPropt.Model)).Source;
+                DeviceTreeItem tiProp = item.Tag as DeviceTreeItem;
+                tiProp.Model.OnlinePcn = MirevelOnline.Offline;
+                tiProp.Node.Icon = ResourcesWpf.LoadImage(IconStiSelect(tiProp.Model)).Source;
             }
         }
 
@@ -499,8 +498,8 @@ namespace TelroLio
                             List<string> lstSern = new List<string>();
                             foreach (TreeViewItemEx treeItem in PART_treeView.Items)
                             {
-                                DeviceTreeItem tiPropt = treeItem.Tag as DeviceTreeItem;
-                                lstSern.Add(tiPropt.Model.Serial.ToString());
+                                DeviceTreeItem tiProp = treeItem.Tag as DeviceTreeItem;
+                                lstSern.Add(tiProp.Model.Serial.ToString());
                             }
 
                             if (Program.Config.DrasarenBaseAddress == "")
@@ -548,25 +547,25 @@ namespace TelroLio
 
                             foreach (TreeViewItemEx treeItem in PART_treeView.Items)
                             {
-                                DeviceTreeItem tiPropt = treeItem.Tag as DeviceTreeItem;
+                                DeviceTreeItem tiProp = treeItem.Tag as DeviceTreeItem;
 
                                 // A serial found in the online list wins over the exist list. A
                                 // serial in neither list is marked offline. Every hub node's icon
                                 // is reloaded afterwards.
-                                if (Array.IndexOf<string>(asOnline, tiPropt.Model.Serial.ToString()) >= 0)
+                                if (Array.IndexOf<string>(asOnline, tiProp.Model.Serial.ToString()) >= 0)
                                 {
-                                    tiPropt.Model.OnlinePcn = MirevelOnline.Online;
+                                    tiProp.Model.OnlinePcn = MirevelOnline.Online;
                                 }
-                                else if (Array.IndexOf<string>(asExist, tiPropt.Model.Serial.ToString()) >= 0)
+                                else if (Array.IndexOf<string>(asExist, tiProp.Model.Serial.ToString()) >= 0)
                                 {
-                                    tiPropt.Model.OnlinePcn = MirevelOnline.Exist;
+                                    tiProp.Model.OnlinePcn = MirevelOnline.Exist;
                                 }
                                 else
                                 {
-                                    tiPropt.Model.OnlinePcn = MirevelOnline.Offline;
+                                    tiProp.Model.OnlinePcn = MirevelOnline.Offline;
                                 }
 
-                                tiPropt.Node.Icon = ResourcesWpf.LoadImage(IconStiSelect(tiPropt.Model)).Source;
+                                tiProp.Node.Icon = ResourcesWpf.LoadImage(IconStiSelect(tiProp.Model)).Source;
                             }
 
                             WindowLoading.SplashWindowHide();
