@@ -1159,11 +1159,11 @@ namespace TelroLio
                         MirevelDeviceModel pmod = item.Model;
                         if (WindowMessageBox.ShowQuestion(Attributes.ToText(pmod.Config.BlockRcd.Slot) +" "+ Application.Current.FindResource("willDeletedProceed").ToString()) == MessageBoxResult.Yes)
                         {
-                            // 0xff is the value for "no module". It is written only when
+                            // NON (0xff) is the value for "no module". It is written only when
                             // different, so the block is not marked dirty for nothing.
-                            if ((int)pmod.Config.BlockRcd.Slot != 0xff)// unslot
+                            if (pmod.Config.BlockRcd.Slot != MirevelSlot.NON)// unslot
                             {
-                                pmod.Config.BlockRcd.Slot = (MirevelSlot)0xff;// unslot
+                                pmod.Config.BlockRcd.Slot = MirevelSlot.NON;// unslot
                                 pmod.Config.BlockRcd.IsDirty = true;
                             }
 
