@@ -1605,13 +1605,13 @@ namespace TelroLio
                     {
 
                         MirevelDeviceModel pmod = item.Model;
-                        DeviceTreeItemRazdel prop2 = item as DeviceTreeItemRazdel;
+                        DeviceTreeItemRazdel razdelItem = item as DeviceTreeItemRazdel;
 
                         WindowPromt wp = new WindowPromt(Application.Current.FindResource("objectName").ToString(), false, false);
-                        wp.Text = pmod.TreeStructure.ObjNameRazdel[prop2.RazdelOfTree];
+                        wp.Text = pmod.TreeStructure.ObjNameRazdel[razdelItem.RazdelOfTree];
                         if (wp.ShowDialog() == true)
                         {
-                            pmod.TreeStructure.ObjNameRazdel[prop2.RazdelOfTree] = wp.Text;
+                            pmod.TreeStructure.ObjNameRazdel[razdelItem.RazdelOfTree] = wp.Text;
                             UpdateDeviceInTree(pmod);
                         }
                     }
@@ -1627,17 +1627,17 @@ namespace TelroLio
 
                         MirevelDeviceModel pmod = item.Model;
 
-                        DeviceTreeItemRcd prop0 = item as DeviceTreeItemRcd;
+                        DeviceTreeItemRcd rcdItem = item as DeviceTreeItemRcd;
 
 
                         MirevelDeviceModel mRcdOrDvn = pmod;
                         int addrDvn = 0;
 
-                        if (prop0 != null)
+                        if (rcdItem != null)
                         {
-                            if (prop0.Adr != 0)
+                            if (rcdItem.Adr != 0)
                             {
-                                mRcdOrDvn = pmod.GetModelByAddr(prop0.Adr);
+                                mRcdOrDvn = pmod.GetModelByAddr(rcdItem.Adr);
 
                                 if (mRcdOrDvn.Typ == MirevelDeviceTyp.StiKeyReader)
                                 {
