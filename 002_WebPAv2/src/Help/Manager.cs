@@ -492,14 +492,13 @@ namespace WebPAv2.Help
                             "<var name=\"State\">"+client.State+"</var>" +
                             "</client></clientlist>");
 
-                var xml = strXml.ToString();
                 var listData = new List<byte>();
                 listData.AddRange(BitConverter.GetBytes(client.ObjectID));
 
-                var listId = new List<byte>();
-                listId.AddRange(Encoding.Default.GetBytes(strXml.ToString()));
+                var xmlBytes = new List<byte>();
+                xmlBytes.AddRange(Encoding.Default.GetBytes(strXml.ToString()));
 
-                var dataReceived = listId.ToArray();
+                var dataReceived = xmlBytes.ToArray();
                 var isSaved = _protoMscLib.MscIoCtrl(idClient, 203, listData.ToArray(), ref dataReceived);
 
                 var lastError = _protoMscLib.LastError;
@@ -637,8 +636,6 @@ namespace WebPAv2.Help
                 stopWatch.Restart();
                 stopWatch.Stop();
                 allTime.Stop();
-                var n = JsonConvert.SerializeObject(groups, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                var n1 = JsonConvert.SerializeObject(objects, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
                 HelperCommunication.GetLogger().Debug(@"Кеш: Загрузка всех данных для: "+ nameUser + @". Время выполнения - " + allTime.Elapsed + @".");
 
@@ -742,8 +739,8 @@ namespace WebPAv2.Help
                         var dict = new Dictionary<int, Client>();
                         foreach (XmlNode item in xml.DocumentElement.ChildNodes)
                         {
-                            var clients = new Client(item);
-                            dict.Add(clients.ID, clients);
+                            var client = new Client(item);
+                            dict.Add(client.ID, client);
                         }
                         obj.Clients = dict;
                     }
@@ -804,7 +801,7 @@ namespace WebPAv2.Help
             try
             {
                 string s = ev.Data.Substring(0, 2);
-                byte state = Convert.ToByte(byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
+                byte state = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
                 return ListStatusPriority[state];
             }
             catch (Exception) { }
@@ -881,14 +878,14 @@ namespace WebPAv2.Help
                 return null;
             }
         }
-        public List<EventObj> GetEventReport(string nameUser, int idObject, string reguest, int type = 1, int subType = 1)
+        public List<EventObj> GetEventReport(string nameUser, int idObject, string request, int type = 1, int subType = 1)
         {
             try
             {
                 if (HelperCommunication.GetUsers.ContainsKey(nameUser))
                 {
                     var list = new List<byte>();
-                    var str = @"object_id=" + idObject + reguest;
+                    var str = @"object_id=" + idObject + request;
                     list.AddRange(Encoding.ASCII.GetBytes(str));
                     list.Add(0);
                     byte[] dataReceived = null;
@@ -953,7 +950,7 @@ namespace WebPAv2.Help
                                                         try
                                                         {
                                                             string s = ev.Data.Substring(0, 2);
-                                                            state = Convert.ToByte(byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
+                                                            state = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
                                                         }
                                                         catch (Exception) { }
                                                     }
@@ -1129,14 +1126,14 @@ namespace WebPAv2.Help
                     Node parentNode = null;
                     if (groupNodes.TryGetValue(ob.Value.Group, out parentNode))
                     {
-                        string mask = "";
+                        string address = "";
 
                         if (ob.Value.Settings.Contains("Address="))
                         {
                             int indexAddress = ob.Value.Settings.IndexOf("Address=");
                             int end = ob.Value.Settings.IndexOf("\r\n", indexAddress);
                             if (end < 0) end = ob.Value.Settings.Length;
-                            mask = ob.Value.Settings.Substring(indexAddress + 8, end - indexAddress - 8);
+                            address = ob.Value.Settings.Substring(indexAddress + 8, end - indexAddress - 8);
                         }
 
                         string num = "";
@@ -1178,9 +1175,9 @@ namespace WebPAv2.Help
                                 var flt = IsFault(ob.Value);
                                 var alarm = IsAlarm(ob.Value);
                                 var supp = IsSuppression(ob.Value);
-                                var _glAl = state != StateObject.Deactivation && state != StateObject.Technical && (fire || alarm || supp);
-                                subFolder = CreateSubFolders(parentNode, subFolders, _glAl);
-                                parentNode.IsGlobalAlarm |= _glAl;
+                                var isGlobalAlarm = state != StateObject.Deactivation && state != StateObject.Technical && (fire || alarm || supp);
+                                subFolder = CreateSubFolders(parentNode, subFolders, isGlobalAlarm);
+                                parentNode.IsGlobalAlarm |= isGlobalAlarm;
 
                                 nodeObject = new Node
                                 {
@@ -1197,7 +1194,7 @@ namespace WebPAv2.Help
                                     IsSuppression = supp,
                                     Partition = ob.Value.Partition,
                                     Name = ob.Value.Name,
-                                    Address = mask,
+                                    Address = address,
                                     CanMove = ob.Value.CanMove,
                                     Text = @"[" + num + @"] - " + ob.Value.Name,
                                     TextSearch = @"\[" + num + @"\] - " + ob.Value.Name,
@@ -1205,7 +1202,7 @@ namespace WebPAv2.Help
                                     KeyForList = k
                                 };
 
-                                nodeObject.IsGlobalAlarm = _glAl;
+                                nodeObject.IsGlobalAlarm = isGlobalAlarm;
                                 if (nodeObject.CanMove == 2)
                                     nodeObject.Icon = @"glyphicon glyphicon-user";
                                 else
@@ -1233,7 +1230,7 @@ namespace WebPAv2.Help
                                 IsSuppression = IsSuppression(ob.Value),
                                 Partition = ob.Value.Partition,
                                 Name = ob.Value.Name,
-                                Address = mask,
+                                Address = address,
                                 CanMove = ob.Value.CanMove,
                                 Text = @"[" + num + @"] - " + ob.Value.Name,
                                 TextSearch = @"\[" + num + @"\] - " + ob.Value.Name,
@@ -1378,10 +1375,8 @@ namespace WebPAv2.Help
                 {
                     retNode = nodes;
                 }
-                var retList = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                var retList2 = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-                retList = retList.Replace(@"""nodes"": []", "");
-                return retList2.Replace(@",""nodes"":[]", "");
+                var json = JsonConvert.SerializeObject(retNode, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
+                return json.Replace(@",""nodes"":[]", "");
             }
             catch (Exception ex)
             {
