@@ -1,5 +1,5 @@
 // Stand-in for the Drasaren (ASCSMOS) cloud service in front of the panel: the HTTP/JSON endpoints that
-// MirevelComApiClient (003_SolteRex/src/ProtoDrasaren.cs) calls - session (users/info), access to devices,
+// MirevelComApiClient (SolteRex/src/ProtoDrasaren.cs) calls - session (users/info), access to devices,
 // configuration subpackets - answered by the same Panel as the framed link. Plain HTTP on 127.0.0.1.
 using System.Net;
 using System.Text;

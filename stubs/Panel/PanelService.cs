@@ -1,5 +1,5 @@
 // Stand-in for an alarm panel (device): its journal, diagnostics, service requests and control commands as
-// MirevelDeviceConnect asks for them (003_SolteRex/src/MirevelDeviceConnect.Journal.cs and .Service.cs): a clock
+// MirevelDeviceConnect asks for them (SolteRex/src/MirevelDeviceConnect.Journal.cs and .Service.cs): a clock
 // running from 01.01.2020 until the configurator sets it, partitions' guard states, outputs, a battery hour counter,
 // a journal of 64-byte records, the radio and 1-Wire sensors it "hears" when asked to search, and the Touch Memory
 // key held to its reader (--tm).

@@ -1,5 +1,5 @@
 // Stand-in for an alarm panel (device): listens on 127.0.0.1 for the framed protocol of LinkBase
-// (003_SolteRex/src/LinkBase.cs, as the TCP link carries it) and for the Drasaren (ASCSMOS) HTTP/JSON API
+// (SolteRex/src/LinkBase.cs, as the TCP link carries it) and for the Drasaren (ASCSMOS) HTTP/JSON API
 // that ProtoDrasaren speaks, and answers both from one Panel (type, serial, link password, block bytes);
 // on Linux also its bootloader's RS-232 port (a pseudo-terminal, Bootloader.cs) for the XMODEM program write.
 // Start: dotnet run --project stubs/Panel -- <type code> <serial> [--port 48030] [--http-port 48031]

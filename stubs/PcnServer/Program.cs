@@ -1,4 +1,4 @@
-// Stand-in for the monitoring-station (PCN) server that ProtoMscLib (003_SolteRex/src/ProtoMscLib.cs)
+// Stand-in for the monitoring-station (PCN) server that ProtoMscLib (SolteRex/src/ProtoMscLib.cs)
 // speaks to: listens on 127.0.0.1, holds the users, groups, objects and events of data.json, answers
 // the IoCtrl codes the web account and the desktop program use, and pushes service events.
 // Start: dotnet run --project stubs/PcnServer [-- --port 48020 --data path/to/data.json]

@@ -1,6 +1,6 @@
 // Stands in for WPF's System.Windows.Application (net10.0 build of the core only, so the core runs
 // without WPF): Application.Current.FindResource looks the key up in the program's own Russian
-// dictionary (001_SolteRex/src/TelroLio/Languages/lang.ru-RU.xaml, embedded by the core's csproj) and,
+// dictionary (TelroLio/src/TelroLio/Languages/lang.ru-RU.xaml, embedded by the core's csproj) and,
 // as WPF does, throws ResourceReferenceKeyNotFoundException for a missing key;
 // Application.Current.Dispatcher.Invoke runs the call on the calling thread.
 using System.Collections.Generic;

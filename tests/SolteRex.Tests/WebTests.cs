@@ -9,14 +9,14 @@ namespace SolteRex.Tests;
 
 /// <summary>
 /// The web personal account over HTTP, as a browser and a web api client use it: the site that
-/// 002_WebPAv2/start.sh runs on 127.0.0.1 (SitePort of its Web.config) over the PCN server stand-in's data.
+/// WebPAv2/start.sh runs on 127.0.0.1 (SitePort of its Web.config) over the PCN server stand-in's data.
 /// </summary>
 public class WebTests
 {
     static readonly Uri Site = new("http://127.0.0.1:" + Setting("SitePort") + "/");
 
     static string Setting(string key) =>
-        XDocument.Load(Path.Combine(StandIn.Root, "002_WebPAv2", "Web.config")).Descendants("add")
+        XDocument.Load(Path.Combine(StandIn.Root, "WebPAv2", "Web.config")).Descendants("add")
             .First(a => (string)a.Attribute("key") == key).Attribute("value").Value;
 
     static HttpClient NewClient() =>
@@ -30,7 +30,7 @@ public class WebTests
         }
         catch (HttpRequestException e)
         {
-            throw new InvalidOperationException("The site does not answer at " + Site + ": start it with 002_WebPAv2/start.sh", e);
+            throw new InvalidOperationException("The site does not answer at " + Site + ": start it with WebPAv2/start.sh", e);
         }
     }
 

@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the web personal account on 127.0.0.1: the PCN server stand-in (stubs/PcnServer),
 # fastcgi-mono-server4 with this folder as the application, and nginx in front of it. Ports come from
-# Web.config (PcnPort, FastCgiPort, SitePort). Build first: dotnet build 002_WebPAv2/WebPAv2.csproj.
+# Web.config (PcnPort, FastCgiPort, SitePort). Build first: dotnet build WebPAv2/WebPAv2.csproj.
 # Logs and pid files go to $WEBPA_RUN (default /tmp/webpav2). stop.sh stops all three.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -14,7 +14,7 @@ SITE_PORT=$(setting SitePort)
 
 ./stop.sh >/dev/null 2>&1 || true
 mkdir -p "$RUN"
-[ -f bin/WebPAv2.dll ] || { echo "bin/WebPAv2.dll missing: dotnet build 002_WebPAv2/WebPAv2.csproj" >&2; exit 1; }
+[ -f bin/WebPAv2.dll ] || { echo "bin/WebPAv2.dll missing: dotnet build WebPAv2/WebPAv2.csproj" >&2; exit 1; }
 [ -d node_modules ] || npm ci --ignore-scripts --no-audit --no-fund
 
 wait_port() {
