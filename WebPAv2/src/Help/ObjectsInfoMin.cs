@@ -13,17 +13,6 @@ namespace WebPAv2.Help
             if (obj != null)
             {
                 Object = obj;
-                if (obj.Settings.Contains("SubLabel="))
-                {
-                    int start = obj.Settings.IndexOf("SubLabel=");
-                    int end = obj.Settings.IndexOf("\r\n", start);
-                    if (end < 0) end = obj.Settings.Length;
-                    string rem = obj.Settings.Substring(start + 9, end - start - 9);
-                    int r = -1;
-                    if (int.TryParse(rem, out r))
-                    {
-                    }
-                }
                 Number = obj.Number.ToString();
                 Name = obj.Name;
                 if (obj.Settings.Contains("Address="))
