@@ -183,10 +183,13 @@ public class WebTests
     public async Task WebApi()
     {
         var client = NewClient();
-        var refused = await Api(client, HttpMethod.Post, "api/pa/Login?name=operator&password=wrong");
+        // the name and password go in the body, never in the address
+        async Task<JsonElement> ApiLogin(string password) =>
+            JsonDocument.Parse(await Get(client, "api/pa/Login", HttpMethod.Post, ("name", "operator"), ("password", password))).RootElement;
+        var refused = await ApiLogin("wrong");
         Assert.False(refused.GetProperty("IsDone").GetBoolean());
         Assert.EndsWith("Неверное имя пользователя или пароль", refused.GetProperty("Error").GetString());
-        var guid = (await Api(client, HttpMethod.Post, "api/pa/Login?name=operator&password=1111")).GetProperty("Data").GetString();
+        var guid = (await ApiLogin("1111")).GetProperty("Data").GetString();
         Assert.Equal("Город", (await Api(client, HttpMethod.Get, "api/pa/Groups?guid=" + guid)).GetProperty("Data").GetProperty("1").GetProperty("Name").GetString());
         var objects = (await Api(client, HttpMethod.Get, "api/pa/Objects?guid=" + guid)).GetProperty("Data");
         Assert.Equal(new[] { "101", "102" }, objects.EnumerateObject().Select(p => p.Name).Order());

@@ -18,14 +18,25 @@ namespace WebPAv2.Controllers
         public object Data { get; set; }
     }
 
+    /// <summary>
+    /// The web api login's name and password, sent in the request body (form or JSON), not in the address.
+    /// </summary>
+    public class LoginData
+    {
+        public string Name { get; set; }
+        public string Password { get; set; }
+    }
+
     [System.Web.Http.RoutePrefix("api/pa")]
     public class PAController : ApiController
     {
         private IAuthenticationManager AuthenticationManager => Request.GetOwinContext().Authentication;
 
         [Route("Login")]
-        public IHttpActionResult Login( string name, string password)
+        public IHttpActionResult Login([FromBody] LoginData login)
         {
+            var name = login?.Name;
+            var password = login?.Password;
             try
             {
                 var library = HelperCommunication.GetProtoMscLib();
