@@ -7,6 +7,7 @@ using System.Web.Http;
 using Microsoft.Owin.Security;
 using SolteRex;
 using WebPAv2.Help;
+using WebPAv2.Models;
 
 namespace WebPAv2.Controllers
 {
@@ -18,22 +19,14 @@ namespace WebPAv2.Controllers
         public object Data { get; set; }
     }
 
-    /// <summary>
-    /// The web api login's name and password, sent in the request body (form or JSON), not in the address.
-    /// </summary>
-    public class LoginData
-    {
-        public string Name { get; set; }
-        public string Password { get; set; }
-    }
-
     [System.Web.Http.RoutePrefix("api/pa")]
     public class PAController : ApiController
     {
         private IAuthenticationManager AuthenticationManager => Request.GetOwinContext().Authentication;
 
+        // the name and password come in the body (form or JSON), as on the site's login form, not in the address
         [Route("Login")]
-        public IHttpActionResult Login([FromBody] LoginData login)
+        public IHttpActionResult Login([FromBody] LoginViewModel login)
         {
             var name = login?.Name;
             var password = login?.Password;
